@@ -1,0 +1,22 @@
+using System;
+using System.ServiceModel;
+using Velvenor.NetCim6.Agent.Client;
+using Velvenor.NetCim6.Agent.Common;
+
+namespace Velvenor.NetCim6.ContentServer.Core
+{
+    internal class HostAgentProxyFactory : IHostAgentProxyFactory
+    {
+        public IAgentServer CreateAgentProxy(string serverName)
+        {
+            var binding                          = new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly);
+            binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
+            binding.ReceiveTimeout               = TimeSpan.FromSeconds(5);
+            binding.SendTimeout                  = TimeSpan.FromSeconds(5);
+            binding.OpenTimeout                  = TimeSpan.FromSeconds(5);
+            binding.CloseTimeout                 = TimeSpan.FromSeconds(5);
+
+            return new AgentProxy(serverName, binding, 80);
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using log4net;
+using Velvenor.PowerShell.Execution;
+
+namespace Velvenor.NetCim6.OsdHandler.Core
+{
+    /// <summary>
+    /// Parameter set for attaching a virtual OS disk file. The package path, version and sequence
+    /// ID together pick the file; Type chooses which kind is attached, and ReadOnly sets the attach
+    /// mode.
+    /// </summary>
+    internal class AttachVirtualOSDiskFileEnvironment : IEmptyEnvironment
+    {
+        #region Properties
+
+        /// <summary>
+        /// Gets or sets the virtual os package path.
+        /// </summary>
+        /// <value>
+        /// The virtual os package path.
+        /// </value>
+        public string VirtualOSPackagePath { get; set; }
+
+        /// <summary>
+        /// Gets or sets the version of the virtual os.
+        /// </summary>
+        /// <value>
+        /// The version of the virtual os.
+        /// </value>
+        public int VirtualOSVersion { get; set; }
+
+        /// <summary>
+        /// Gets or sets the osd sequence identifier.
+        /// </summary>
+        /// <value>
+        /// The osd sequence identifier.
+        /// </value>
+        public int OsdSequenceID { get; set; }
+
+        /// <summary>
+        /// Gets or sets the type.
+        /// </summary>
+        /// <value>
+        /// The type.
+        /// </value>
+        public VirtualOSFileType Type { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether [read only].
+        /// </summary>
+        /// <value>
+        /// <c>true</c> if [read only]; otherwise, <c>false</c>.
+        /// </value>
+        public bool ReadOnly { get; set; }
+
+        /// <summary>
+        /// Gets or sets the script path.
+        /// </summary>
+        /// <value>
+        /// The script path.
+        /// </value>
+        public string ScriptPath { get; set; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,31 @@
+using log4net;
+using Velvenor.PowerShell.Execution;
+
+namespace Velvenor.NetCim6.OsdHandler.Core
+{
+    /// <summary>
+    /// Parameter set for configuring OS setup scripts on the OS volume given by OSVolumeRootPath.
+    /// </summary>
+    internal class ConfigureOSSetupScriptsEnvironment : IEmptyEnvironment
+    {
+        #region Properties
+
+        /// <summary>
+        /// Gets or sets the os volume root path.
+        /// </summary>
+        /// <value>
+        /// The os volume root path.
+        /// </value>
+        public string OSVolumeRootPath { get; set; }
+
+        /// <summary>
+        /// Gets or sets the script path.
+        /// </summary>
+        /// <value>
+        /// The script path.
+        /// </value>
+        public string ScriptPath { get; set; }
+
+        #endregion
+    }
+}

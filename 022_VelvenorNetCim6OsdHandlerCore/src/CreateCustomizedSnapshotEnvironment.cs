@@ -1,0 +1,48 @@
+using log4net;
+using Velvenor.PowerShell.Execution;
+
+namespace Velvenor.NetCim6.OsdHandler.Core
+{
+    /// <summary>
+    /// Parameter set for creating a customized snapshot. The package path, version and sequence ID
+    /// identify which virtual OS the snapshot belongs to.
+    /// </summary>
+    internal class CreateCustomizedSnapshotEnvironment : IEmptyEnvironment
+    {
+        #region Properties
+
+        /// <summary>
+        /// Gets or sets the virtual os package path.
+        /// </summary>
+        /// <value>
+        /// The virtual os package path.
+        /// </value>
+        public string VirtualOSPackagePath { get; set; }
+
+        /// <summary>
+        /// Gets or sets the version of the virtual os.
+        /// </summary>
+        /// <value>
+        /// The version of the virtual os.
+        /// </value>
+        public int VirtualOSVersion { get; set; }
+
+        /// <summary>
+        /// Gets or sets the osd sequence identifier.
+        /// </summary>
+        /// <value>
+        /// The osd sequence identifier.
+        /// </value>
+        public int OsdSequenceID { get; set; }
+
+        /// <summary>
+        /// Gets or sets the script path.
+        /// </summary>
+        /// <value>
+        /// The script path.
+        /// </value>
+        public string ScriptPath { get; set; }
+
+        #endregion
+    }
+}

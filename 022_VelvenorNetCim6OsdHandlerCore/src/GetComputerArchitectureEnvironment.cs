@@ -1,0 +1,13 @@
+using log4net;
+using Velvenor.PowerShell.Execution;
+
+namespace Velvenor.NetCim6.OsdHandler.Core
+{
+    /// <summary>
+    /// Takes no parameters.
+    /// </summary>
+    internal class GetComputerArchitectureEnvironment : IEmptyEnvironment
+    {
+        // No properties
+    }
+}

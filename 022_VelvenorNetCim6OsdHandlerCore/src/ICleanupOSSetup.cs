@@ -1,0 +1,7 @@
+namespace Velvenor.NetCim6.OsdHandler.Core
+{
+	public interface ICleanupOSSetup
+	{
+		void CleanupOSSetup();
+	}
+}

@@ -1,0 +1,10 @@
+using Velvenor.NetCim6.Client;
+namespace Velvenor.NetCim6.OsdHandler.Core
+{    
+    public interface INetCimServerProxyFactory
+    {
+        NetCimServerProxy CreateNetCimServerProxy();
+
+        NetCimServerRESTProxy CreateNetCimServerRESTProxy();
+    }
+}

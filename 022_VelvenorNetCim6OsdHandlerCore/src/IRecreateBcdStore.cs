@@ -1,0 +1,7 @@
+namespace Velvenor.NetCim6.OsdHandler.Core
+{
+	public interface IRecreateBcdStore
+	{
+		void RecreateBcdStore(FirmwareType firmwareType, string bootVolumeRootPath);
+	}
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Velvenor.NetCim6.OsdHandler.Core
+{
+    public interface ITaskQueueReader
+    {
+        IEnumerable<TaskInfo> ListTasks();
+    }
+}

@@ -1,0 +1,10 @@
+using GalaSoft.MvvmLight;
+
+namespace Velvenor.NetCim6.Setup.UI.Model
+{
+    public class SetupMessage : ViewModelBase
+    {
+        public string Message { get; set; }
+        public bool IsError { get; set; }
+    }
+}
