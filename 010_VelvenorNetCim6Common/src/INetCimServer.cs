@@ -16,7 +16,6 @@ using Velvenor.NetCim6.Common.ContentServerManagement;
 using Velvenor.NetCim6.Common.HardwareTypeManagement;
 using Velvenor.NetCim6.Common.VirtualOSManagement;
 using Velvenor.NetCim6.Common.ServerRuntimeManagement;
-using Velvenor.NetCim6.Common.HostReportManagement;
 using Velvenor.NetCim6.Common.BootImageManagement;
 
 namespace Velvenor.NetCim6.Common

@@ -11,6 +11,9 @@ namespace Velvenor.NetCim6.Common
     public enum OSArchitecture
     {
         [EnumMember]
+        None = 0,
+
+        [EnumMember]
         x86 = 1 << 0,
 
         [EnumMember]

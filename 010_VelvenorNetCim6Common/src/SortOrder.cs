@@ -9,9 +9,9 @@ namespace Velvenor.NetCim6.Common
     public enum SortOrder
     {
         [EnumMember]
-        Asc,
+        Ascending,
 
         [EnumMember]
-        Desc,
+        Descending,
     }
 }

@@ -468,4 +468,19 @@ namespace Velvenor.IO.VirtualHardDiskWinApi
     }
 
     #endregion
+
+    /// <summary>
+    /// The Win32 SECURITY_DESCRIPTOR in absolute form; InitializeSecurityDescriptor fills it.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct SecurityDescriptor
+    {
+        public byte Revision;
+        public byte Sbz1;
+        public UInt16 Control;
+        public IntPtr Owner;
+        public IntPtr Group;
+        public IntPtr Sacl;
+        public IntPtr Dacl;
+    }
 }

@@ -10,5 +10,8 @@ namespace Velvenor.NetCim6.Common.DeploymentSequenceManagement
     {
         [EnumMember]
         Name,
+
+        [EnumMember]
+        ID,
     }
 }

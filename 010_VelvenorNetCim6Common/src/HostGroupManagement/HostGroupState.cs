@@ -21,5 +21,17 @@ namespace Velvenor.NetCim6.Common.HostGroupManagement
 
         [EnumMember]
         Succeeded = 1 << 3,
+
+        [EnumMember]
+        Stable = 1 << 4,
+
+        [EnumMember]
+        Blocked = 1 << 5,
+
+        [EnumMember]
+        Unstable = 1 << 6,
+
+        [EnumMember]
+        Sleeping = 1 << 7,
     }
 }

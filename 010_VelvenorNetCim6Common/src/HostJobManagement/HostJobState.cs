@@ -25,5 +25,10 @@ namespace Velvenor.NetCim6.Common.HostJobManagement
 
         [EnumMember]
         Canceled = 1 << 4,
+
+        [EnumMember]
+        TimedOut = 1 << 5,
+
+        Cancelled = Canceled,
     }
 }

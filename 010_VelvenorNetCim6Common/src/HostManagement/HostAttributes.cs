@@ -19,8 +19,8 @@ namespace Velvenor.NetCim6.Common.HostManagement
         /// The name is 2 to 15 word characters or hyphens, with no underscore and no leading or
         /// trailing hyphen. For example, "pc-01" passes and "-pc" fails.
         /// </summary>
-        [Required(ErrorMessage = LocalizationKeys.InvalidHostName)]
-        [RegularExpression(@"^((?!-)(((?!_)\w|-){2,15})(?<!-))$", ErrorMessage = LocalizationKeys.InvalidHostName)]
+        [Required(ErrorMessage = ErrorCode.InvalidHostName)]
+        [RegularExpression(@"^((?!-)(((?!_)\w|-){2,15})(?<!-))$", ErrorMessage = ErrorCode.InvalidHostName)]
         [DataMember]
         public string Name { get; set; }
 
@@ -31,11 +31,11 @@ namespace Velvenor.NetCim6.Common.HostManagement
         /// The pattern is meant to reject zero and negative IDs such as 0 or -4; it is applied to
         /// the int's text form.
         /// </summary>
-        [RegularExpression(@"^[1-9]\d*", ErrorMessage = LocalizationKeys.InvalidHostGroupID)]
+        [RegularExpression(@"^[1-9]\d*", ErrorMessage = ErrorCode.InvalidHostGroupID)]
         [DataMember]
         public int HostGroupID { get; set; }
 
-        [RegularExpression(@"^[1-9]\d*", ErrorMessage = LocalizationKeys.InvalidHardwareTypeID)]
+        [RegularExpression(@"^[1-9]\d*", ErrorMessage = ErrorCode.InvalidHardwareTypeID)]
         [DataMember]
         public int HardwareTypeID { get; set; }
 
@@ -58,7 +58,7 @@ namespace Velvenor.NetCim6.Common.HostManagement
 
                     if (errs.Any())
                     {
-                        errors.Add(new ValidationResult(LocalizationKeys.InvalidVariableAllocation));
+                        errors.Add(new ValidationResult(ErrorCode.InvalidVariableAllocation));
                         break;
                     }
                 }

@@ -27,5 +27,23 @@ namespace Velvenor.NetCim6.Common.HostManagement
 
         [EnumMember]
         Canceled = 1 << 5,
+
+        [EnumMember]
+        OK = 1 << 6,
+
+        [EnumMember]
+        Timeout = 1 << 7,
+
+        [EnumMember]
+        Blocked = 1 << 8,
+
+        [EnumMember]
+        Unstable = 1 << 9,
+
+        [EnumMember]
+        CSUnreachable = 1 << 10,
+
+        [EnumMember]
+        Sleeping = 1 << 11,
     }
 }

@@ -10,11 +10,11 @@ namespace Velvenor.NetCim6.Common.HostManagement
     /// </summary>
     public class IPConfiguration
     {
-        [Required(ErrorMessage = LocalizationKeys.InvalidAddress)]
+        [Required(ErrorMessage = ErrorCode.InvalidAddress)]
         [DataMember]
         public IPAddress Address { get; set; }
 
-        [Required(ErrorMessage = LocalizationKeys.InvalidSubnetMask)]
+        [Required(ErrorMessage = ErrorCode.InvalidSubnetMask)]
         [DataMember]
         public IPAddress SubnetMask { get; set; }
 

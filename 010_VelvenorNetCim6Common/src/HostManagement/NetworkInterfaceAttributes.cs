@@ -14,12 +14,12 @@ namespace Velvenor.NetCim6.Common.HostManagement
     [KnownType(typeof(NetworkInterface))]
     public class NetworkInterfaceAttributes : INetworkInterfaceAttributes, IValidatableObject
     {
-        [Required(ErrorMessage = LocalizationKeys.InvalidNetworkInterfaceName)]
-        [StringLength(255, ErrorMessage = LocalizationKeys.InvalidNetworkInterfaceName)]
+        [Required(ErrorMessage = ErrorCode.InvalidNetworkInterfaceName)]
+        [StringLength(255, ErrorMessage = ErrorCode.InvalidNetworkInterfaceName)]
         [DataMember]
         public string Name { get; set; }
 
-        [StringLength(4000, ErrorMessage = LocalizationKeys.InvalidDescription)]
+        [StringLength(4000, ErrorMessage = ErrorCode.InvalidDescription)]
         [DataMember]
         public string Description { get; set; }
 
@@ -29,7 +29,7 @@ namespace Velvenor.NetCim6.Common.HostManagement
         [DataMember]
         public int HostID { get; set; }
 
-        [Required(ErrorMessage = LocalizationKeys.InvalidNetworkInterfaceConfigurations)]
+        [Required(ErrorMessage = ErrorCode.InvalidNetworkInterfaceConfigurations)]
         [DataMember]
         public IEnumerable<IPConfiguration> Configurations { get; set; }
 
@@ -88,7 +88,7 @@ namespace Velvenor.NetCim6.Common.HostManagement
             var errors = new List<ValidationResult>();
 
             if (Configurations == null)
-                errors.Add(new ValidationResult(LocalizationKeys.NoIpConfigurationDefined));
+                errors.Add(new ValidationResult(ErrorCode.NoIpConfigurationDefined));
 
             if (Configurations != null && Configurations.Any())
             {

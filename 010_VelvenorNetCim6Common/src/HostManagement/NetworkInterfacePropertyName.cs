@@ -13,5 +13,8 @@ namespace Velvenor.NetCim6.Common.HostManagement
 
         [EnumMember]
         Description,
+
+        [EnumMember]
+        ID,
     }
 }

@@ -14,11 +14,11 @@ namespace Velvenor.NetCim6.Common.HostManagement
         /// <summary>
         /// The pattern accepts only positive IDs, e.g. 12 and not 0.
         /// </summary>
-        [RegularExpression(@"^[1-9]\d*", ErrorMessage = LocalizationKeys.InvalidDeploymentSequenceID)]
+        [RegularExpression(@"^[1-9]\d*", ErrorMessage = ErrorCode.InvalidDeploymentSequenceID)]
         [DataMember]
         public int DeploymentSequenceID { get; set; }
 
-        [Required(ErrorMessage = LocalizationKeys.InvalidVariableAllocation)]
+        [Required(ErrorMessage = ErrorCode.InvalidVariableAllocation)]
         [DataMember]
         public AbstractVariable Variable { get; set; }
 

@@ -17,7 +17,7 @@ namespace Velvenor.NetCim6.Common.HostRuntimeManagement
 
         [OperationContract]
         [FaultContract(typeof(WcfFaultMessage))]
-        HostManagement.HostJobData GetHostJobData(Guid biosGuid);
+        HostJobData GetHostJobData(Guid biosGuid);
 
         /// <summary>
         /// Nullable result, so a missing value is possible apart from every state.

@@ -9,12 +9,24 @@ namespace Velvenor.NetCim6.Common.HostRuntimeManagement
     public enum JobStatus
     {
         [EnumMember]
-        NoJob,
+        NoJobs,
 
         [EnumMember]
-        PendingJob,
+        Pending,
 
         [EnumMember]
-        RunningJob,
+        Running,
+
+        [EnumMember]
+        Succeeded,
+
+        [EnumMember]
+        Failed,
+
+        [EnumMember]
+        Cancel,
+
+        [EnumMember]
+        BootImageConfigAvailable,
     }
 }

@@ -25,5 +25,7 @@ namespace Velvenor.NetCim6.Common.Licensing
 		Enterprise,
 		[EnumMember]
 		Lite,
+		[EnumMember]
+		Server,
 	}
 }

@@ -90,5 +90,7 @@ namespace Velvenor.NetCim6.Common.LogManagement
 		Exception,
 		[EnumMember]
 		UserName,
+		[EnumMember]
+		ID,
 	}
 }

@@ -51,9 +51,9 @@ namespace Velvenor.NetCim6.Common.PackageManagement
 	public enum PackageDistributionState
 	{
 		[EnumMember]
-		Planned = 0x01,
+		Allocated = 0x01,
 		[EnumMember]
-		WaitingDistribute = 0x02,
+		Sequenced = 0x02,
 		[EnumMember]
 		Distributing = 0x04,
 		[EnumMember]
@@ -62,14 +62,17 @@ namespace Velvenor.NetCim6.Common.PackageManagement
 		Failed = 0x10, 
 		[EnumMember]
 		Canceled = 0x20,
+		Canceling = Canceled,
 		/// <summary>
 		/// The Forced states take their own bits, so a forced distribution stays distinguishable
 		/// from a normal one.
 		/// </summary>
 		[EnumMember]
-		WaitingDistributeForced = 0x40,
+		Forced = 0x40,
 		[EnumMember]
 		DistributingForced = 0x80,
+		[EnumMember]
+		Postponed = 0x100,
 	}
 
 	[DataContract]

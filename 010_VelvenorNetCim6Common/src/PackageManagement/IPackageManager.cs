@@ -75,6 +75,8 @@ namespace Velvenor.NetCim6.Common.PackageManagement
 	public enum PackageDistributionSummaryState
 	{
 		[EnumMember]
+		None = 0x0,
+		[EnumMember]
 		NotAssigned = 0x1,
 		[EnumMember]
 		Distributing = 0x2,
@@ -82,5 +84,25 @@ namespace Velvenor.NetCim6.Common.PackageManagement
 		Distributed = 0x4,
 		[EnumMember]
 		Failed = 0x8,
+	}
+
+	/// <summary>
+	/// Sortable properties; the names are entity properties.
+	/// </summary>
+	[DataContract]
+	public enum PackagePropertyName
+	{
+		[EnumMember]
+		ID,
+		[EnumMember]
+		Revision,
+		[EnumMember]
+		RevisionTime,
+		[EnumMember]
+		EntityID,
+		[EnumMember]
+		EntityType,
+		[EnumMember]
+		EntityName,
 	}
 }

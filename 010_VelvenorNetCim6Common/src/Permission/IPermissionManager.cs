@@ -86,6 +86,8 @@ namespace Velvenor.NetCim6.Common.Permission
 	public enum Role
 	{
 		[EnumMember]
+		NoRole = 0x00,
+		[EnumMember]
 		Administrator = 0x01,
 		[EnumMember]
 		User = 0x02,
@@ -106,6 +108,8 @@ namespace Velvenor.NetCim6.Common.Permission
 		Group,
 		[EnumMember]
 		System,
+		[EnumMember]
+		Computer,
 	}
 
 	[DataContract]
@@ -115,5 +119,17 @@ namespace Velvenor.NetCim6.Common.Permission
 		Machine,
 		[EnumMember]
 		Domain,
+	}
+
+	/// <summary>
+	/// Sortable properties; the names are entity properties.
+	/// </summary>
+	[DataContract]
+	public enum PermissionProfilePropertyName
+	{
+		[EnumMember]
+		ID,
+		[EnumMember]
+		SID,
 	}
 }
