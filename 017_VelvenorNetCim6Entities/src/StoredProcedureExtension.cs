@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;
 using System.Data.SqlClient;
+using System.Linq;
 
 /// <summary>
 /// Provides the <see cref="StoredProcedureExtension"/> class.
@@ -10,10 +12,25 @@ public static class StoredProcedureExtension
     #region Private Constant Fields
 
     /// <summary>
-    /// One parameter name is shared by both list methods and also goes into the EXEC text, so the
-    /// procedure must declare a parameter with exactly this name.
+    /// One parameter name is shared by both list methods.
     /// </summary>
     private const string ParameterName = "@ids";
+
+    /// <summary>
+    /// The SQLite form of each procedure: the hosts it marks as config changed, {0} being the ids.
+    /// </summary>
+    private static readonly Dictionary<string, string> Procedures = new Dictionary<string, string>
+    {
+        { "OnHostConfigChanged", "ID IN ({0})" },
+        { "OnHostGroupConfigChanged", "HostGroupID IN ({0})" },
+        { "OnHardwareTypeConfigChanged", "HardwareTypeID IN ({0})" },
+        { "OnDeploymentSequenceConfigChanged", "HostGroupID IN (SELECT HostGroupID FROM DeploymentSequenceAssignment WHERE DeploymentSequenceID IN ({0}))" },
+        { "OnVirtualOSVersionConfigChanged", "HostGroupID IN (SELECT a.HostGroupID FROM DeploymentSequenceAssignment a JOIN DeploymentSequence s ON s.ID = a.DeploymentSequenceID WHERE s.VirtualOSVersionID IN ({0}))" },
+        { "OnVirtualOSConfigChanged", "ID IN (SELECT HostID FROM HostPackage WHERE PackageID IN (SELECT PackageID FROM VirtualOS WHERE ID IN ({0})))" },
+        { "OnActionConfigChanged", "ID IN (SELECT HostID FROM HostPackage WHERE PackageID IN (SELECT PackageID FROM Action WHERE ID IN ({0})))" },
+        { "OnDriverCollectionConfigChanged", "ID IN (SELECT HostID FROM HostPackage WHERE PackageID IN (SELECT PackageID FROM DriverCollection WHERE ID IN ({0})))" },
+        { "OnPackageConfigChanged", "ID IN (SELECT HostID FROM HostPackage WHERE PackageID IN ({0}))" }
+    };
 
     #endregion
 
@@ -37,8 +54,6 @@ public static class StoredProcedureExtension
             table.Rows.Add(packageId);
         }
 
-        // A structured parameter needs the user-defined table type name, and a type missing on the
-        // server makes the call fail.
         SqlParameter parameter = new SqlParameter(ParameterName, SqlDbType.Structured)
         {
             Value = table,
@@ -79,12 +94,15 @@ public static class StoredProcedureExtension
     #region Private Methods
 
     /// <summary>
-    /// The procedure name is formatted straight into the command text and is not passed as a
-    /// parameter, so callers must supply a fixed, known name.
+    /// The name picks the procedure's statement, so callers must supply a known name. SQLite has
+    /// no procedures or table types: the statement runs on the caller's connection and
+    /// transaction, with one SQL parameter per row of the table.
     /// </summary>
     private static void ExecuteStoredProcedure(Database database, string storedProcedureName, SqlParameter parameter)
     {
-        database.ExecuteSqlCommand(string.Format("EXEC {0} {1}", storedProcedureName, ParameterName), parameter);
+        object[] ids = ((DataTable)parameter.Value).Rows.Cast<DataRow>().Select(row => row[0]).ToArray();
+        string list = string.Join(",", ids.Select((id, i) => "{" + i + "}"));
+        database.ExecuteSqlCommand("UPDATE Host SET ConfigChanged = 1 WHERE " + string.Format(Procedures[storedProcedureName], list), ids);
     }
 
     #endregion
