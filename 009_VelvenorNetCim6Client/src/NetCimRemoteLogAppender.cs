@@ -43,6 +43,7 @@ namespace Velvenor.NetCim6.Client
     public override void ActivateOptions()
     {
       // IntervalSeconds 30 gives a 30000 ms timer; zero or negative disables timed flushing.
+      timer?.Dispose();
       if (IntervalSeconds > 0)
       {
         timer = new Timer(IntervalSeconds * 1000);

@@ -100,11 +100,13 @@ namespace Velvenor.NetCim6.Client
                     case WebExceptionStatus.ConnectFailure:
                         throw new NetCimCommunicationException(exn.Message, exn);
                     // A protocol error carries a JSON string body, whose text becomes the
-                    // exception message.
+                    // exception message; a null body (Mono) leaves it to the status description.
                     case WebExceptionStatus.ProtocolError:
                         var responseStream = new StreamReader(response.GetResponseStream());
-                        var smartUploadResult = JsonConvert.DeserializeObject<string>(responseStream.ReadToEnd());
-                        throw new NetCimException(smartUploadResult);
+                        string smartUploadResult;
+                        try { smartUploadResult = JsonConvert.DeserializeObject<string>(responseStream.ReadToEnd()); }
+                        catch (JsonException e) { throw new NetCimException(e.Message); }
+                        throw new NetCimException(smartUploadResult ?? ((HttpWebResponse)response).StatusDescription);
                     default:
                         throw new NetCimException(exn.Message);
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Web;
+using System.Text.RegularExpressions;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.HostRuntimeManagement;
 
@@ -37,8 +38,12 @@ namespace Velvenor.NetCim6.Wcf
       catch (Exception e)
       {
         // Every failure, whatever its cause, is reported as HTTP 400 with only the exception
-        // message as the response body.
-        throw new WebFaultException<string>(e.Message, HttpStatusCode.BadRequest);
+        // message, as the status description (no line breaks, so it stays one status line): Mono has
+        // no WebFaultException<T>, the body stays null.
+        var response = WebOperationContext.Current.OutgoingResponse;
+        response.StatusCode = HttpStatusCode.BadRequest;
+        response.StatusDescription = Regex.Replace(e.Message, @"\p{Cc}", " ");
+        return null;
       }
     }
   }
