@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity.Core.Objects;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 using log4net;
 using Velvenor.NetCim6.Entities;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.ContentServerManagement;
+using ContentServer = Velvenor.NetCim6.Common.ContentServerManagement.ContentServer;
 
 namespace Velvenor.NetCim6.DataAccess
 {

@@ -54,7 +54,7 @@ namespace Velvenor.NetCim6.DataAccess
             {
                 orderingString.Append(DeploymentSequencePropertyName.ID.ToString());
                 orderingString.Append(" ");
-                orderingString.Append(SortOrder.Asc);
+                orderingString.Append(SortOrder.Ascending);
             }
 
             // Each ordering term ends with a comma, so the last one is trimmed; two terms give

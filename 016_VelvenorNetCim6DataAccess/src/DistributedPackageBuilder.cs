@@ -24,7 +24,7 @@ namespace Velvenor.NetCim6.DataAccess
                 StateTime = distributedPackageSummary.StateTime,
                 ErrorMessage = distributedPackageSummary.ErrorMessage,
                 EntityID = (int)(distributedPackageSummary.EntityID ?? 0),
-                EntityType = (EntityType)(distributedPackageSummary.EntityType ?? (int)EntityType.Host),
+                EntityType = (EntityType)(distributedPackageSummary.EntityType ?? (int)EntityType.Unknown),
                 EntityName = distributedPackageSummary.EntityName,
                 IsAllocated = (bool)(distributedPackageSummary.IsAllocated ?? false)
             };

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.DriverCollectionManagement;

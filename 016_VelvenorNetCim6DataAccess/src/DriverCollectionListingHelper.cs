@@ -61,7 +61,7 @@ namespace Velvenor.NetCim6.DataAccess
                 // The default ordering string is "ID ASC".
                 orderByString.Append(DriverCollectionPropertyName.ID.ToString());
                 orderByString.Append(" ");
-                orderByString.Append(SortOrder.ASC);
+                orderByString.Append(SortOrder.Ascending);
             }
             return orderByString.ToString().TrimEnd(',');
         }

@@ -57,7 +57,7 @@ namespace Velvenor.NetCim6.DataAccess
             {
                 orderByString.Append(HardwareTypePropertyName.ID.ToString());
                 orderByString.Append(" ");
-                orderByString.Append(SortOrder.ASC);
+                orderByString.Append(SortOrder.Ascending);
             }
             return orderByString.ToString().TrimEnd(',');
         }

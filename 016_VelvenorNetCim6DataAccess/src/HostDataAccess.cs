@@ -4,10 +4,10 @@ using System.Data.Entity;
 using System.Linq;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.HostManagement;
+using Velvenor.NetCim6.Common.HostJobManagement;
 using Velvenor.NetCim6.Entities;
 using Velvenor.NetCim6.Common.ContentServerManagement;
-using Velvenor.NetCim6.Common.Extensions;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 using Entities = Velvenor.NetCim6.Entities;
 using Host = Velvenor.NetCim6.Common.HostManagement.Host;
@@ -84,6 +84,7 @@ namespace Velvenor.NetCim6.DataAccess
                                 HardwareTypeID = h.host.HardwareTypeID,
                                 ConfigChanged = h.host.ConfigChanged,
                                 CreationTime = h.host.CreationTime,
+                                State = h.host.State,
                                 Entity = h.host,
                                 HostGroupName = h.hostGroup.Name,
                                 HardwareTypeName = hardwareType.Name
@@ -584,15 +585,15 @@ namespace Velvenor.NetCim6.DataAccess
 
                     var hostJobs = context.HostJob.Where(x => x.HostID == hostID);
 
-                    // Precedence is: any Available job makes the host Pending, then any Busy job
-                    // makes it Busy. Otherwise the most recently available job decides.
-                    if (hostJobs.Any(x => x.State == (int)HostJobState.Available))
+                    // Precedence is: any Pending job makes the host Pending, then any Running job
+                    // makes it Running. Otherwise the most recently available job decides.
+                    if (hostJobs.Any(x => x.State == (int)HostJobState.Pending))
                     {
                         hostState = HostState.Pending;
                     }
-                    else if (hostJobs.Any(x => x.State == (int)HostJobState.Busy))
+                    else if (hostJobs.Any(x => x.State == (int)HostJobState.Running))
                     {
-                        hostState = HostState.Busy;
+                        hostState = HostState.Running;
                     }
                     else
                     {
@@ -603,12 +604,12 @@ namespace Velvenor.NetCim6.DataAccess
                         {
                             switch ((HostJobState)hostJob.State)
                             {
-                                // A completed last job maps to Disconnected, not OK.
-                                case HostJobState.Completed:
-                                    hostState = HostState.Disconnected;
+                                // A succeeded last job maps to Succeeded, not OK.
+                                case HostJobState.Succeeded:
+                                    hostState = HostState.Succeeded;
                                     break;
                                 case HostJobState.Failed:
-                                    hostState = HostState.JobFailed;
+                                    hostState = HostState.Failed;
                                     break;
                                 case HostJobState.TimedOut:
                                     hostState = HostState.Timeout;

@@ -1,5 +1,3 @@
-using Velvenor.NetCim6.Common.AccessControl;
-
 namespace Velvenor.NetCim6.DataAccess
 {
     public class HostDataAccessFactory

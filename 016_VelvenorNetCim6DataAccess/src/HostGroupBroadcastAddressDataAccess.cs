@@ -6,7 +6,7 @@ using Velvenor.NetCim6.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 using HostGroupBroadcastAddress = Velvenor.NetCim6.Common.HostGroupManagement.HostGroupBroadcastAddress;
 

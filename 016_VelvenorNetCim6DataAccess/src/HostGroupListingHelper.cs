@@ -108,7 +108,7 @@ namespace Velvenor.NetCim6.DataAccess
                 // separate integer rather than as one mask.
                 List<HostGroupState> hostGroupStateFlags
                             = localFilter.HostGroupState.Value.GetUniqueFlags();
-                NumericCollectionCondition hostGroupStateCondition = new NumericCollectionCondition("State",
+                NumericCollectionCondition hostGroupStateCondition = new NumericCollectionCondition("HostGroup.State",
                                 hostGroupStateFlags.Cast<int>().ToArray());
 
                 conditions.Add(hostGroupStateCondition);

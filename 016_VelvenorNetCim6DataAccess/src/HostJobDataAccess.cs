@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using HostJob = Velvenor.NetCim6.Common.HostJobManagement.HostJob;
 
 namespace Velvenor.NetCim6.DataAccess

@@ -12,6 +12,6 @@ namespace Velvenor.NetCim6.DataAccess
         /// <summary>
         /// The property name type is written out in full.
         /// </summary>
-        ListResult<NetworkInterface> ListNetworkInterfaces(NetworkInterfaceFilter filter = null, IEnumerable<OrderDefinition<Velvenor.NetCim6.Common.NetworkInterfacePropertyName>> orderDefinitions = null, int skip = 0, int take = 1000);
+        ListResult<NetworkInterface> ListNetworkInterfaces(NetworkInterfaceFilter filter = null, IEnumerable<OrderDefinition<Velvenor.NetCim6.Common.HostManagement.NetworkInterfacePropertyName>> orderDefinitions = null, int skip = 0, int take = 1000);
     }
 }

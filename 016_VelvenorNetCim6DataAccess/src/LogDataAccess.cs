@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using EntityFramework.BulkInsert.Extensions;
 using log4net;
 using Velvenor.NetCim6.Common;

@@ -4,7 +4,7 @@ using Velvenor.NetCim6.Entities;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 using DistributedPackage = Velvenor.NetCim6.Common.PackageManagement.DistributedPackage;
 
@@ -175,7 +175,7 @@ namespace Velvenor.NetCim6.DataAccess
                                 entity.StateTime = stateTime;
                                 // The error message is kept only for the Error state; any other
                                 // state clears it.
-                                if (newState == PackageDistributionState.Error)
+                                if (newState == PackageDistributionState.Failed)
                                 {
                                     entity.ErrorMessage = errorMessage;
                                 }

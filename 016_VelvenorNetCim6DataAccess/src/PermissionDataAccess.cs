@@ -1,12 +1,11 @@
 using Velvenor.NetCim6.Common;
-using Velvenor.NetCim6.Common.Enums;
 using Velvenor.NetCim6.Common.Permission;
 using Velvenor.NetCim6.Entities;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Reflection;
 using System.Security.Claims;
 using System.ServiceModel;
@@ -392,12 +391,12 @@ namespace Velvenor.NetCim6.DataAccess
             
             try
             {
-                // This check depends on the WCF operation context of the current call. Outside a
-                // service call it throws instead of answering false.
-                if (OperationContext.Current != null && OperationContext.Current.ClaimsPrincipal != null)
+                // This check depends on the caller identity of the current call (the current
+                // ClaimsPrincipal). Without one it throws instead of answering false.
+                if (ClaimsPrincipal.Current != null)
                 {
-                    Log.DebugFormat("Get accessible host jobs for current user: {0}", OperationContext.Current.ClaimsPrincipal.Identity.Name);
-                    var sids = OperationContext.Current.ClaimsPrincipal.Claims
+                    Log.DebugFormat("Get accessible host jobs for current user: {0}", ClaimsPrincipal.Current.Identity.Name);
+                    var sids = ClaimsPrincipal.Current.Claims
                         .Where(claim => claim.Type.Equals(ClaimTypes.GroupSid, StringComparison.InvariantCultureIgnoreCase) ||
                                         claim.Type.Equals(ClaimTypes.PrimarySid, StringComparison.InvariantCultureIgnoreCase))
                         .Select(claim => claim.Value);

@@ -1,0 +1,10 @@
+namespace Velvenor.NetCim6.DataAccess
+{
+    public class DeploymentActionDataAccessFactory
+    {
+        public static IDeploymentActionDataAccess CreateDeploymentActionDataAccess()
+        {
+            return new DeploymentActionDataAccess();
+        }
+    }
+}

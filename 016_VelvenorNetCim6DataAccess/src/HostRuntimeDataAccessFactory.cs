@@ -1,0 +1,10 @@
+namespace Velvenor.NetCim6.DataAccess
+{
+    public class HostRuntimeDataAccessFactory
+    {
+        public static IHostRuntimeReader CreateHostRuntimeDataAccess()
+        {
+            return new HostRuntimeDataAccess();
+        }
+    }
+}

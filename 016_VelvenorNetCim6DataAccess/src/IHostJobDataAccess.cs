@@ -1,0 +1,6 @@
+namespace Velvenor.NetCim6.DataAccess
+{
+    public interface IHostJobDataAccess : IHostJobReader, IHostJobWriter
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Velvenor.NetCim6.DataAccess
+{
+    public class VirtualOSDataAccessFactory
+    {
+        public static IVirtualOSDataAccess CreateVirtualOSDataAccess()
+        {
+            return new VirtualOSDataAccess();
+        }
+    }
+}
