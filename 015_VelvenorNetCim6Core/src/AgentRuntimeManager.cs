@@ -81,10 +81,11 @@ namespace Velvenor.NetCim6.Core
           var filter = new HostJobFilter { HostID = host.ID, AvailableTimeTo = DateTime.UtcNow, State = HostJobState.Pending };
           var jobs = this.hostJobReader.ListHostJobs(filter);
           jobStatus = JobStatus.NoJobs;
-          // The Failed check runs before the Succeeded check, so any failed job wins over
-          // succeeded ones; otherwise the status stays NoJobs.
+          // A due pending job gives Pending; without one the status stays NoJobs. The Failed
+          // check runs before the Succeeded check, so any failed job wins over succeeded ones.
           if (jobs.NumItemsFiltered > 0)
           {
+            jobStatus = JobStatus.Pending;
             if (jobs.Items.Any(x => x.State == HostJobState.Failed))
             {
               jobStatus = JobStatus.Failed;

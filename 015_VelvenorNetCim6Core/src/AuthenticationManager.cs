@@ -87,7 +87,7 @@ namespace Velvenor.NetCim6.Core
                 var roles = this.reader.GetRolesForUser(incomingPrincipal.Claims);
                 // Anonymous callers get no netCIM claims and are never cached, so every call of
                 // theirs queries the store again.
-                if (roles != Role.Anonymous)
+                if (roles != Role.NoRole)
                 {
                     var claims = new HashSet<string>();
 

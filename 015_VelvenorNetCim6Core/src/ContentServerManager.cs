@@ -11,6 +11,8 @@ using Velvenor.NetCim6.DataAccess;
 
 namespace Velvenor.NetCim6.Core
 {
+    using ContentServer = Velvenor.NetCim6.Common.ContentServerManagement.ContentServer;
+
     /// <summary>
     /// Provides management methods for ContentServers. 
     /// </summary>

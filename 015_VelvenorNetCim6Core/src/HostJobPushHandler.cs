@@ -56,24 +56,25 @@ namespace Velvenor.NetCim6.Core
 
             lock (lockObject)
             {
-                // Subscribing here and unsubscribing in Stop means the scheduled job invokes
-                // nothing once stopped, even if a trigger is already firing.
+                // isStopped is cleared here and set in Stop, so the scheduled job does nothing
+                // once stopped, even if a trigger is already firing.
+                this.isStopped = false;
                 PushPending += this.PushJobsToHosts;
 
-                this.pushScheduler = DirectSchedulerFactory.Instance.GetScheduler("PushScheduler");
+                this.pushScheduler = DirectSchedulerFactory.Instance.GetScheduler("PushScheduler").Result;
 
                 if (this.pushScheduler != null)
                 {
-                    this.pushScheduler.Shutdown(waitForJobsToComplete: false);
+                    this.pushScheduler.Shutdown(waitForJobsToComplete: false).Wait();
                 }
 
                 // Any scheduler with the same name is shut down first so a repeated Start never
                 // leaves two schedulers running the job.
                 DirectSchedulerFactory.Instance.CreateScheduler("PushScheduler", "PushScheduler",
-                    threadPool: new SimpleThreadPool(), jobStore: new RAMJobStore());
+                    threadPool: new DefaultThreadPool(), jobStore: new RAMJobStore());
 
-                this.pushScheduler = DirectSchedulerFactory.Instance.GetScheduler("PushScheduler");
-                this.pushScheduler.Start();
+                this.pushScheduler = DirectSchedulerFactory.Instance.GetScheduler("PushScheduler").Result;
+                this.pushScheduler.Start().Wait();
 
                 IJobDetail job = new Quartz.Impl.JobDetailImpl(PushPendingJob.DefaultJobName, jobType: typeof(PushPendingJob));
                 // The job instance is created by Quartz and cannot reach this handler directly, so
@@ -86,7 +87,7 @@ namespace Velvenor.NetCim6.Core
                     .WithSimpleSchedule(x => x.WithIntervalInMinutes(1).RepeatForever())
                     .Build();
 
-                this.pushScheduler.ScheduleJob(job, trigger);
+                this.pushScheduler.ScheduleJob(job, trigger).Wait();
             }
             Log.Debug("Push Scheduler started.");
         }
@@ -103,7 +104,7 @@ namespace Velvenor.NetCim6.Core
             { 
                 if (this.pushScheduler != null)
                 {
-                    this.pushScheduler.Shutdown();
+                    this.pushScheduler.Shutdown().Wait();
                     this.pushScheduler = null;
                 }
             }
@@ -249,7 +250,7 @@ namespace Velvenor.NetCim6.Core
                         IPAddresses = hostNwInfo.NetworkInterfaces.SelectMany(nwInterface 
                             => nwInterface.Configurations.Select(nwConfig => nwConfig.Address)),
                         MacAddresses = hostNwInfo.NetworkInterfaces.Select(nwInterface 
-                            => new MacAddress(nwInterface.MacAddress.ToString())),
+                            => new ContentServer.Common.HostPushManagement.MacAddress(nwInterface.MacAddress.ToString())),
                         SubnetBroadcastAddresses = hostBroadcastAddresses
                             .Where(x => x.Key == hostNwInfo.HostID)
                             .SelectMany(x => x.Value)
@@ -262,7 +263,7 @@ namespace Velvenor.NetCim6.Core
             HostJobFilter filter = new HostJobFilter
             {
                 AvailableTimeTo         = DateTime.UtcNow,
-                State                   = HostJobState.Enabled,
+                State                   = HostJobState.Pending,
                 PushedToHost            = false,
                 WakeOnLanEnabled        = true
             };
@@ -288,13 +289,14 @@ namespace Velvenor.NetCim6.Core
             public const string HandlerName = "PushPendingHandler";
             public const string DefaultJobName = "PushEveryMinuteJob";
 
-            public void Execute(IJobExecutionContext context)
+            public Task Execute(IJobExecutionContext context)
             {
                 var handler = (PushPendingHandler)context.JobDetail.JobDataMap.Get(HandlerName);
                 if (handler != null)
                 {
                     handler();
                 }
+                return Task.CompletedTask;
             }
         }
     }

@@ -152,15 +152,15 @@ namespace Velvenor.NetCim6.Core
             ICollection<int> invalidHostJobIDs;
             bool validTransition;
             
-            // Allowed moves: Queued to Running; Queued or Running to Cancelled; Running to
-            // Succeeded or Failed. Any other goal state, including Queued, is always rejected.
+            // Allowed moves: Pending to Running; Pending or Running to Cancelled; Running to
+            // Succeeded or Failed. Any other goal state, including Pending, is always rejected.
             switch (goalState)
             {
                 case HostJobState.Running:
-                    validTransition = hostJobReader.HostJobsAreInStates(hostJobIDs, new[] { HostJobState.Queued}, out invalidHostJobIDs);
+                    validTransition = hostJobReader.HostJobsAreInStates(hostJobIDs, new[] { HostJobState.Pending}, out invalidHostJobIDs);
                     break;
                 case HostJobState.Cancelled:
-                    validTransition = hostJobReader.HostJobsAreInStates(hostJobIDs, new[] { HostJobState.Queued, HostJobState.Running}, out invalidHostJobIDs);
+                    validTransition = hostJobReader.HostJobsAreInStates(hostJobIDs, new[] { HostJobState.Pending, HostJobState.Running}, out invalidHostJobIDs);
                     break;
                 case HostJobState.Succeeded:
                 case HostJobState.Failed:

@@ -11,8 +11,6 @@ namespace Velvenor.NetCim6.Core {
 	using Velvenor.NetCim6.Common.ContentServerManagement;
 	using Velvenor.NetCim6.Common.BootImageManagement;
 	using Velvenor.NetCim6.Common.PackageManagement;
-	using Velvenor.NetCim6.Common.ContentTransferManagement;
-	using Velvenor.NetCim6.Common.FileManagement;
 	
 	using Velvenor.NetCim6.Common.HostRuntimeManagement;
 	using Velvenor.NetCim6.DataAccess;

@@ -61,9 +61,11 @@ namespace Velvenor.NetCim6.Core
                         };
         var jobs = this.hostJobReader.ListHostJobs(filter2);
         jobStatus = JobStatus.NoJobs;
-        // Failed takes priority over Succeeded; if neither appears, the status stays NoJobs.
+        // A due pending job gives Pending, else the status stays NoJobs; Failed takes priority
+        // over Succeeded.
         if (jobs.NumItemsFiltered > 0)
         {
+          jobStatus = JobStatus.Pending;
           if (jobs.Items.Any(x => x.State == HostJobState.Failed))
           {
             jobStatus = JobStatus.Failed;

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 
 using Quartz;
 
@@ -9,13 +10,14 @@ namespace Velvenor.NetCim6.Core
     /// <summary>
     /// Does nothing if no handler was stored.
     /// </summary>
-    public void Execute(IJobExecutionContext context)
+    public Task Execute(IJobExecutionContext context)
     {
       EventHandler eventHandler = (EventHandler)context.JobDetail.JobDataMap.Get("EventHandler");
       if (eventHandler != null)
       {
         eventHandler(this, new EventArgs());
       }
+      return Task.CompletedTask;
     }
   }
 }

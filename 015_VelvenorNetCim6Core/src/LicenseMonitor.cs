@@ -64,8 +64,8 @@ namespace Velvenor.NetCim6.Core
         this.LicenseExpiredJobCompleted += OnLicenseExpiredJobCompleted;
 
         ISchedulerFactory schedulerFactory = new StdSchedulerFactory();
-        this.scheduler = schedulerFactory.GetScheduler();
-        this.scheduler.Start();
+        this.scheduler = schedulerFactory.GetScheduler().Result;
+        this.scheduler.Start().Wait();
 
         if (licenseIsValid)
         {
@@ -79,7 +79,7 @@ namespace Velvenor.NetCim6.Core
           DateTime triggerStartTime = licenseInfo.LicenseEnd.Date.AddDays(1).AddSeconds(-1);
           ITrigger trigger = new SimpleTriggerImpl("TriggerLicenseEnd", null, triggerStartTime);
 
-          scheduler.ScheduleJob(job, trigger);
+          scheduler.ScheduleJob(job, trigger).Wait();
 
           Log.DebugFormat("LicenseExpiredJob successfully registered, StartTime:'{0}'", triggerStartTime.ToString("yyyy-MM-dd HH:mm:ss"));
         }
@@ -95,8 +95,8 @@ namespace Velvenor.NetCim6.Core
         Log.Debug("Stop");
 
         JobKey jobKey = new JobKey("LicenseExpiredJob");
-        this.scheduler.DeleteJob(jobKey);
-        this.scheduler.Shutdown();
+        this.scheduler.DeleteJob(jobKey).Wait();
+        this.scheduler.Shutdown().Wait();
         this.scheduler = null;
 
         // Unsubscribing after shutdown means a job that is still running may complete before the

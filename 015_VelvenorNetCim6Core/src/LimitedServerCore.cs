@@ -32,7 +32,7 @@ namespace Velvenor.NetCim6.Core
     internal class LimitedServerCore : IServerCore, INetCimServer
     {
         private static readonly ILog Log
-            = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
+            = log4net.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
         private string message;
         private IServerCore serverCore;

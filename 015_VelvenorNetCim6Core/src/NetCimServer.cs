@@ -37,7 +37,7 @@ namespace Velvenor.NetCim6.Core {
         /// </summary>
         private const int ExpectedRevision = 29;
         private static readonly ILog Log
-            = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
+            = log4net.LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
         private ILicenseMonitor licenseMonitor;
         private IServerCore     serverCore;

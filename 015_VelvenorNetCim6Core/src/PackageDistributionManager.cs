@@ -12,6 +12,8 @@ using Velvenor.NetCim6.DataAccess;
 
 namespace Velvenor.NetCim6.Core
 {
+    using ContentServer = Velvenor.NetCim6.Common.ContentServerManagement.ContentServer;
+
     internal class PackageDistributionManager : IInternalPackageDistributionManager, IPackageDistributionManager
     {
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);

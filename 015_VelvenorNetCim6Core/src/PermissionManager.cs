@@ -244,16 +244,15 @@ namespace Velvenor.NetCim6.Core
 				// (e.g. add of a new device type) has immediate effect for the user.
 
 				Role roles = Role.NoRole;
-				// Calls outside a WCF operation, or without a claims principal, get Role.NoRole
-				// instead of an error.
-				if (System.ServiceModel.OperationContext.Current != null && System.ServiceModel.OperationContext.Current.ClaimsPrincipal != null)
+				// Calls without a current claims principal get Role.NoRole instead of an error.
+				if (System.Security.Claims.ClaimsPrincipal.Current != null)
 				{
-					Log.DebugFormat("Get roles for current user: {0}", System.ServiceModel.OperationContext.Current.ClaimsPrincipal.Identity.Name);
-					roles = this.dataAccess.GetRolesForUser(System.ServiceModel.OperationContext.Current.ClaimsPrincipal.Claims);
+					Log.DebugFormat("Get roles for current user: {0}", System.Security.Claims.ClaimsPrincipal.Current.Identity.Name);
+					roles = this.dataAccess.GetRolesForUser(System.Security.Claims.ClaimsPrincipal.Current.Claims);
 				}
 				else
 				{
-					Log.Warn("No operation context available. No roles are assigned");
+					Log.Warn("No claims principal available. No roles are assigned");
 				}
 
 				return roles;

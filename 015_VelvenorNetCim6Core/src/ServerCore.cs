@@ -17,16 +17,9 @@ using Velvenor.NetCim6.Common.PackageManagement;
 using Velvenor.NetCim6.Common.ServerRuntimeManagement;
 using Velvenor.NetCim6.Common.SystemActionManagement;
 using Velvenor.NetCim6.Common.VirtualOSManagement;
-using Velvenor.NetCim6.Core.BootImageManagement;
-using Velvenor.NetCim6.Core.ConfigManagement;
-using Velvenor.NetCim6.Core.ContentServerManagement;
-using Velvenor.NetCim6.Core.DeploymentActionManagement;
-using Velvenor.NetCim6.Core.DriverCollectionManagement;
-using Velvenor.NetCim6.Core.HostJobManagement;
 using Velvenor.NetCim6.Core.LogManagement;
 using Velvenor.NetCim6.Core.NetworkInterfaceManagement;
 using Velvenor.NetCim6.Core.PackageManagement;
-using Velvenor.NetCim6.Core.PermissionManagement;
 using Velvenor.NetCim6.Core.VirtualOSManagement;
 using Velvenor.NetCim6.DataAccess;
 using System;
@@ -35,10 +28,8 @@ using Velvenor.NetCim6.Core.DeploymentSequenceManagement;
 using Velvenor.NetCim6.Core.HardwareTypeManagement;
 using Velvenor.NetCim6.Core.HostManagement;
 using Velvenor.NetCim6.Core.Licensing;
-using Velvenor.NetCim6.Core.PackageManagement.ResourceReader;
 using Velvenor.NetCim6.Core.SystemActionManagement;
 
-using Velvenor.NetCim6.Core.HostRuntimeManagement;
 using Velvenor.NetCim6.Core.ServerRuntimeManagement;
 
 namespace Velvenor.NetCim6.Core

@@ -75,9 +75,9 @@ namespace Velvenor.NetCim6.Common.PackageManagement
         {
             DirectoryScanner ds = new DirectoryScanner();
             ds.Scan(path);
-            // A trailing backslash is ensured so the stripped paths come out relative without a
+            // A trailing separator is ensured so the stripped paths come out relative without a
             // leading separator, e.g. "C:\pkg" + "\\" turns "C:\pkg\a\b.txt" into "a\b.txt".
-            path = path.EndsWith("\\") ? path : path + "\\";
+            path = path.EndsWith(Path.DirectorySeparatorChar.ToString()) ? path : path + Path.DirectorySeparatorChar;
             // Replace removes every occurrence of the root prefix, not just a leading one. Union
             // removes duplicates by reference, and these are always distinct objects.
             return ds.Files.Select(file => new ResourceInfo

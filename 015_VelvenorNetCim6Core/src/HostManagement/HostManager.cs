@@ -10,8 +10,6 @@ using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.HardwareTypeManagement;
 using Velvenor.NetCim6.Common.HostGroupManagement;
 using Velvenor.NetCim6.Common.HostManagement;
-using Velvenor.NetCim6.Common.HostManagement.Ping;
-using Velvenor.NetCim6.Common.HostManagement.Snmp;
 using Velvenor.NetCim6.DataAccess;
 using System.IO;
 using System.Reflection;
@@ -390,11 +388,11 @@ namespace Velvenor.NetCim6.Core.HostManagement
                 string[] mainWorksheetHeader = { "HostName", "SMBiosGuid", "HardwareType", "HostGroup" };
                 string[] hardwareTypes = this.hardwareTypeReader.ListHardwareTypes().Items.Select(x => x.Name).ToArray();
                 string[] hostGroupNames = this.hostGroupDataAccess.ListHostGroups().Items.Select(x => x.Name).ToArray();
-                // Outside a WCF call, or when the call has no claims principal, the template
-                // metadata records a fixed placeholder instead of a user name.
-                string userOrSystem = (OperationContext.Current == null || OperationContext.Current.ClaimsPrincipal == null)
+                // Without a current claims principal, the template metadata records a fixed
+                // placeholder instead of a user name.
+                string userOrSystem = System.Security.Claims.ClaimsPrincipal.Current == null
                                     ? "Unknown User"
-                                    : OperationContext.Current.ClaimsPrincipal.Identity.Name;
+                                    : System.Security.Claims.ClaimsPrincipal.Current.Identity.Name;
                 // The timestamp is in UTC with a fixed, culture-independent format, for example
                 // "2020-01-31 14:05:09".
                 string[] metaDataLines = { userOrSystem, DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") };
@@ -483,7 +481,7 @@ namespace Velvenor.NetCim6.Core.HostManagement
                 host.Name = content[rowIndex, 0];
                 // Duplicate names are checked only against hosts already stored. Two rows in the
                 // same file with the same new name are both marked OK here.
-                host.ImportHostState = this.dataAccess.HostNameExists(host.Name) ? ImportHostState.DuplicateName : ImportHostState.OK;
+                host.ImportHostState = this.dataAccess.HostNameExists(host.Name) ? ImportHostState.Existing : ImportHostState.New;
 
                 this.ValidateBiosGuid(host, content[rowIndex, 1]);
                 this.ValidateHardwareType(hardwareTypes, host, content[rowIndex, 2]);
@@ -612,7 +610,7 @@ namespace Velvenor.NetCim6.Core.HostManagement
                     // goes on with the next one.
                     int hostID = this.AddHost(hostImportItem.HostAttributes);
                     hostImportItem.ImportHostResult.HostID = hostID;
-                    hostImportItem.ImportHostResult.ImportHostAction = ImportHostAction.Successful;
+                    hostImportItem.ImportHostResult.ImportHostAction = ImportHostAction.Added;
                 }
                 catch (NetCimBusinessException e)
                 {
@@ -628,10 +626,10 @@ namespace Velvenor.NetCim6.Core.HostManagement
                     hostImportItem.ImportHostResult.ErrorMessage = e.Message;
                 }
 
-                // CompletedTime and the Done state are set for every item, whether it succeeded or
-                // failed.
+                // CompletedTime and the Completed state are set for every item, whether it
+                // succeeded or failed.
                 hostImportItem.ImportHostResult.CompletedTime = DateTime.UtcNow;
-                hostImportItem.ImportHostResult.ImportHostActionState = ImportHostActionState.Done;
+                hostImportItem.ImportHostResult.ImportHostActionState = ImportHostActionState.Completed;
             }
         }
 
@@ -782,9 +780,9 @@ namespace Velvenor.NetCim6.Core.HostManagement
                 ListResult<Host> syncPendingHosts = this.dataAccess.ListHosts(filter: new HostFilter { ConfigChanged = true });
 
                 Dictionary<HostSyncState, int> hostSyncStates = new Dictionary<HostSyncState, int>();
-                hostSyncStates.Add(HostSyncState.SyncPending, syncPendingHosts.NumItemsFiltered);
+                hostSyncStates.Add(HostSyncState.NotSynchronized, syncPendingHosts.NumItemsFiltered);
                 // Synchronized is derived as the total minus the pending count. For example, 50
-                // hosts in total with 12 matching the ConfigChanged filter gives 12 SyncPending
+                // hosts in total with 12 matching the ConfigChanged filter gives 12 NotSynchronized
                 // and 38 Synchronized.
                 hostSyncStates.Add(HostSyncState.Synchronized, syncPendingHosts.NumItemsTotal - syncPendingHosts.NumItemsFiltered);
 

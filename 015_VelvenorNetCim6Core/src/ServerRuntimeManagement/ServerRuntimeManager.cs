@@ -1,5 +1,5 @@
 using System;
-using System.Data.EntityClient;
+using System.Data.Entity.Core.EntityClient;
 using System.Data.SqlClient;
 using Velvenor.NetCim6.Common.ServerRuntimeManagement;
 using Velvenor.NetCim6.DataAccess;
