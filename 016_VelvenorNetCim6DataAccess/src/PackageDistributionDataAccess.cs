@@ -173,7 +173,7 @@ namespace Velvenor.NetCim6.DataAccess
                             {
                                 entity.State = (int)newState;
                                 entity.StateTime = stateTime;
-                                // The error message is kept only for the Error state; any other
+                                // The error message is kept only for the Failed state; any other
                                 // state clears it.
                                 if (newState == PackageDistributionState.Failed)
                                 {

@@ -307,7 +307,7 @@ namespace Velvenor.NetCim6.Core.Tests
         [Fact]
         public void PackageDistribution_AllocatesTheGroupsPackagesToItsContentServers()
         {
-            int one = ContentServer("cs1"), two = ContentServer("cs2");
+            int one = ContentServer("localhost"), two = ContentServer("127.0.0.1");
             Host("PC-A", HostGroup("Lab", new[] { one, two }), HardwareType());
             var package = Core.VirtualOSManager.ListVirtualOperatingSystems().Items.Single().Package.ID;
             Core.Start();

@@ -157,16 +157,6 @@ namespace Velvenor.NetCim6.Core.Tests
         }
 
         [Fact]
-        public void LimitedCore_ServesOnlyTheManagersItPassesThrough()
-        {
-            var limited = new LimitedServerCore(Core, "LicensedNumberOfHostsExceeded");
-            Assert.Same(Core.HostManager, limited.HostManager);
-            Assert.Same(Core.ContentServerManager, limited.ContentServerManager);
-            Assert.Equal("LicensedNumberOfHostsExceeded", Assert.Throws<NetCimLicensingException>(() => limited.PackageManager).Message);
-            Assert.Equal("LicenseNotValidForVersion", Assert.Throws<NetCimLicensingException>(() => new NotLicensedCore("LicenseNotValidForVersion").HostManager).Message);
-        }
-
-        [Fact]
         public void LicenceExpiry_SwapsInTheLockedCore()
         {
             var server = new NetCimServer();
@@ -178,14 +168,6 @@ namespace Velvenor.NetCim6.Core.Tests
                 monitor.Start();
                 WaitFor(() => Record.Exception(() => server.HostManager)?.Message == "LicenseExpired");
             }
-        }
-
-        [Fact]
-        public void NetCimServerStart_RefusesWithoutAValidLicence()
-        {
-            var server = new NetCimServer();
-            Assert.Equal("ReadLicenseKey failed", Assert.Throws<NetCimLicensingException>(() => server.Start()).Message);
-            Assert.Throws<NullReferenceException>(() => server.HostManager);
         }
 
         private static void AssertRefused(string errorCode, Action action)

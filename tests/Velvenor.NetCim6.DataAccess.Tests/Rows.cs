@@ -39,9 +39,9 @@ namespace Velvenor.NetCim6.DataAccess.Tests
             Assert.Equal(expected, name(Assert.Single(result.Items)));
         }
 
-        protected static void Sql(string sql)
+        protected static void Sql(string sql, params object[] values)
         {
-            using (var context = E.EntitiesFactory.CreateNetCimEntities()) context.Database.ExecuteSqlCommand(sql);
+            using (var context = E.EntitiesFactory.CreateNetCimEntities()) context.Database.ExecuteSqlCommand(sql, values);
         }
 
         protected static string Package()

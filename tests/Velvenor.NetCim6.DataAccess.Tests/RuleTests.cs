@@ -82,7 +82,7 @@ namespace Velvenor.NetCim6.DataAccess.Tests
             SystemActionDataAccessFactory.CreateSystemActionDataAccess().AddSystemAction(new SystemActionAttributes { Name = "Reboot", PowerShellCodeBlock = "Restart-Computer" }, used);
             PackageDistributionDataAccessFactory.CreatePackageDistributionDataAccess().AddDistributedPackages(
                 A(new AllocatedPackage { PackageID = distributed, ContentServerID = ContentServer("CS1") }), PackageDistributionState.Sequenced);
-            Sql($"UPDATE Package SET RevisionTime = datetime('now', '-3 days') WHERE ID <> '{recent}'");
+            Sql("UPDATE Package SET RevisionTime = datetime('now', '-3 days') WHERE ID <> {0}", recent);
             var access = PackageDataAccessFactory.CreatePackageDataAccess();
 
             Assert.Equal(A(old), access.CleanupPackages(1));
@@ -100,7 +100,7 @@ namespace Velvenor.NetCim6.DataAccess.Tests
             var hosts = HostDataAccessFactory.CreateHostDataAccess(Open);
             hosts.UpdateHostState(world.Host);
             hosts.UpdateHostState(pc2);
-            Sql("UPDATE Host SET State = " + (int)HostState.Blocked + " WHERE Name = 'PC03'");
+            Sql("UPDATE Host SET State = {0} WHERE Name = 'PC03'", (int)HostState.Blocked);
             var groups = HostGroupDataAccessFactory.CreateHostGroupDataAccess(Open);
             groups.UpdateHostGroupState(world.Group);
             groups.UpdateHostGroupState(g2);

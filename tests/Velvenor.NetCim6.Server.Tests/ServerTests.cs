@@ -49,7 +49,7 @@ namespace Velvenor.NetCim6.Server.Tests
         [Fact]
         public void TheServiceStart_RefusesWithoutALicence_AndServesNothing()
         {
-            Assert.Throws<NetCimLicensingException>(() => new Service().Start());
+            Assert.Equal("ReadLicenseKey failed", Assert.Throws<NetCimLicensingException>(() => new Service().Start()).Message);
             Assert.Throws<NetCimCommunicationException>(() => Rest().GetJobStatus(Guid.NewGuid().ToString()));
         }
 
