@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using LoggingEvent = log4net.Core.LoggingEvent;
+using Level = log4net.Core.Level;
 using Velvenor.NetCim6.Client;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.ContentServerManagement;
@@ -101,6 +103,17 @@ namespace Velvenor.NetCim6.Server.Tests
             core.HostJobManager.CreateDeploymentJob(new DeploymentJobConfig { HostIDs = new[] { Host(guid) }, Name = "Deploy", AvailableTime = DateTime.UtcNow.AddMinutes(-1) });
             Assert.Equal(JobStatus.Pending, Rest().GetJobStatus(guid.ToString()));
             Assert.Null(Rest().GetJobStatus(Guid.NewGuid().ToString()));
+        }
+
+        [Fact]
+        public void TheRemoteLogAppender_SendsEventsThatTheLogManagerLists()
+        {
+            Serve();
+            var appender = new NetCimRemoteLogAppender { BufferSize = 0 };
+            appender.ActivateOptions();
+            appender.DoAppend(new LoggingEvent(typeof(ServerTests), null, "Agent", Level.Warn, "disk almost full", null));
+            var entry = core.LogManager.ListLogEntries().Items.Single(e => e.Message == "disk almost full");
+            Assert.Equal(("Agent", Common.LogManagement.LogLevel.Warning), (entry.Logger, entry.LogLevel));
         }
 
         private void Serve(bool limited = false)
