@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Security.Claims;
 using Velvenor.NetCim6.Entities;
@@ -19,10 +18,7 @@ namespace Velvenor.NetCim6.DataAccess
             {
                 return context.HostGroup;
             }
-            var sids = ClaimsPrincipal.Current.Claims
-                .Where(claim => claim.Type.Equals(ClaimTypes.GroupSid, StringComparison.InvariantCultureIgnoreCase) ||
-                                claim.Type.Equals(ClaimTypes.PrimarySid, StringComparison.InvariantCultureIgnoreCase))
-                .Select(claim => claim.Value).ToList();
+            var sids = GetSids(ClaimsPrincipal.Current.Claims).ToList();
             return context.HostGroup.Where(hostGroup => hostGroup.HostGroupPermission.Any(permission => sids.Contains(permission.PermissionProfile.SID)));
         }
 

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Linq.Dynamic.Core;
 using System.Reflection;
 using System.Security.Claims;
-using System.ServiceModel;
 using log4net;
 using PermissionProfile = Velvenor.NetCim6.Common.Permission.PermissionProfile;
 
@@ -333,10 +332,7 @@ namespace Velvenor.NetCim6.DataAccess
 
             // Both group SIDs and the primary SID count, so a profile can be bound to a group or
             // to a single account.
-            var sids = claims
-                .Where(claim => claim.Type.Equals(ClaimTypes.GroupSid, StringComparison.InvariantCultureIgnoreCase) ||
-                                claim.Type.Equals(ClaimTypes.PrimarySid, StringComparison.InvariantCultureIgnoreCase))
-                .Select(claim => claim.Value);
+            var sids = GetSids(claims);
 
             Log.DebugFormat("SIDs for current user: {0}", String.Join(", ", sids));
 
@@ -396,10 +392,7 @@ namespace Velvenor.NetCim6.DataAccess
                 if (ClaimsPrincipal.Current != null)
                 {
                     Log.DebugFormat("Get accessible host jobs for current user: {0}", ClaimsPrincipal.Current.Identity.Name);
-                    var sids = ClaimsPrincipal.Current.Claims
-                        .Where(claim => claim.Type.Equals(ClaimTypes.GroupSid, StringComparison.InvariantCultureIgnoreCase) ||
-                                        claim.Type.Equals(ClaimTypes.PrimarySid, StringComparison.InvariantCultureIgnoreCase))
-                        .Select(claim => claim.Value);
+                    var sids = GetSids(ClaimsPrincipal.Current.Claims);
 
                     using (var context = EntitiesFactory.CreateNetCimEntities())
                     {
@@ -456,6 +449,17 @@ namespace Velvenor.NetCim6.DataAccess
         #endregion
 
         #region Helpers
+
+        /// <summary>
+        /// The group SIDs and the primary SID among the claims.
+        /// </summary>
+        private static IEnumerable<string> GetSids(IEnumerable<Claim> claims)
+        {
+            return claims
+                .Where(claim => claim.Type.Equals(ClaimTypes.GroupSid, StringComparison.InvariantCultureIgnoreCase) ||
+                                claim.Type.Equals(ClaimTypes.PrimarySid, StringComparison.InvariantCultureIgnoreCase))
+                .Select(claim => claim.Value);
+        }
 
         /// <summary>
         /// Find serves the entity from the context if it is already tracked, otherwise it queries

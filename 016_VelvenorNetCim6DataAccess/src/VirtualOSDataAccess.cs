@@ -36,7 +36,7 @@ namespace Velvenor.NetCim6.DataAccess
 
                     IQueryable<Entities.VirtualOS> query = string.IsNullOrEmpty(filterCondition) ? context.VirtualOS : context.VirtualOS.Where(filterCondition);
                     int numItemsTotal = context.VirtualOS.Count();
-                    int numItemsFiltered = query.Count();
+                    int numItemsFiltered = string.IsNullOrEmpty(filterCondition) ? numItemsTotal : query.Count();
 
                     List<VirtualOS> items = query.OrderBy(orderDefinition).Include(x => x.Package).Include(x => x.VirtualOSVersion).Skip(skip).Take(take).ToList()
                         .Select(x => VirtualOSBuilder.CreateVirtualOS(x)).ToList();
