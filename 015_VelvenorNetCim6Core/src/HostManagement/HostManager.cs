@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.ServiceModel;
 using System.Threading.Tasks;
 
 using log4net;
@@ -587,14 +586,8 @@ namespace Velvenor.NetCim6.Core.HostManagement
         /// Handles the add hosts.
         /// </summary>
         /// <param name="hostImportItems">The host attributes.</param>
-        /// <param name="operationContext">The operation context.</param>
-        private void HandleAddHosts(IEnumerable<HostImportItem> hostImportItems, OperationContext operationContext)
+        private void HandleAddHosts(IEnumerable<HostImportItem> hostImportItems)
         {
-            // The background task starts with no WCF operation context. The caller's context is
-            // put back here so that AddHost and anything below it see the same request context as
-            // the original call.
-            OperationContext.Current = operationContext;
-
             foreach (HostImportItem hostImportItem in hostImportItems)
             {
                 // ImportHostResult is a reference type shared with the handle's result list, so
@@ -732,11 +725,9 @@ namespace Velvenor.NetCim6.Core.HostManagement
             // The empty-input check above means this is always true here.
             if (hostsToAdd.Count > 0)
             {
-                // OperationContext.Current is read on the request thread and handed to the task as
-                // its state, because by the time the task runs the request may have finished. The
-                // task is not awaited, so ImportHosts returns the handle at once and callers poll
+                // The task is not awaited, so ImportHosts returns the handle at once and callers poll
                 // it for progress.
-                Task.Factory.StartNew(context => this.HandleAddHosts(hostsToAdd, (OperationContext)context), OperationContext.Current);
+                Task.Factory.StartNew(() => this.HandleAddHosts(hostsToAdd));
             }
 
             return handle;
