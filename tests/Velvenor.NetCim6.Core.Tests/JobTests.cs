@@ -20,7 +20,6 @@ using Velvenor.NetCim6.Common.PackageManagement;
 using Velvenor.NetCim6.Common.Permission;
 using Velvenor.NetCim6.Common.SystemActionManagement;
 using Velvenor.NetCim6.Common.VirtualOSManagement;
-using Velvenor.NetCim6.DataAccess;
 using Xunit;
 
 namespace Velvenor.NetCim6.Core.Tests
@@ -267,8 +266,7 @@ namespace Velvenor.NetCim6.Core.Tests
             var agent = Core.AccessToAllAgentRuntimeManager;
             agent.SetNetworkInterfaces(guid, new[] { Nic("eth0", "00:11:22:33:44:55", "192.168.5.10") });
             agent.SetNetworkInterfaces(guid, new[] { Nic("eth1", "00:11:22:33:44:66", "10.1.2.3") });
-            var reader = NetworkInterfaceDataAccessFactory.CreateNetworkInterfaceDataAccess(PermissionDataAccessFactory.CreateOpenRuntimePermissionReader());
-            Assert.Equal("eth1", reader.ListNetworkInterfaces(new NetworkInterfaceFilter { HostIDs = new List<int> { host } }).Items.Single().Name);
+            Assert.Equal("eth1", NicName(host));
             Assert.Equal("10.1.2.255", Core.HostGroupManager.ListHostGroupBroadcastAddresses(new HostGroupBroadcastAddressFilter { HostGroupIDs = new List<int> { group } }).Items.Single().BroadcastAddress.ToString());
 
             Assert.Equal(JobStatus.NoJobs, agent.GetHostBootParams(guid).JobStatus);
@@ -390,12 +388,5 @@ namespace Velvenor.NetCim6.Core.Tests
             var data = Core.ServerRuntimeManager.GetRuntimeData();
             Assert.Equal(new object[] { Environment.MachineName, "6.0", null, 1 }, new object[] { data.ServerName, data.Version, data.InstanceName, data.NumManagedHosts });
         }
-
-        private static NetworkInterfaceAttributes Nic(string name, string mac, string ip) => new NetworkInterfaceAttributes
-        {
-            Name = name,
-            MacAddress = new MacAddress(mac),
-            Configurations = new[] { new IPConfiguration { Address = IPAddress.Parse(ip), SubnetMask = IPAddress.Parse("255.255.255.0") } }
-        };
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.BootImageManagement;
 using Velvenor.NetCim6.Common.ConfigManagement;
@@ -160,7 +159,7 @@ namespace Velvenor.NetCim6.Core.Tests
         public void LicenceExpiry_SwapsInTheLockedCore()
         {
             var server = new NetCimServer();
-            typeof(NetCimServer).GetField("serverCore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(server, new ServerCore(Config, License()));
+            SetCore(server, new ServerCore(Config, License()));
             Assert.NotNull(server.HostManager);
             using (var monitor = new LicenseMonitor(new LicenseInfo { IsValid = true, LicenseEnd = DateTime.Today.AddDays(-1) }))
             {

@@ -227,8 +227,6 @@ namespace Velvenor.NetCim6.DataAccess.Tests
             Assert.False(access.CheckContentServerIDsExist(A(id), out _));
         }
 
-        private static HostJob Job(int hostID, string name) => new HostJob { HostID = hostID, Name = name, Type = HostJobType.Deployment, AvailableTime = DateTime.UtcNow };
-
         [Fact]
         public void HostJobs()
         {
@@ -314,9 +312,6 @@ namespace Velvenor.NetCim6.DataAccess.Tests
             Assert.True(access.UpdateConfigEntry(entry.ID, new ConfigAttributes { Value = "7" }));
             Assert.Equal("7", access.GetConfigEntry(entry.ID).Value);
         }
-
-        internal static LogEntryAttributes Log(string level, string logger, string message, int daysAgo) =>
-            new LogEntryAttributes { LogTime = DateTime.UtcNow.AddDays(-daysAgo), LogLevelName = level, Application = "netCIM", Logger = logger, Message = message };
 
         [Fact]
         public void Logs()

@@ -9,7 +9,9 @@ using Velvenor.NetCim6.Common.DeploymentSequenceManagement;
 using Velvenor.NetCim6.Common.DriverCollectionManagement;
 using Velvenor.NetCim6.Common.HardwareTypeManagement;
 using Velvenor.NetCim6.Common.HostGroupManagement;
+using Velvenor.NetCim6.Common.HostJobManagement;
 using Velvenor.NetCim6.Common.HostManagement;
+using Velvenor.NetCim6.Common.LogManagement;
 using Velvenor.NetCim6.Common.VirtualOSManagement;
 using Velvenor.NetCim6.Tests;
 using Xunit;
@@ -29,6 +31,11 @@ namespace Velvenor.NetCim6.DataAccess.Tests
         public void Dispose() => database.Dispose();
 
         protected static T[] A<T>(params T[] items) => items;
+
+        protected static HostJob Job(int hostID, string name) => new HostJob { HostID = hostID, Name = name, Type = HostJobType.Deployment, AvailableTime = DateTime.UtcNow };
+
+        protected static LogEntryAttributes Log(string level, string logger, string message, int daysAgo) =>
+            new LogEntryAttributes { LogTime = DateTime.UtcNow.AddDays(-daysAgo), LogLevelName = level, Application = "netCIM", Logger = logger, Message = message };
 
         protected static OrderDefinition<T>[] By<T>(T property) => A(new OrderDefinition<T> { PropertyName = property, SortOrder = SortOrder.Descending });
 

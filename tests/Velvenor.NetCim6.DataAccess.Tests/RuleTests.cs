@@ -1,10 +1,8 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Velvenor.NetCim6.Common.DriverCollectionManagement;
 using Velvenor.NetCim6.Common.HardwareTypeManagement;
 using Velvenor.NetCim6.Common.HostGroupManagement;
-using Velvenor.NetCim6.Common.HostJobManagement;
 using Velvenor.NetCim6.Common.HostManagement;
 using Velvenor.NetCim6.Common.PackageManagement;
 using Velvenor.NetCim6.Common;
@@ -69,7 +67,7 @@ namespace Velvenor.NetCim6.DataAccess.Tests
         {
             var access = LogDataAccessFactory.CreateLogDataAccess();
             access.AddLogEntries(new[] { ("DEBUG", 4), ("DEBUG", 6), ("WARN", 6), ("FATAL", 29), ("ERROR", 31) }
-                .Select(x => JobTests.Log(x.Item1, "Server", x.Item1 + " " + x.Item2, x.Item2)), "SRV", "admin");
+                .Select(x => Log(x.Item1, "Server", x.Item1 + " " + x.Item2, x.Item2)), "SRV", "admin");
 
             Assert.Equal(2, access.CleanupLogEntries(5, 30));
             Assert.Equal("DEBUG 4,FATAL 29,WARN 6", string.Join(",", access.ListLogEntries().Items.Select(x => x.Message).OrderBy(x => x)));
@@ -96,7 +94,7 @@ namespace Velvenor.NetCim6.DataAccess.Tests
             var world = new World();
             int pc2 = Host("PC02", world.Group, world.HardwareType), g2 = Group("G2", world.Sequence, world.ContentServer);
             Host("PC03", g2, world.HardwareType);
-            HostJobDataAccessFactory.CreateHostJobDataAccess(Open).AddHostJobs(A(new HostJob { HostID = pc2, Name = "Deploy", Type = HostJobType.Deployment, AvailableTime = DateTime.UtcNow }));
+            HostJobDataAccessFactory.CreateHostJobDataAccess(Open).AddHostJobs(A(Job(pc2, "Deploy")));
             var hosts = HostDataAccessFactory.CreateHostDataAccess(Open);
             hosts.UpdateHostState(world.Host);
             hosts.UpdateHostState(pc2);

@@ -1,26 +1,15 @@
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
-using System.Net;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using LoggingEvent = log4net.Core.LoggingEvent;
 using Level = log4net.Core.Level;
 using Velvenor.NetCim6.Client;
 using Velvenor.NetCim6.Common;
-using Velvenor.NetCim6.Common.ContentServerManagement;
-using Velvenor.NetCim6.Common.DeploymentSequenceManagement;
-using Velvenor.NetCim6.Common.HardwareTypeManagement;
-using Velvenor.NetCim6.Common.HostGroupManagement;
 using Velvenor.NetCim6.Common.HostJobManagement;
 using Velvenor.NetCim6.Common.HostManagement;
 using Velvenor.NetCim6.Common.HostRuntimeManagement;
-using Velvenor.NetCim6.Common.Licensing;
-using Velvenor.NetCim6.Common.Permission;
-using Velvenor.NetCim6.Common.VirtualOSManagement;
 using Velvenor.NetCim6.Core;
-using Velvenor.NetCim6.DataAccess;
 using Velvenor.NetCim6.Tests;
 using Velvenor.NetCim6.Wcf;
 using WindowsSignIn;
@@ -38,12 +27,11 @@ namespace Velvenor.NetCim6.Server.Tests
     /// They serve a NetCimServer whose core the test builds behind the licence check with a licence it makes.
     /// </summary>
     [Trait("Category", "Database")]
-    public sealed class ServerTests : IDisposable
+    public sealed class ServerTests : CoreRows, IDisposable
     {
         private static readonly Uri BaseAddress = new Uri(ConfigurationManager.AppSettings["BaseAddress"]);
         private readonly TestDatabase db = new TestDatabase();
         private readonly NetCimServer server = new NetCimServer();
-        private ServerCore core;
         private WcfNetCimServerHosts hosts;
 
         static ServerTests() => CallerIdentity.Install();
@@ -61,7 +49,7 @@ namespace Velvenor.NetCim6.Server.Tests
             Serve();
             using (var proxy = new NetCimServerProxy())
             {
-                var group = proxy.HostGroupManager.AddHostGroup(GroupAttributes());
+                var group = proxy.HostGroupManager.AddHostGroup(GroupAttributes("Lab", new[] { ContentServer() }));
                 var attributes = new HostAttributes { Name = "PC-A", BiosGuid = Guid.NewGuid(), HostGroupID = group, HardwareTypeID = HardwareType() };
                 var host = proxy.HostManager.AddHost(attributes);
                 Assert.Equal("Lab", proxy.HostGroupManager.ListHostGroups().Items.Single().Name);
@@ -90,9 +78,8 @@ namespace Velvenor.NetCim6.Server.Tests
             var guid = Guid.NewGuid();
             var host = Host(guid);
             using (var agent = new NetCimServerPublicProxy())
-                agent.SetNetworkInterfaces(guid, new[] { new NetworkInterfaceAttributes { Name = "eth1", MacAddress = new MacAddress("00:11:22:33:44:66"), Configurations = new[] { new IPConfiguration { Address = IPAddress.Parse("10.1.2.3"), SubnetMask = IPAddress.Parse("255.255.255.0") } } } });
-            var reader = NetworkInterfaceDataAccessFactory.CreateNetworkInterfaceDataAccess(PermissionDataAccessFactory.CreateOpenRuntimePermissionReader());
-            Assert.Equal("eth1", reader.ListNetworkInterfaces(new NetworkInterfaceFilter { HostIDs = new List<int> { host } }).Items.Single().Name);
+                agent.SetNetworkInterfaces(guid, new[] { Nic("eth1", "00:11:22:33:44:66", "10.1.2.3") });
+            Assert.Equal("eth1", NicName(host));
         }
 
         [Fact]
@@ -100,7 +87,7 @@ namespace Velvenor.NetCim6.Server.Tests
         {
             Serve();
             var guid = Guid.NewGuid();
-            core.HostJobManager.CreateDeploymentJob(new DeploymentJobConfig { HostIDs = new[] { Host(guid) }, Name = "Deploy", AvailableTime = DateTime.UtcNow.AddMinutes(-1) });
+            Core.HostJobManager.CreateDeploymentJob(new DeploymentJobConfig { HostIDs = new[] { Host(guid) }, Name = "Deploy", AvailableTime = DateTime.UtcNow.AddMinutes(-1) });
             Assert.Equal(JobStatus.Pending, Rest().GetJobStatus(guid.ToString()));
             Assert.Null(Rest().GetJobStatus(Guid.NewGuid().ToString()));
         }
@@ -112,41 +99,22 @@ namespace Velvenor.NetCim6.Server.Tests
             var appender = new NetCimRemoteLogAppender { BufferSize = 0 };
             appender.ActivateOptions();
             appender.DoAppend(new LoggingEvent(typeof(ServerTests), null, "Agent", Level.Warn, "disk almost full", null));
-            var entry = core.LogManager.ListLogEntries().Items.Single(e => e.Message == "disk almost full");
+            var entry = Core.LogManager.ListLogEntries().Items.Single(e => e.Message == "disk almost full");
             Assert.Equal(("Agent", Common.LogManagement.LogLevel.Warning), (entry.Logger, entry.LogLevel));
         }
 
         private void Serve(bool limited = false)
         {
-            var config = new AppConfig { NetCimVersion = "6.0", PackageRootPath = db.Folder, NetCimEntitiesConnectionString = ConfigurationManager.ConnectionStrings["NetCimEntities"].ConnectionString };
-            core = new ServerCore(config, new LicenseInfo { Customer = "Test", EditionType = EditionType.Standard, LicenseStart = DateTime.UtcNow.Date, LicenseEnd = DateTime.UtcNow.Date.AddDays(30), NumHosts = 10, NumContentServers = 5, IsValid = true });
-            core.PermissionManager.AddPermissionProfile(new PermissionProfileAttributes { SID = ConfigurationManager.AppSettings["CallerSid"], Roles = Role.Administrator, HasAccessToAllHostGroups = true, HostGroupIDs = new int[0] });
+            Core = new ServerCore(TestConfig(db.Folder), License());
+            Administrator(ConfigurationManager.AppSettings["CallerSid"]);
             // Behind the licence check: the server's core is the one built here, not one Start picks by the licence.
-            typeof(NetCimServer).GetField("serverCore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(server, limited ? new LimitedServerCore(core, "LicensedNumberOfHostsExceeded") : (IServerCore)core);
+            SetCore(server, limited ? new LimitedServerCore(Core, "LicensedNumberOfHostsExceeded") : (IServerCore)Core);
             hosts = NetCimService.OpenHosts(server, BaseAddress);
         }
 
         private static NetCimServerRESTProxy Rest() => new NetCimServerRESTProxy(BaseAddress.Host, BaseAddress.Port);
 
-        private HostGroupAttributes GroupAttributes()
-        {
-            var attributes = new VirtualOSAttributes { Name = "Windows 10", OSVersion = OSVersion.Win10, OSArchitecture = OSArchitecture.x64 };
-            var os = core.VirtualOSManager.AddVirtualOS(attributes);
-            core.VirtualOSManager.UpdateVirtualOS(os, attributes, new[] { new VirtualOSVersionAttributes { Version = 1 } });
-            var sequence = core.DeploymentSequenceManager.AddDeploymentSequence(new DeploymentSequenceAttributes { Name = "Sequence", VirtualOSVersionID = core.VirtualOSManager.GetVirtualOS(os).Versions.Single().ID });
-            return new HostGroupAttributes
-            {
-                Name = "Lab",
-                HostPassword = new HashValue { NewValue = "secret", OverwriteExistingValue = true },
-                ContentServerIDs = new List<int> { core.ContentServerManager.AddContentServer(new ContentServerAttributes { InternalName = "localhost" }) },
-                DeploymentSequenceAssignments = new List<DeploymentSequenceAssignment> { new DeploymentSequenceAssignment { DeploymentSequenceID = sequence } }
-            };
-        }
-
-        private int HardwareType() => core.HardwareTypeManager.AddHardwareType(new HardwareTypeAttributes { Name = "Hardware" });
-
-        private int Host(Guid guid) =>
-            core.HostManager.AddHost(new HostAttributes { Name = "PC-A", BiosGuid = guid, HostGroupID = core.HostGroupManager.AddHostGroup(GroupAttributes()), HardwareTypeID = HardwareType() });
+        private int Host(Guid guid) => Host("PC-A", HostGroup("Lab", new[] { ContentServer() }), HardwareType(), guid);
 
         public void Dispose()
         {
