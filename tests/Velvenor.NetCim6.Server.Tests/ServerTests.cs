@@ -12,7 +12,6 @@ using Velvenor.NetCim6.Common.HostRuntimeManagement;
 using Velvenor.NetCim6.Core;
 using Velvenor.NetCim6.Tests;
 using Velvenor.NetCim6.Wcf;
-using WindowsSignIn;
 using Xunit;
 
 // Mono finds the contract of a "*" client endpoint by name in the loaded assemblies, in load order, reading all types
@@ -27,15 +26,8 @@ namespace Velvenor.NetCim6.Server.Tests
     /// They serve a NetCimServer whose core the test builds behind the licence check with a licence it makes.
     /// </summary>
     [Trait("Category", "Database")]
-    public sealed class ServerTests : CoreRows, IDisposable
+    public sealed class ServerTests : HostedServer
     {
-        private static readonly Uri BaseAddress = new Uri(ConfigurationManager.AppSettings["BaseAddress"]);
-        private readonly TestDatabase db = new TestDatabase();
-        private readonly NetCimServer server = new NetCimServer();
-        private WcfNetCimServerHosts hosts;
-
-        static ServerTests() => CallerIdentity.Install();
-
         [Fact]
         public void TheServiceStart_RefusesWithoutALicence_AndServesNothing()
         {
@@ -103,26 +95,9 @@ namespace Velvenor.NetCim6.Server.Tests
             Assert.Equal(("Agent", Common.LogManagement.LogLevel.Warning), (entry.Logger, entry.LogLevel));
         }
 
-        private void Serve(bool limited = false)
-        {
-            Core = new ServerCore(TestConfig(db.Folder), License());
-            Administrator(ConfigurationManager.AppSettings["CallerSid"]);
-            // Behind the licence check: the server's core is the one built here, not one Start picks by the licence.
-            SetCore(server, limited ? new LimitedServerCore(Core, "LicensedNumberOfHostsExceeded") : (IServerCore)Core);
-            hosts = NetCimService.OpenHosts(server, BaseAddress);
-        }
-
         private static NetCimServerRESTProxy Rest() => new NetCimServerRESTProxy(BaseAddress.Host, BaseAddress.Port);
 
         private int Host(Guid guid) => Host("PC-A", HostGroup("Lab", new[] { ContentServer() }), HardwareType(), guid);
-
-        public void Dispose()
-        {
-            hosts?.Close();
-            server.Stop();
-            server.Dispose();
-            db.Dispose();
-        }
 
         private class Service : NetCimService
         {
