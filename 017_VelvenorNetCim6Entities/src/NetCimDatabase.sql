@@ -70,5 +70,12 @@ CREATE TRIGGER HardwareType_Update AFTER UPDATE OF Name ON HardwareType BEGIN IN
 CREATE TRIGGER DistributedPackage_Insert AFTER INSERT ON DistributedPackage BEGIN INSERT INTO PackageChange VALUES (NEW.PackageID, NEW.ContentServerID); END;
 CREATE TRIGGER DistributedPackage_Update AFTER UPDATE ON DistributedPackage BEGIN INSERT INTO PackageChange SELECT OLD.PackageID, OLD.ContentServerID UNION SELECT NEW.PackageID, NEW.ContentServerID; END;
 CREATE TRIGGER DistributedPackage_Delete AFTER DELETE ON DistributedPackage BEGIN INSERT INTO PackageChange VALUES (OLD.PackageID, OLD.ContentServerID); END;
+-- The configuration entries the server reads (GlobalConfig), with its defaults; MulticastCommandPort is the
+-- command port the setup gives content servers' multicast servers.
+INSERT INTO Setting (Name, Value, IsReadOnly) VALUES
+ ('JobSummaryStateSpanInDays', '7', 0), ('MaxAgeLogEntryDebug', '5', 0), ('MaxAgeLogEntryInfoWarnErrorFatal', '30', 0),
+ ('LogEntryCleanupTime', '2:00', 0), ('MaxAgePackageNotReferenced', '1', 0), ('PackageCleanupInterval', '600', 0),
+ ('MulticastCommandPort', '5555', 0), ('MulticastConnectionTimeout', '10', 0), ('MulticastRetransmissionLimit', '10', 0),
+ ('MulticastMinimumFileSize', '1048576', 0);
 -- The server expects database revision 29.
 INSERT INTO Revision (Date, RevisionNumber) VALUES (datetime('now'), 29);

@@ -57,7 +57,9 @@ namespace Velvenor.NetCim6.Core.Tests
         {
             using (var context = Entities.EntitiesFactory.CreateNetCimEntities())
             {
-                context.Setting.Add(new Entities.Setting { Name = name, Value = value, IsReadOnly = readOnly });
+                var setting = context.Setting.Single(x => x.Name == name);
+                setting.Value = value;
+                setting.IsReadOnly = readOnly;
                 context.SaveChanges();
             }
         }

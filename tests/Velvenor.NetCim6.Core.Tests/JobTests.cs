@@ -315,12 +315,16 @@ namespace Velvenor.NetCim6.Core.Tests
         }
 
         [Fact]
-        public void ConfigEntries_AreListedAndUpdated()
+        public void ConfigEntries_AreSeededListedAndUpdated_AndGlobalConfigReadsThem()
         {
-            Setting("JobSummaryStateSpanInDays", "7");
-            var entry = Core.ConfigManager.ListConfigEntries().Items.Single();
+            var entries = Core.ConfigManager.ListConfigEntries().Items.ToDictionary(x => x.Name, x => x.Value);
+            Assert.Equal(10, entries.Count);
+            Assert.Equal(("7", "2:00", "5555", "1048576"), (entries["JobSummaryStateSpanInDays"], entries["LogEntryCleanupTime"], entries["MulticastCommandPort"], entries["MulticastMinimumFileSize"]));
+            var entry = Core.ConfigManager.ListConfigEntries().Items.Single(x => x.Name == "JobSummaryStateSpanInDays");
             Assert.True(Core.ConfigManager.UpdateConfigEntry(entry.ID, new ConfigAttributes { Value = "14" }));
             Assert.Equal("14", Core.ConfigManager.GetConfigEntry(entry.ID).Value);
+            var config = new GlobalConfig(DataAccess.ConfigDataAccessFactory.CreateConfigDataAccess());
+            Assert.Equal((14, new TimeSpan(2, 0, 0), 5555), (config.JobSummaryStateSpanInDays, config.LogEntryCleanupTime, config.MulticastCommandPort));
         }
 
         [Fact]

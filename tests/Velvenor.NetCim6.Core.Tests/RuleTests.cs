@@ -32,7 +32,7 @@ namespace Velvenor.NetCim6.Core.Tests
         [InlineData("VirtualOS", 0, "InvalidVirtualOSID")]
         [InlineData("VirtualOS", 9, "UnknownVirtualOSID")]
         [InlineData("ContentServer", 9, "UnknownContentServerID")]
-        [InlineData("ConfigEntry", 9, "UnknownConfigEntryID")]
+        [InlineData("ConfigEntry", 99, "UnknownConfigEntryID")]
         [InlineData("PermissionProfile", 0, "InvalidPermissionProfileID")]
         public void Get_RefusesInvalidAndUnknownIDs(string entity, int id, string errorCode)
         {
@@ -117,7 +117,7 @@ namespace Velvenor.NetCim6.Core.Tests
             AssertRefused("InvalidHostJobStateTransition", () => Core.HostJobManager.CancelHostJobs(new[] { job }));
 
             Setting("MulticastCommandPort", "7000", true);
-            AssertRefused("ConfigEntryIsReadOnly", () => Core.ConfigManager.UpdateConfigEntry(Core.ConfigManager.ListConfigEntries().Items.Single().ID, new ConfigAttributes { Value = "1" }));
+            AssertRefused("ConfigEntryIsReadOnly", () => Core.ConfigManager.UpdateConfigEntry(Core.ConfigManager.ListConfigEntries().Items.Single(x => x.Name == "MulticastCommandPort").ID, new ConfigAttributes { Value = "1" }));
 
             var package = Core.PackageManager.CreatePackage();
             AssertRefused("InvalidPackageID", () => Core.PackageManager.GetPackage("ABC"));

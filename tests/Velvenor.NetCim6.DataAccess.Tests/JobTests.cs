@@ -304,7 +304,7 @@ namespace Velvenor.NetCim6.DataAccess.Tests
         [Fact]
         public void ConfigEntries()
         {
-            Sql("INSERT INTO Setting (Name, Value, IsReadOnly) VALUES ('PackageRootPath', 'C:\\p', 0), ('MaxAge', '5', 0), ('Version', '6', 1)");
+            Sql("DELETE FROM Setting; INSERT INTO Setting (Name, Value, IsReadOnly) VALUES ('PackageRootPath', 'C:\\p', 0), ('MaxAge', '5', 0), ('Version', '6', 1)");
             var access = ConfigDataAccessFactory.CreateConfigDataAccess();
 
             Page(access.ListConfigEntries(new ConfigEntryFilter(), By(ConfigEntryPropertyName.Name), 0, 1), 3, 3, x => x.Name, "Version");
