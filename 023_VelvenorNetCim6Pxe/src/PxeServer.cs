@@ -49,6 +49,12 @@ namespace Velvenor.NetCim6.Pxe
             // boot-server setup check this list and bind to it.
             try
             {
+                // The appSetting BindingAddresses (comma-separated) names the addresses instead, such as
+                // loopback, which Mono never reports as Up.
+                string bindingAddresses = ConfigurationManager.AppSettings["BindingAddresses"];
+                if (!string.IsNullOrEmpty(bindingAddresses))
+                    this.ipAddresses.AddRange(bindingAddresses.Split(',').Select(x => IPAddress.Parse(x.Trim())));
+                else
                 (from x in NetworkInterface.GetAllNetworkInterfaces()
                  where x.OperationalStatus == OperationalStatus.Up
                  select x).ToList().ForEach(delegate(NetworkInterface x)

@@ -103,10 +103,11 @@ namespace Velvenor.NetCim6.Pxe.BootScript
                                 Log.Debug("Determining boot script name by job status.");
                                 switch (hostBootParams.JobStatus)
                                 {
+                                    case Common.HostRuntimeManagement.JobStatus.Pending:
                                     case Common.HostRuntimeManagement.JobStatus.Running:
                                         bootScriptName = "boot";
                                         break;
-                                    case Common.HostRuntimeManagement.JobStatus.None:
+                                    case Common.HostRuntimeManagement.JobStatus.NoJobs:
                                         bootScriptName = "noJob";
                                         break;
                                     case Common.HostRuntimeManagement.JobStatus.Cancel:

@@ -36,8 +36,7 @@ namespace Velvenor.NetCim6.Pxe.BootScript
 
             InitParamsMethod(paramsMethod);
         }
-        
-        [WebGet]
+
         public Stream Get(string u, string a)
         {
             if (Log.IsInfoEnabled) { Log.Info("Requested BootScript for:"); }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -85,8 +86,10 @@ namespace Velvenor.NetCim6.Pxe.BootServer
         /// Start.
         /// </summary>
         private const int SIO_UDP_CONNRESET = -1744830452;
-        private const int DhcpPort = 67;
-        private const int PxeBootServerPort = 4011;
+        // The ports are 67 and 4011 unless the appSettings DhcpPort and PxeBootServerPort name others.
+        private static readonly int DhcpPort = int.Parse(ConfigurationManager.AppSettings["DhcpPort"] ?? "67");
+        private static readonly int PxeBootServerPort = int.Parse(ConfigurationManager.AppSettings["PxeBootServerPort"] ?? "4011");
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
         private const int BufferSize = 1024;
 
         #endregion
@@ -117,8 +120,11 @@ namespace Velvenor.NetCim6.Pxe.BootServer
                 // With four zero bytes this turns off reporting of ICMP port-unreachable as a
                 // connection reset, so a reply to a vanished client doesn't make a later receive
                 // on this socket fail.
-                dhcpSocket.IOControl(SIO_UDP_CONNRESET, new byte[4], null);
-                BindSocket(dhcpSocket, new IPEndPoint(this.ipAddress, DhcpPort));
+                // Under Mono (Linux) the control code doesn't exist, and a socket bound to a unicast
+                // address receives no broadcast, so there the port is bound on every address.
+                if (!IsMono)
+                    dhcpSocket.IOControl(SIO_UDP_CONNRESET, new byte[4], null);
+                BindSocket(dhcpSocket, new IPEndPoint(IsMono ? IPAddress.Any : this.ipAddress, DhcpPort));
 
                 this.dhcpSocketState = new SocketState { Socket = dhcpSocket, Buffer = new byte[BufferSize], IsClosed = false, IsReceiving = false };
                 StartSocketListening(this.dhcpSocketState, OnReceive);
@@ -127,7 +133,8 @@ namespace Velvenor.NetCim6.Pxe.BootServer
             Socket pxeSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             pxeSocket.EnableBroadcast = true;
             pxeSocket.ExclusiveAddressUse = false;
-            pxeSocket.IOControl(SIO_UDP_CONNRESET, new byte[4], null);
+            if (!IsMono)
+                pxeSocket.IOControl(SIO_UDP_CONNRESET, new byte[4], null);
             BindSocket(pxeSocket, new IPEndPoint(this.ipAddress, PxeBootServerPort));
 
             this.pxeSocketState = new SocketState{ Socket = pxeSocket, Buffer = new byte[BufferSize], IsClosed = false, IsReceiving = false };
@@ -142,7 +149,11 @@ namespace Velvenor.NetCim6.Pxe.BootServer
                 StopSocketListening(this.dhcpSocketState, 10);
             }
 
-            StopSocketListening(this.pxeSocketState, 10);
+            // Null when Start failed before the socket was bound.
+            if (this.pxeSocketState != null)
+            {
+                StopSocketListening(this.pxeSocketState, 10);
+            }
         }
 
         private void BindSocket(Socket socket, IPEndPoint ipEndPoint)

@@ -2,6 +2,7 @@ using CodePlex.JPMikkers.TFTP;
 using log4net;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Net;
 using System.Reflection;
 
@@ -9,7 +10,8 @@ namespace Velvenor.NetCim6.Pxe.Tftp
 {
     public class TftpServer
     {
-        private const int bindingPort = 69;
+        // Port 69 unless the appSetting TftpPort names another.
+        private static readonly int bindingPort = int.Parse(ConfigurationManager.AppSettings["TftpPort"] ?? "69");
         private List<TFTPServer> tftpServers;
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
