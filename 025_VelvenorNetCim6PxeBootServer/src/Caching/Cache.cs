@@ -1,44 +1,23 @@
 using System;
-using System.Collections.Generic;
-using Velvenor.NetCim6.Core;
 
 namespace Velvenor.NetCim6.Pxe.BootServer.Caching
 {
     /// <summary>
-    /// Process-wide store of values that expire after a given time; an expired value reads as null
-    /// and is dropped. The items are the server core's CacheItem (015, linked).
+    /// Process-wide store of values that expire after a given time; an expired value reads as null.
+    /// It keeps them in the server core's cache (015's Cache and CacheItem, linked), by the key's text.
     /// </summary>
     public class Cache
     {
-        private readonly Dictionary<object, CacheItem> items = new Dictionary<object, CacheItem>();
-
         public static Cache Instance { get; } = new Cache();
 
         public object this[object key]
         {
-            get
-            {
-                lock (items)
-                {
-                    CacheItem item;
-                    if (!items.TryGetValue(key, out item))
-                        return null;
-
-                    if (DateTime.Now > item.ExpirationDate)
-                    {
-                        items.Remove(key);
-                        return null;
-                    }
-
-                    return item.ItemValue;
-                }
-            }
+            get { return Core.Cache.Instance[key.ToString()]; }
         }
 
         public void Insert(object key, object value, TimeSpan expirationTime)
         {
-            lock (items)
-                items[key] = new CacheItem(value, expirationTime);
+            Core.Cache.Instance.Insert(key.ToString(), value, DateTime.Now.Add(expirationTime), TimeSpan.Zero);
         }
     }
 }
