@@ -121,9 +121,12 @@ namespace Velvenor.NetCim6.Pxe.BootServer
                 // connection reset, so a reply to a vanished client doesn't make a later receive
                 // on this socket fail.
                 // Under Mono (Linux) the control code doesn't exist, and a socket bound to a unicast
-                // address receives no broadcast, so there the port is bound on every address.
+                // address receives no broadcast, so there the port is bound on every address, shared by
+                // the bindings of all addresses.
                 if (!IsMono)
                     dhcpSocket.IOControl(SIO_UDP_CONNRESET, new byte[4], null);
+                else
+                    dhcpSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 BindSocket(dhcpSocket, new IPEndPoint(IsMono ? IPAddress.Any : this.ipAddress, DhcpPort));
 
                 this.dhcpSocketState = new SocketState { Socket = dhcpSocket, Buffer = new byte[BufferSize], IsClosed = false, IsReceiving = false };
