@@ -4,7 +4,7 @@ namespace Velvenor.NetCim6.OsdHandler.Configuration
 {
     internal class Constants
     {
-        internal static readonly string Key = "REPLACE_WITH_BASE64_KEY";
-        internal static readonly string IV = "REPLACE_WITH_BASE64_IV";
+        internal static readonly string Key = "Y3DW5IX3Qd6k1/GJnDWR6HAFcmtQhfWEu16dvKeAGUQ=";
+        internal static readonly string IV = "lLEDo5x+KtkRa1pW3pdb3Q==";
     }
 }

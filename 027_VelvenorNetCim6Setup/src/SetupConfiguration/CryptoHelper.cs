@@ -9,8 +9,8 @@ namespace Velvenor.NetCim6.Setup.SetupConfiguration
 {
     class Constants
     {
-        public static readonly string Key = @"BASE64_AES_KEY_PLACEHOLDER";
-        public static readonly string IV = @"BASE64_AES_IV_PLACEHOLDER";
+        public static readonly string Key = @"/chUu6gPPm/JwP++j4bgNl7awAbZq7fTVc1/upI843g=";
+        public static readonly string IV = @"AL9IAaLr0jhEF3+DpKt2lQ==";
     }
 
     class CryptoHelper
