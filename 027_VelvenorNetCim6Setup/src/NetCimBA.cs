@@ -6,13 +6,16 @@ using System.Net;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System.Windows;
 using Velvenor.NetCim6.Setup.SetupConfiguration;
 using Velvenor.NetCim6.Setup.UI;
 using Velvenor.NetCim6.Setup.Util;
 using System.IO;
+
+// Burn's managed host creates the bootstrapper application named here.
+[assembly: BootstrapperApplication(typeof(Velvenor.NetCim6.Setup.NetCimBA))]
 
 namespace Velvenor.NetCim6.Setup
 {
@@ -90,7 +93,7 @@ namespace Velvenor.NetCim6.Setup
 
         #region Fields
 
-        private SetupUIManager setupUIManager;
+        private ISetupUIManager setupUIManager;
         private SetupConfigurationManager setupConfigurationManager;
         private ICommandLineHelper commandLineHelper;
         private ISetupDetectionManager setupDetectionManager;
@@ -129,18 +132,7 @@ namespace Velvenor.NetCim6.Setup
             {
                 if (Command.Display == Display.Full || Command.Display == Display.Passive)
                 {
-                    MessageBox.Show(@"
-Command line parameters:
-
--q, -quiet, -s, -silent
-Silent execution (no UI, use -configfile to pass configuration parameters).
-
--configfile=<ConfigFilePath>
-Configuration file path (use in combination with silent parameter to execute silent with configuration parameters).
-
--encryptstring=<StringToEncrypt>
-Since all passwords used in the configuration file must be enrypted, use this parameter to create an encrypted password string.
-", "Help", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
+                    ShowHelp();
 
                     Exit();
                 }
@@ -200,7 +192,7 @@ Since all passwords used in the configuration file must be enrypted, use this pa
                             // The result is shown in a message box so the administrator can copy
                             // it into the configuration file's password fields. It appears even
                             // when the display mode is silent.
-                            MessageBox.Show(CryptoHelper.ConvertSecureStringToString(encryptedString), "Copy string with Ctrl+C");
+                            ShowEncryptedString(CryptoHelper.ConvertSecureStringToString(encryptedString));
                         }
                     }
                 }
@@ -220,7 +212,7 @@ Since all passwords used in the configuration file must be enrypted, use this pa
                     // setupUIManager stays null, and every UI call below is guarded by isSilent.
                     if (Command.Display == Display.Full || Command.Display == Display.Passive)
                     {
-                        setupUIManager = new SetupUIManager(setupConfigurationManager);
+                        setupUIManager = CreateSetupUIManager();
                         // In UI mode planning and apply are started only by these events. The
                         // bundle quits only when the UI closes, not when apply finishes.
                         setupUIManager.UIClosed += new EventHandler(UIClosed);
@@ -346,8 +338,9 @@ Since all passwords used in the configuration file must be enrypted, use this pa
             //
             var availableDrives = new List<string>();
             var fixedDrives = DriveInfo.GetDrives().Where(x => x.DriveType == DriveType.Fixed);
-            // Keeps only the drive letter and colon. For example, "D:\" becomes "D:".
-            fixedDrives.ToList().ForEach(x => availableDrives.Add(x.Name.Substring(0, 2)));
+            // Keeps only the drive letter and colon. For example, "D:\" becomes "D:". Under Mono
+            // the drive is C:, which MONO_IOMAP maps to the root.
+            fixedDrives.ToList().ForEach(x => availableDrives.Add(Type.GetType("Mono.Runtime") != null ? "C:" : x.Name.Substring(0, 2)));
 
             string localHostMachine = NetworkInfoHelper.GetHostName();
             // If no address is returned, this is null and the multicast interface default at 342
@@ -635,9 +628,9 @@ Since all passwords used in the configuration file must be enrypted, use this pa
 
             if (setupAction == LaunchAction.Install)
             {
-                // If any item in any group is in any state other than NotInstalled, a requested
+                // If any item the bundle holds is in any state other than NotInstalled, a requested
                 // Install is treated as Modify. Groups with null PackageItems are skipped.
-                if (setupConfigurationManager.PackageConfigurationItemGroups.Any(x => x.PackageItems != null && x.PackageItems.Any(y => y.State != PackageConfigurationItemState.NotInstalled)))
+                if (setupConfigurationManager.PackageConfigurationItemGroups.Any(x => x.PackageItems != null && x.PackageItems.Any(y => y.Installable && y.State != PackageConfigurationItemState.NotInstalled)))
                 {
                     setupAction = LaunchAction.Modify;
                 }
@@ -855,6 +848,34 @@ Since all passwords used in the configuration file must be enrypted, use this pa
         {
             // Engine.Quit ends the run. The dispatcher loop in Run exits because of this call.
             Engine.Quit(exitCode);
+        }
+
+        // The window and message boxes are made in methods of their own: under Mono, which has no
+        // WPF, a silent run then never compiles code that names WPF types.
+        private ISetupUIManager CreateSetupUIManager()
+        {
+            return new SetupUIManager(setupConfigurationManager);
+        }
+
+        private void ShowHelp()
+        {
+            MessageBox.Show(@"
+Command line parameters:
+
+-q, -quiet, -s, -silent
+Silent execution (no UI, use -configfile to pass configuration parameters).
+
+-configfile=<ConfigFilePath>
+Configuration file path (use in combination with silent parameter to execute silent with configuration parameters).
+
+-encryptstring=<StringToEncrypt>
+Since all passwords used in the configuration file must be enrypted, use this parameter to create an encrypted password string.
+", "Help", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
+        }
+
+        private void ShowEncryptedString(string encryptedString)
+        {
+            MessageBox.Show(encryptedString, "Copy string with Ctrl+C");
         }
 
         private void ShowErrorDialog(string errorTitle, string errorMessage)

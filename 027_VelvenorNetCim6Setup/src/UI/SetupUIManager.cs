@@ -14,7 +14,7 @@ namespace Velvenor.NetCim6.Setup.UI
     /// models, writes user edits back, and raises events the engine handles for planning, apply and
     /// close.
     /// </summary>
-    public class SetupUIManager : IMainActions
+    public class SetupUIManager : IMainActions, ISetupUIManager
     {
         MainWindow mainWindow;
         ViewModelLocator viewModelLocator;
@@ -369,7 +369,7 @@ namespace Velvenor.NetCim6.Setup.UI
             {
                 // The state is set before ApplyCompleted, so anything reacting to completion
                 // already sees the outcome.
-                viewModelLocator.Apply.SetupState = success ? SetupState.SetupSucceeded : SetupState.SetupFailed;
+                viewModelLocator.Apply.SetupState = success ? SetupState.Success : SetupState.Error;
                 viewModelLocator.Apply.ApplyCompleted = true;
             }, mainWindow.Dispatcher);
         }

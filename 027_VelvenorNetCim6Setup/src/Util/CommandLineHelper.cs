@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Velvenor.NetCim6.Setup.Util
 {
@@ -21,7 +22,12 @@ namespace Velvenor.NetCim6.Setup.Util
             IDictionary<string, string> variables = new Dictionary<string, string>();
 
             var command = this.bootstrapperApplication.Command;
-            foreach (var arg in command.GetCommandLineArgs())
+            // GetCommandLineArgs calls shell32, which Mono lacks: there the command line is split
+            // at spaces outside quotes, and the quotes are dropped.
+            var args = Type.GetType("Mono.Runtime") != null
+                ? Regex.Matches(command.CommandLine ?? string.Empty, "(?:\"[^\"]*\"|[^\\s\"])+").Cast<Match>().Select(x => x.Value.Replace("\"", string.Empty)).ToArray()
+                : command.GetCommandLineArgs();
+            foreach (var arg in args)
             {
                 if (arg.StartsWith("-") && arg.Contains("="))
                 {

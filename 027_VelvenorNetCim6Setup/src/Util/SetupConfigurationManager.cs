@@ -77,7 +77,9 @@ namespace Velvenor.NetCim6.Setup.Util {
                         packageState = RequestState.Absent;
                     }
 
-                    requestStates.Add(packageItem.Package.ID, packageState);
+                    // An item the bundle has no package for has nothing to plan.
+                    if (packageItem.Package != null)
+                        requestStates.Add(packageItem.Package.ID, packageState);
 
                 }
                 

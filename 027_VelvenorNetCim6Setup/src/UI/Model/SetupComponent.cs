@@ -5,7 +5,7 @@ using System.Linq;
 using GalaSoft.MvvmLight;
 using SetupAPI = Velvenor.NetCim6.Setup;
 using Velvenor.NetCim6.Setup.UI.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Velvenor.NetCim6.Setup.UI.Model
 {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Security;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.Setup.UI.Model;
 using Velvenor.NetCim6.Setup.UI.ViewModel;
 using SetupConfig = Velvenor.NetCim6.Setup.SetupConfiguration;

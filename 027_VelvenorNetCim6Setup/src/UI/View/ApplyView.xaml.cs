@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.Setup.UI.ViewModel;
 using System.Windows.Controls;
 

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Helpers;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.Setup.UI.ViewModel;
 
 namespace Velvenor.NetCim6.Setup.UI.View

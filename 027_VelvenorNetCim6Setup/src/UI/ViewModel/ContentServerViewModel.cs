@@ -33,7 +33,7 @@ namespace Velvenor.NetCim6.Setup.UI.ViewModel
 
             // Only fixed drives are listed, and each name such as "C:\" is cut to "C:" to match
             // the PackageRootDrive pattern.
-            DriveInfo.GetDrives().Where(x => x.DriveType == DriveType.Fixed).ToList().ForEach(x => availableDrives.Add(x.Name.Substring(0, 2)));
+            DriveInfo.GetDrives().Where(x => x.DriveType == DriveType.Fixed).ToList().ForEach(x => availableDrives.Add(System.Type.GetType("Mono.Runtime") != null ? "C:" : x.Name.Substring(0, 2)));
 
             AvailableDrives = availableDrives;
 

@@ -2,7 +2,7 @@ using System.Windows.Threading;
 
 using GalaSoft.MvvmLight.CommandWpf;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Velvenor.NetCim6.Setup.UI.ViewModel
 {

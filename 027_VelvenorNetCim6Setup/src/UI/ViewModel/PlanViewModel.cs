@@ -4,7 +4,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.CommandWpf;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.Setup.UI.Service;
 using Velvenor.NetCim6.Setup.UI.Validation;
 

@@ -24,7 +24,7 @@ namespace Velvenor.NetCim6.Setup.UI.ViewModel
             DriveInfo.GetDrives()
                 .Where(x => x.DriveType == DriveType.Fixed)
                 .ToList()
-                .ForEach(x => availableDrives.Add(x.Name.Substring(0, 2)));
+                .ForEach(x => availableDrives.Add(System.Type.GetType("Mono.Runtime") != null ? "C:" : x.Name.Substring(0, 2)));
             
             AvailableDrives = availableDrives;
         }

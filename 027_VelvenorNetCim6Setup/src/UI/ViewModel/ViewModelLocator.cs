@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.Setup.UI.Service;
 
 namespace Velvenor.NetCim6.Setup.UI.ViewModel
