@@ -656,6 +656,7 @@ namespace Velvenor.NetCim6.Setup
                     catch (Exception ex)
                     {
                         configurationError = true;
+                        exitCode = -1;
                         Engine.Log(LogLevel.Error, String.Format("Failed to apply configuration from configuration file. {0}", ex.Message));
                     }
                 }
