@@ -48,7 +48,9 @@ namespace Velvenor.NetCim6.Setup.Tests
                 File.Copy(file, Path.Combine(application, Path.GetFileName(file)));
             }
             BundleData.Write(Path.Combine(application, "BootstrapperApplicationData.xml"), packages);
-            return new BurnEngine(application, Registrations, new Version(6, 0, 0, 0));
+            var engine = new BurnEngine(application, Registrations, new Version(6, 0, 0, 0));
+            engine.Variables["WixBundleLog"] = Path.Combine(folder, "bundle.log");
+            return engine;
         }
 
         static SecureString Secure(string text)
