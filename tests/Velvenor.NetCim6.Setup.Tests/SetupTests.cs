@@ -216,7 +216,6 @@ namespace Velvenor.NetCim6.Setup.Tests
             var contentServer = ServiceLocator.Current.GetInstance<ContentServerViewModel>();
             contentServer.MulticastSenderPort = 5556;
             contentServer.ServiceLoginPassword = Secure("content secret");
-            ServiceLocator.Current.GetInstance<PxeServerViewModel>().ServiceLoginPassword = Secure("pxe secret");
             ServiceLocator.Current.GetInstance<SharedSettingsViewModel>().NetCimServerHostName = "netcim01";
             var path = Path.Combine(folder, "saved.xml");
 
@@ -230,6 +229,8 @@ namespace Velvenor.NetCim6.Setup.Tests
             Assert.Equal(5556, loaded.ComponentConfiguration.ContentServerComponentConfiguration.ContentServerConfiguration.Multicast.MulticastSenderPort);
             Assert.Equal("content secret", CryptoHelper.ConvertSecureStringToString(loaded.ComponentConfiguration.ContentServerComponentConfiguration.ContentServerConfiguration.ServiceUser.SecurePassword));
             Assert.Null(loaded.ComponentConfiguration.VirtualOSManagementComponentConfiguration.VirtualOSToolConfiguration);
+            // The PXE page was never left with Next: its password is left out.
+            Assert.Null(loaded.ComponentConfiguration.ContentServerComponentConfiguration.PxeServerConfiguration.ServiceUser.SecurePassword);
         }
 
         [Fact]

@@ -37,7 +37,9 @@ namespace Velvenor.NetCim6.Setup.UI.Service
 						UserName = ServiceLocator.Current.GetInstance<ServerViewModel>().ServiceLoginUserName
 					}
 				};
-				NetCimServerConfiguration.ServiceUser.SetPassword(ServiceLocator.Current.GetInstance<ServerViewModel>().ServiceLoginPassword);
+				// A password page the user never left with Next has no password to save.
+				if (ServiceLocator.Current.GetInstance<ServerViewModel>().ServiceLoginPassword != null)
+					NetCimServerConfiguration.ServiceUser.SetPassword(ServiceLocator.Current.GetInstance<ServerViewModel>().ServiceLoginPassword);
 
 				WebConsoleConfiguration = new SetupConfig.WebConsoleConfiguration
 				{
@@ -79,7 +81,8 @@ namespace Velvenor.NetCim6.Setup.UI.Service
 						Password = string.Empty
 					}
 				};
-				ContentServerConfiguration.ServiceUser.SetPassword(ServiceLocator.Current.GetInstance<ContentServerViewModel>().ServiceLoginPassword);
+				if (ServiceLocator.Current.GetInstance<ContentServerViewModel>().ServiceLoginPassword != null)
+					ContentServerConfiguration.ServiceUser.SetPassword(ServiceLocator.Current.GetInstance<ContentServerViewModel>().ServiceLoginPassword);
 
 				PxeServerConfiguration = new SetupConfig.PxeServerConfiguration
 				{
@@ -91,7 +94,8 @@ namespace Velvenor.NetCim6.Setup.UI.Service
 						UserName = ServiceLocator.Current.GetInstance<PxeServerViewModel>().ServiceLoginUserName
 					}
 				};
-				PxeServerConfiguration.ServiceUser.SetPassword(ServiceLocator.Current.GetInstance<PxeServerViewModel>().ServiceLoginPassword);
+				if (ServiceLocator.Current.GetInstance<PxeServerViewModel>().ServiceLoginPassword != null)
+					PxeServerConfiguration.ServiceUser.SetPassword(ServiceLocator.Current.GetInstance<PxeServerViewModel>().ServiceLoginPassword);
 			}
 
 			SetupConfig.DesiredComponentState desiredBootImageManagementState = ConvertAction(ServiceLocator.Current.GetInstance<ComponentSelectionViewModel>().Components.Where(y => y.ID == "BootImageManagement").First().Action);
