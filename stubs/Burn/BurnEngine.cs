@@ -146,6 +146,7 @@ namespace Burn
         void RunDetect()
         {
             var registrations = Registrations();
+            Log(LogLevel.Standard, string.Format("Detect begin, {0} packages", packages.Count));
             application.OnDetectBegin(registrations.Count > 0, packages.Count);
             foreach (var package in packages)
             {

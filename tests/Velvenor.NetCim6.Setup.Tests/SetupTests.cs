@@ -197,6 +197,16 @@ namespace Velvenor.NetCim6.Setup.Tests
         }
 
         [Fact]
+        public void HelpQuitsWithoutDetecting()
+        {
+            var engine = Bundle(AllPackages);
+
+            Assert.Equal(0, engine.Run("-help", "-q"));
+
+            Assert.DoesNotContain(engine.LogLines, x => x.StartsWith("Detect begin"));
+        }
+
+        [Fact]
         public void PlanPageSavesAnAnswerFileThatLoadsBackEqual()
         {
             SimpleIoc.Default.Reset();
