@@ -19,20 +19,11 @@ using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 namespace Burn
 {
-    public sealed class BurnEngine : MarshalByRefObject, IBootstrapperEngine
+    /// <summary>One run of a bundle, as the caller (Burn's command line, a test) sees it.</summary>
+    public sealed class BurnEngine
     {
-        const int S_OK = 0;
-        const int E_NOTFOUND = unchecked((int)0x80070490);
-        const int E_MOREDATA = unchecked((int)0x800700EA);
-        static readonly XNamespace ManifestNamespace = "http://schemas.microsoft.com/wix/2010/BootstrapperApplicationData";
-
         readonly string applicationFolder;
         readonly string registrationFile;
-        readonly List<XElement> packages;
-        readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
-        readonly Dictionary<string, PackageState> detected = new Dictionary<string, PackageState>();
-        IBootstrapperApplication application;
-        bool quit;
 
         /// <param name="applicationFolder">Where Burn unpacked the bootstrapper application: its
         /// assembly, BootstrapperCore.dll and .config, and BootstrapperApplicationData.xml.</param>
@@ -42,9 +33,7 @@ namespace Burn
         {
             this.applicationFolder = applicationFolder;
             this.registrationFile = registrationFile;
-            var manifest = XDocument.Load(Path.Combine(applicationFolder, "BootstrapperApplicationData.xml"));
-            packages = manifest.Descendants(ManifestNamespace + "WixPackageProperties").ToList();
-            var bundle = manifest.Descendants(ManifestNamespace + "WixBundleProperties").Single();
+            var bundle = XDocument.Load(Path.Combine(applicationFolder, "BootstrapperApplicationData.xml")).Descendants(ApplicationEngine.ManifestNamespace + "WixBundleProperties").Single();
 
             Variables["WixBundleTag"] = string.Empty;
             Variables["WixBundleVersion"] = bundleVersion.ToString();
@@ -53,15 +42,15 @@ namespace Burn
         }
 
         /// <summary>The engine's variables: those Burn sets and those the application sets.</summary>
-        public IDictionary<string, string> Variables { get; } = new Dictionary<string, string>();
+        public IDictionary<string, string> Variables { get; private set; } = new Dictionary<string, string>();
 
         /// <summary>The action each package got at the last Plan.</summary>
-        public IDictionary<string, ActionState> PlannedActions { get; } = new Dictionary<string, ActionState>();
+        public IDictionary<string, ActionState> PlannedActions { get; private set; } = new Dictionary<string, ActionState>();
 
         /// <summary>The package ids executed by Apply, in order.</summary>
-        public IList<string> ExecutedPackages { get; } = new List<string>();
+        public IList<string> ExecutedPackages { get; private set; } = new List<string>();
 
-        public IList<string> LogLines { get; } = new List<string>();
+        public IList<string> LogLines { get; private set; } = new List<string>();
 
         /// <summary>The exit code the application quit with.</summary>
         public int ExitCode { get; private set; }
@@ -91,12 +80,8 @@ namespace Burn
                 }
             }
 
-            object command = new Command();
-            SetField(command, "action", action);
-            SetField(command, "display", display);
-            SetField(command, "wzCommandLine", string.Join(" ", applicationArgs));
-            SetField(command, "restart", Restart.Prompt);
-
+            // Like Burn's managed host, the application runs in an AppDomain of its own, configured
+            // by BootstrapperCore.config; the engine it talks to lives there too.
             var domain = AppDomain.CreateDomain("BootstrapperApplication", null, new AppDomainSetup
             {
                 ApplicationBase = applicationFolder,
@@ -104,19 +89,13 @@ namespace Burn
             });
             try
             {
-                var factory = (IBootstrapperApplicationFactory)domain.CreateInstanceFromAndUnwrap(
-                    Path.Combine(applicationFolder, "BootstrapperCore.dll"), typeof(BootstrapperApplicationFactory).FullName);
-                var typedCommand = (Command)command;
-                application = factory.Create(this, ref typedCommand);
-                application.OnStartup();
-
-                // Burn's engine thread: the calls the application makes are queued and run here,
-                // until it quits.
-                while (!quit)
-                {
-                    work.Take()();
-                }
-                application.OnShutdown();
+                var engine = (ApplicationEngine)domain.CreateInstanceFromAndUnwrap(typeof(ApplicationEngine).Assembly.Location, typeof(ApplicationEngine).FullName);
+                var result = engine.Run(applicationFolder, registrationFile, new Dictionary<string, string>(Variables), action, display, string.Join(" ", applicationArgs));
+                Variables = result.Variables;
+                PlannedActions = result.PlannedActions;
+                ExecutedPackages = result.ExecutedPackages;
+                LogLines = result.LogLines;
+                ExitCode = result.ExitCode;
             }
             finally
             {
@@ -124,6 +103,63 @@ namespace Burn
                 AppDomain.Unload(domain);
             }
             return ExitCode;
+        }
+    }
+
+    /// <summary>What a run leaves.</summary>
+    [Serializable]
+    public sealed class RunResult
+    {
+        public Dictionary<string, string> Variables;
+        public Dictionary<string, ActionState> PlannedActions;
+        public List<string> ExecutedPackages;
+        public List<string> LogLines;
+        public int ExitCode;
+    }
+
+    /// <summary>
+    /// The engine as the application sees it, in the application's AppDomain. The application's
+    /// calls are queued and run on Burn's engine thread (the one that called Run), which raises
+    /// the callbacks, until the application quits.
+    /// </summary>
+    public sealed class ApplicationEngine : MarshalByRefObject, IBootstrapperEngine
+    {
+        const int S_OK = 0;
+        const int E_NOTFOUND = unchecked((int)0x80070490);
+        const int E_MOREDATA = unchecked((int)0x800700EA);
+        internal static readonly XNamespace ManifestNamespace = "http://schemas.microsoft.com/wix/2010/BootstrapperApplicationData";
+
+        readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        readonly Dictionary<string, PackageState> detected = new Dictionary<string, PackageState>();
+        readonly RunResult result = new RunResult { PlannedActions = new Dictionary<string, ActionState>(), ExecutedPackages = new List<string>(), LogLines = new List<string>() };
+        string registrationFile;
+        List<XElement> packages;
+        IBootstrapperApplication application;
+        bool quit;
+
+        Dictionary<string, string> Variables => result.Variables;
+
+        public RunResult Run(string applicationFolder, string registrationFile, Dictionary<string, string> variables, LaunchAction action, Display display, string commandLine)
+        {
+            this.registrationFile = registrationFile;
+            result.Variables = variables;
+            packages = XDocument.Load(Path.Combine(applicationFolder, "BootstrapperApplicationData.xml")).Descendants(ManifestNamespace + "WixPackageProperties").ToList();
+
+            object command = new Command();
+            SetField(command, "action", action);
+            SetField(command, "display", display);
+            SetField(command, "wzCommandLine", commandLine);
+            SetField(command, "restart", Restart.Prompt);
+            var typedCommand = (Command)command;
+            application = new BootstrapperApplicationFactory().Create(this, ref typedCommand);
+            application.OnStartup();
+
+            while (!quit)
+            {
+                work.Take()();
+            }
+            application.OnShutdown();
+            return result;
         }
 
         static void SetField(object command, string name, object value)
@@ -173,7 +209,7 @@ namespace Burn
 
         void RunPlan(LaunchAction action)
         {
-            PlannedActions.Clear();
+            result.PlannedActions.Clear();
             application.OnPlanBegin(packages.Count);
             foreach (var package in packages)
             {
@@ -204,7 +240,7 @@ namespace Burn
                     execute = ActionState.Uninstall;
                 var rollback = execute == ActionState.Install ? ActionState.Uninstall : execute == ActionState.Uninstall ? ActionState.Install : ActionState.None;
 
-                PlannedActions[id] = execute;
+                result.PlannedActions[id] = execute;
                 application.OnPlanPackageComplete(id, S_OK, state, request, execute, rollback);
             }
             application.OnPlanComplete(S_OK);
@@ -214,7 +250,7 @@ namespace Burn
         {
             application.OnApplyBegin();
             var registrations = Registrations();
-            var executing = PlannedActions.Where(x => x.Value != ActionState.None).ToList();
+            var executing = result.PlannedActions.Where(x => x.Value != ActionState.None).ToList();
             application.OnExecuteBegin(executing.Count);
             foreach (var planned in executing)
             {
@@ -224,7 +260,7 @@ namespace Burn
                     registrations.Remove(planned.Key);
                 else
                     registrations[planned.Key] = (string)package.Attribute("Version");
-                ExecutedPackages.Add(planned.Key);
+                result.ExecutedPackages.Add(planned.Key);
                 Log(LogLevel.Standard, string.Format("Applied execute package: {0}, action: {1}", planned.Key, planned.Value));
                 application.OnExecutePackageComplete(planned.Key, S_OK, ApplyRestart.None, 0);
             }
@@ -255,14 +291,14 @@ namespace Burn
 
         public void Quit(int exitCode)
         {
-            work.Add(() => { ExitCode = exitCode; quit = true; });
+            work.Add(() => { result.ExitCode = exitCode; quit = true; });
         }
 
         public void Log(LogLevel level, string message)
         {
-            lock (LogLines)
+            lock (result.LogLines)
             {
-                LogLines.Add(message);
+                result.LogLines.Add(message);
                 File.AppendAllText(Variables["WixBundleLog"], message + Environment.NewLine);
             }
         }

@@ -197,6 +197,18 @@ namespace Velvenor.NetCim6.Setup.Tests
         }
 
         [Fact]
+        public void ASettingTheBundleDefinesIsFormattedAndKept()
+        {
+            var engine = Bundle(AllPackages);
+            engine.Variables["InstallRoot"] = @"E:\Apps";
+            engine.Variables["ServerInstallFolder"] = @"[InstallRoot]\netCIM Server";
+
+            Assert.Equal(0, engine.Run("-q"));
+
+            Assert.Equal(@"E:\Apps\netCIM Server", engine.Variables["ServerInstallFolder"]);
+        }
+
+        [Fact]
         public void HelpQuitsWithoutDetecting()
         {
             var engine = Bundle(AllPackages);
