@@ -157,14 +157,18 @@ namespace Velvenor.NetCim6.Setup.Tests
             Assert.DoesNotContain(File.ReadAllLines(Registrations), x => x.StartsWith("NetCimVirtualOSTool"));
         }
 
-        [Fact]
-        public void SilentUninstallRemovesEveryPackage()
+        [Theory]
+        [InlineData("-repair", "Repair", 8)]
+        [InlineData("-uninstall", "Uninstall", 0)]
+        public void SilentRepairOrUninstallActsOnEveryInstalledPackage(string launch, string action, int left)
         {
             Assert.Equal(0, Bundle(AllPackages).Run("-q"));
+            var engine = Bundle(AllPackages);
 
-            Assert.Equal(0, Bundle(AllPackages).Run("-q", "-uninstall"));
+            Assert.Equal(0, engine.Run("-q", launch));
 
-            Assert.Empty(File.ReadAllLines(Registrations));
+            Assert.Equal(string.Join(",", AllPackages.Select(x => x + ":" + action)), Planned(engine));
+            Assert.Equal(left, File.ReadAllLines(Registrations).Length);
         }
 
         [Fact]
