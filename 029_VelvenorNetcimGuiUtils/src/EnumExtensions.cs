@@ -235,21 +235,21 @@ namespace Velvenor.NetcimGui.Utils
 
         #region PackageDistributionState
         /// <summary>
-        /// Several backend states fold into one console state. For example, Updating shows as
-        /// Distributing. Unlisted states become Unknown.
+        /// Several backend states fold into one console state. For example, DistributingForced
+        /// shows as Distributing. Unlisted states become Unknown.
         /// </summary>
         public static PackageStateEnum Convert(this PackageDistributionState state)
         {
             var states = PackageStateEnum.Unknown;
             switch(state)
             {
-                case PackageDistributionState.Planned: states = PackageStateEnum.Planned; break;
-                case PackageDistributionState.WaitingDistribute:
-                case PackageDistributionState.NewWaitingDistribute: states = PackageStateEnum.WaitingDistribute; break;
+                case PackageDistributionState.Allocated: states = PackageStateEnum.Planned; break;
+                case PackageDistributionState.Sequenced:
+                case PackageDistributionState.Forced: states = PackageStateEnum.WaitingDistribute; break;
                 case PackageDistributionState.Distributing:
-                case PackageDistributionState.Updating: states = PackageStateEnum.Distributing; break;
+                case PackageDistributionState.DistributingForced: states = PackageStateEnum.Distributing; break;
                 case PackageDistributionState.Distributed: states = PackageStateEnum.Distributed; break;
-                case PackageDistributionState.Fail: states = PackageStateEnum.Failed; break;
+                case PackageDistributionState.Failed: states = PackageStateEnum.Failed; break;
                 case PackageDistributionState.Canceled: states = PackageStateEnum.Canceled; break;
                 default: break;
             }
@@ -259,7 +259,7 @@ namespace Velvenor.NetcimGui.Utils
 
         /// <summary>
         /// Expands each console state to every backend state it covers, e.g. WaitingDistribute
-        /// becomes WaitingDistribute | NewWaitingDistribute. Unknown adds nothing, so a list of
+        /// becomes Sequenced | Forced. Unknown adds nothing, so a list of
         /// only Unknown yields null.
         /// </summary>
         public static PackageDistributionState? Convert(this IEnumerable<PackageStateEnum> stateEnum)
@@ -274,11 +274,11 @@ namespace Velvenor.NetcimGui.Utils
             {
                 switch(x)
                 {
-                    case PackageStateEnum.Planned: state = AddPackageDistributionStateState(state, PackageDistributionState.Planned);break;
-                    case PackageStateEnum.WaitingDistribute: state = AddPackageDistributionStateState(state, PackageDistributionState.WaitingDistribute | PackageDistributionState.NewWaitingDistribute); break;
-                    case PackageStateEnum.Distributing: state = AddPackageDistributionStateState(state, PackageDistributionState.Distributing | PackageDistributionState.Updating); break;
+                    case PackageStateEnum.Planned: state = AddPackageDistributionStateState(state, PackageDistributionState.Allocated);break;
+                    case PackageStateEnum.WaitingDistribute: state = AddPackageDistributionStateState(state, PackageDistributionState.Sequenced | PackageDistributionState.Forced); break;
+                    case PackageStateEnum.Distributing: state = AddPackageDistributionStateState(state, PackageDistributionState.Distributing | PackageDistributionState.DistributingForced); break;
                     case PackageStateEnum.Distributed: state = AddPackageDistributionStateState(state, PackageDistributionState.Distributed); break;
-                    case PackageStateEnum.Failed: state = AddPackageDistributionStateState(state, PackageDistributionState.Fail); break;
+                    case PackageStateEnum.Failed: state = AddPackageDistributionStateState(state, PackageDistributionState.Failed); break;
                     case PackageStateEnum.Canceled: state = AddPackageDistributionStateState(state, PackageDistributionState.Canceled); break;
                     default: break;
                 }

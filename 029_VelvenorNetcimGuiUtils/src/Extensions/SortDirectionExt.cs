@@ -8,14 +8,14 @@ namespace Velvenor.NetcimGui.Utils.Extensions
         /// <summary>
         /// Anything other than Ascending maps to Descending.
         /// </summary>
-        public static SortOrder ToSortOrder(this System.Web.Helpers.SortDirection current)
+        public static SortOrder ToSortOrder(this System.Web.UI.WebControls.SortDirection current)
         {
-            return current == System.Web.Helpers.SortDirection.Ascending ? SortOrder.Ascending : SortOrder.Descending;
+            return current == System.Web.UI.WebControls.SortDirection.Ascending ? SortOrder.Ascending : SortOrder.Descending;
         }
 
-        public static System.Web.Helpers.SortDirection Inverse(this System.Web.Helpers.SortDirection current)
+        public static System.Web.UI.WebControls.SortDirection Inverse(this System.Web.UI.WebControls.SortDirection current)
         {
-            return current == System.Web.Helpers.SortDirection.Ascending ? System.Web.Helpers.SortDirection.Descending : System.Web.Helpers.SortDirection.Ascending;
+            return current == System.Web.UI.WebControls.SortDirection.Ascending ? System.Web.UI.WebControls.SortDirection.Descending : System.Web.UI.WebControls.SortDirection.Ascending;
         }
     }
 }
