@@ -15,7 +15,7 @@ namespace Velvenor.NetCim6.BootImage.BootImageTool.ViewModel
     /// ViewModelLocator must have set the provider and registered IUploadService and
     /// IMessageService before this constructor runs.
     /// </summary>
-    public class UploadViewModel : ModelValidation
+    public class UploadViewModel : ViewModelBaseValidation
     {
         #region field declarations
 
