@@ -7,5 +7,10 @@ if ! command -v mono >/dev/null; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete </dev/null
 fi
+# wimtools: the DISM stand-in (stubs/Microsoft.Dism) reads, extracts and commits WIM images with wimlib-imagex.
+if ! command -v wimlib-imagex >/dev/null; then
+  apt-get update
+  DEBIAN_FRONTEND=noninteractive apt-get install -y wimtools </dev/null
+fi
 export MONO_IOMAP=all
 dotnet test Velvenor.NetCim6.sln ${1:+--filter "$1"}

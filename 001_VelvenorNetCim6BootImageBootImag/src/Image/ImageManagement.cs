@@ -420,6 +420,8 @@ namespace Velvenor.NetCim6.BootImage.BootImageTool.Image
 
                         // Set default background image
                         string lockScreenBackgroundImageFilePath = Path.Combine(mountPath, @"Windows\System32\winpe.jpg");
+                        // Mono has no Windows file ACLs; the owner and rights are left as they are there.
+                        if (Type.GetType("Mono.Runtime") == null)
                         try
                         {
                             SecurityIdentifier administratorSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
@@ -743,7 +745,7 @@ namespace Velvenor.NetCim6.BootImage.BootImageTool.Image
             section.Scripts.Path = "Scripts";
             section.NetCimServer.Address.HostName = managementServer;
             section.NetCimServer.Credential.UserName = userName;
-            section.NetCimServer.Credential.SetPassword(password);
+            section.NetCimServer.Credential.SetPassword(password, true);
 
             // Save the configuration file.
             config.Save(ConfigurationSaveMode.Modified);

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using GalaSoft.MvvmLight.CommandWpf;
+using GalaSoft.MvvmLight.Command;
 using Velvenor.NetCim6.BootImage.BootImageTool.Model;
 using Velvenor.NetCim6.BootImage.BootImageTool.Model.Enumeration;
 using Velvenor.NetCim6.BootImage.BootImageTool.Service;

@@ -1,6 +1,6 @@
 using System;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.CommandWpf;
+using GalaSoft.MvvmLight.Command;
 using Velvenor.NetCim6.BootImage.BootImageTool.Model;
 using Velvenor.NetCim6.BootImage.BootImageTool.Service;
 
