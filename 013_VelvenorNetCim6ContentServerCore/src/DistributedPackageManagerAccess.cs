@@ -24,8 +24,8 @@ namespace Velvenor.NetCim6.ContentServer.Core
         }
 
         /// <summary>
-        /// Runs once before the download loop starts. Deliveries this server left in Preparing or
-        /// Retrying are cancelled and then distributed again. Failures are only logged.
+        /// Runs once before the download loop starts. Deliveries this server left in Distributing
+        /// are cancelled and then distributed again. Failures are only logged.
         /// </summary>
         public void ResetDistributedPackages(string contentServerName)
         {
@@ -36,7 +36,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
                     DistributedPackageFilter filter = new DistributedPackageFilter()
                     {
                         ContentServerName = contentServerName,
-                        State = PackageDistributionState.Preparing | PackageDistributionState.Retrying
+                        State = PackageDistributionState.Distributing
                     };
                     // Only the first 1000 matches are read (offset 0, count 1000). The other list
                     // calls in this class use the same limit.
@@ -72,7 +72,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
                     DistributedPackageFilter filter = new DistributedPackageFilter()
                     {
                         ContentServerName = contentServerName,
-                        State = PackageDistributionState.Pending | PackageDistributionState.Rejected
+                        State = PackageDistributionState.Sequenced | PackageDistributionState.Forced
                     };
                     var multiResult = proxy.PackageDistributionManager.ListDistributedPackages(filter, null, 0, 1000).Items;
                     return multiResult.OrderBy(x => x.StateTime).ThenBy(x => x.PackageID).FirstOrDefault();
@@ -86,7 +86,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
         }
 
         /// <summary>
-        /// Pending moves to Preparing and Rejected to Retrying, with the current state passed as
+        /// Sequenced and Forced move to Distributing, with the current state passed as
         /// the required state. Any other state makes no server call and still returns true. The
         /// local object changes only after the server call succeeds.
         /// </summary>
@@ -97,13 +97,13 @@ namespace Velvenor.NetCim6.ContentServer.Core
                 using (NetCimServerProxy proxy = new NetCimServerProxy())
                 {
                     PackageDistributionState? newState = null;
-                    if (distributedPackage.State == PackageDistributionState.Pending)
+                    if (distributedPackage.State == PackageDistributionState.Sequenced)
                     {
-                        newState = PackageDistributionState.Preparing;
+                        newState = PackageDistributionState.Distributing;
                     }
-                    else if (distributedPackage.State == PackageDistributionState.Rejected)
+                    else if (distributedPackage.State == PackageDistributionState.Forced)
                     {
-                        newState = PackageDistributionState.Retrying;
+                        newState = PackageDistributionState.Distributing;
                     }
 
                     if (newState != null)
@@ -124,15 +124,15 @@ namespace Velvenor.NetCim6.ContentServer.Core
         }
 
         /// <summary>
-        /// A null or empty message counts as success, and any text marks the delivery Failed. Both
-        /// started states are accepted as the required state.
+        /// A null or empty message counts as success, and any text marks the delivery Failed. The
+        /// started state Distributing is the required state.
         /// </summary>
         public bool SetDistributedPackageCompleted(DistributedPackage distributedPackage, string errorMessage)
         {
             try
             {
-                PackageDistributionState requiredState = PackageDistributionState.Preparing | PackageDistributionState.Retrying;
-                PackageDistributionState newState = !string.IsNullOrEmpty(errorMessage) ? PackageDistributionState.Failed : PackageDistributionState.Completed;
+                PackageDistributionState requiredState = PackageDistributionState.Distributing;
+                PackageDistributionState newState = !string.IsNullOrEmpty(errorMessage) ? PackageDistributionState.Failed : PackageDistributionState.Distributed;
 
                 using (NetCimServerProxy proxy = new NetCimServerProxy())
                 {

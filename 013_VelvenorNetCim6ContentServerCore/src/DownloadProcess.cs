@@ -246,8 +246,8 @@ namespace Velvenor.NetCim6.ContentServer.Core
 
                 var result = new PackageAnalyseResult()
                 {
-                    DirectoriesUnknown   = (from x in unknown where x.Type == ResourceType.Directrory select x.Path).ToList(),
-                    DirectoriesNew       = (from x in @new     where x.Type == ResourceType.Directrory select x.Path).ToList(),
+                    DirectoriesUnknown   = (from x in unknown where x.Type == ResourceType.Directory select x.Path).ToList(),
+                    DirectoriesNew       = (from x in @new     where x.Type == ResourceType.Directory select x.Path).ToList(),
 
                     FilesModified        = filesModified.ToList(),
 

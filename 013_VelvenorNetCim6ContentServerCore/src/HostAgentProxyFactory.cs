@@ -9,7 +9,8 @@ namespace Velvenor.NetCim6.ContentServer.Core
     {
         public IAgentServer CreateAgentProxy(string serverName)
         {
-            var binding                          = new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly);
+            // Mono can't authenticate with Windows credentials over HTTP: there the agents serve with security None.
+            var binding                          = new BasicHttpBinding(Type.GetType("Mono.Runtime") != null ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.TransportCredentialOnly);
             binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
             binding.ReceiveTimeout               = TimeSpan.FromSeconds(5);
             binding.SendTimeout                  = TimeSpan.FromSeconds(5);

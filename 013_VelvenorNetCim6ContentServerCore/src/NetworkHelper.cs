@@ -23,7 +23,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
             try
             {
                 byte[] macBytes = macAddress.GetAddressBytes();
-                using (UdpClient udpClient = new UdpClient())
+                using (UdpClient udpClient = new UdpClient() { EnableBroadcast = true })
                 {
                     int index = 0;
                     // Buffer and send length both use TimeToLive (128), so the 26 trailing zero

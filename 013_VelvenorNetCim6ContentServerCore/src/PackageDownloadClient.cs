@@ -13,7 +13,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
     /// One background thread repeats Register, Download, Cleanup and Wait until stopped. A timer
     /// reports progress for the delivery in progress every responseInterval.
     /// </summary>
-    public class PackageDownloadClient : cscommon.IPackageDownloadClient
+    public class PackageDownloadClient : IPackageDownloadClient
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -94,7 +94,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
             this.timer.Enabled = false;
 
             int distributedPackageID = 0;
-            PackageDistributionState requiredState = PackageDistributionState.Preparing;
+            PackageDistributionState requiredState = PackageDistributionState.Distributing;
 
             lock (this)
             {

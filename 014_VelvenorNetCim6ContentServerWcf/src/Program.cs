@@ -1,0 +1,14 @@
+using System.ServiceProcess;
+using log4net.Config;
+
+namespace Velvenor.NetCim6.ContentServer.Wcf
+{
+    internal static class Program
+    {
+        internal static void Main()
+        {
+            XmlConfigurator.Configure();
+            ServiceBase.Run(new ServiceBase[] {new ContentServerService()});
+        }
+    }
+}
