@@ -128,8 +128,9 @@ namespace Velvenor.NetCim6.ContentServer.Client
         {
             // Mono can't authenticate with Windows credentials over HTTP: there the content servers serve with
             // security None.
-            var httpBinding = new BasicHttpBinding(Type.GetType("Mono.Runtime") != null ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.TransportCredentialOnly);
-            httpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
+            var httpBinding = Type.GetType("Mono.Runtime") != null
+                ? new BasicHttpBinding(BasicHttpSecurityMode.None)
+                : new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly) { Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Windows } } };
             // Setting every size and reader quota to int.MaxValue lifts the WCF defaults, so large
             // messages do not fail with a quota error.
             httpBinding.MaxBufferPoolSize = int.MaxValue;

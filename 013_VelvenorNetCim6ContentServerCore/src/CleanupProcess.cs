@@ -30,8 +30,18 @@ namespace Velvenor.NetCim6.ContentServer.Core
         public void Exec(IEnumerable<string> packageIDsToKeep)
         {
             var keep = new HashSet<string>(packageIDsToKeep, StringComparer.OrdinalIgnoreCase);
-            foreach (var directory in new DirectoryInfo(this.packageRootPath).GetDirectories("??????_*", SearchOption.TopDirectoryOnly)
-                .Where(x => x.Name[6] == '_' && !keep.Contains(x.Name.Substring(0, 6))))
+            DirectoryInfo[] directories;
+            try
+            {
+                directories = new DirectoryInfo(this.packageRootPath).GetDirectories("??????_*", SearchOption.TopDirectoryOnly);
+            }
+            catch (Exception e)
+            {
+                Log.Error("List directories failed", e);
+                return;
+            }
+
+            foreach (var directory in directories.Where(x => x.Name.Length > 6 && x.Name[6] == '_' && !keep.Contains(x.Name.Substring(0, 6))))
             {
                 try
                 {

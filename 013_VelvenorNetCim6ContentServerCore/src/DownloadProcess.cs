@@ -223,9 +223,11 @@ namespace Velvenor.NetCim6.ContentServer.Core
                                               localResourceInfo
                                           };
 
+                // Times are compared to the microsecond: Mono sets file times to the microsecond only, so a
+                // downloaded file would otherwise count as modified in every later round.
                 var filesModified =  from x in sharedResourceInfos where x.remoteResourceInfo.Type == ResourceType.File && 
                                                                          (x.remoteResourceInfo.Size != x.localResourceInfo.Size || 
-                                                                          x.remoteResourceInfo.ModifiedTime != x.localResourceInfo.ModifiedTime)
+                                                                          x.remoteResourceInfo.ModifiedTime?.Ticks / 10 != x.localResourceInfo.ModifiedTime?.Ticks / 10)
                                       select new FileResourceInfo()
                                       {
                                           Path             = x.remoteResourceInfo.Path,

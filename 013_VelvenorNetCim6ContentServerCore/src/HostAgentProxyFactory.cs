@@ -10,8 +10,9 @@ namespace Velvenor.NetCim6.ContentServer.Core
         public IAgentServer CreateAgentProxy(string serverName)
         {
             // Mono can't authenticate with Windows credentials over HTTP: there the agents serve with security None.
-            var binding                          = new BasicHttpBinding(Type.GetType("Mono.Runtime") != null ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.TransportCredentialOnly);
-            binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
+            var binding                          = Type.GetType("Mono.Runtime") != null
+                ? new BasicHttpBinding(BasicHttpSecurityMode.None)
+                : new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly) { Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Windows } } };
             binding.ReceiveTimeout               = TimeSpan.FromSeconds(5);
             binding.SendTimeout                  = TimeSpan.FromSeconds(5);
             binding.OpenTimeout                  = TimeSpan.FromSeconds(5);
