@@ -240,19 +240,20 @@ namespace Velvenor.NetCim6.ContentServer.Core
         /// <summary>
         /// Sleeps in 200 ms steps so Stop or Refresh is noticed within 200 ms. For example, a 60
         /// second check interval gives up to 300 steps, and an interval of zero or less does not
-        /// wait at all.
+        /// wait at all. A Refresh that came during the round ends the wait at once.
         /// </summary>
         private void Wait()
         {
             int interval = (int)this.checkInterval.TotalMilliseconds;
 
-            this.interruptTimeout = false;
             while (!this.interruptTimeout && !this.terminated && interval > 0)
             {
                 const int sleeptime = 200;
                 Thread.Sleep(sleeptime);
                 interval -= sleeptime;
             }
+
+            this.interruptTimeout = false;
         }
 
         private void Exec()

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Configuration;
+using System.IO;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceProcess;
@@ -31,7 +32,8 @@ namespace Velvenor.NetCim6.ContentServer.Wcf
             try
             {
                 NameValueCollection settings = ConfigurationManager.AppSettings;
-                string packageRootPath = settings["PackageRootPath"];
+                // A full path: the local resource listing takes the root off each file's full path.
+                string packageRootPath = Path.GetFullPath(settings["PackageRootPath"]);
                 var distributedPackageManager = new DistributedPackageManagerAccess();
                 var downloadProcess = new DownloadProcess(settings["NetCimServerName"], packageRootPath, int.Parse(settings["MaxCaptureRetries"]),
                     TimeSpan.Parse(settings["CaptureRetryInterval"]), new PackageManagerAccess(), new ResourceReader());

@@ -24,7 +24,6 @@ namespace Velvenor.NetCim6.ContentServer.Tests
     /// file stand-in at http://127.0.0.2/netcimsource/ over the server's package root, and the content server
     /// started by its own service (App.config: 127.0.0.4, PackageRootPath).
     /// </summary>
-    [Trait("Category", "Database")]
     public abstract class ContentServerTest : HostedServer
     {
         protected const string Name = "127.0.0.4";

@@ -17,6 +17,7 @@ namespace Velvenor.NetCim6.ContentServer.Tests
     /// <summary>
     /// One test per job of the content server, run from its service start against the hosted server.
     /// </summary>
+    [Trait("Category", "Database")]
     public class JobTests : ContentServerTest
     {
         [Fact]

@@ -13,6 +13,7 @@ namespace Velvenor.NetCim6.ContentServer.Tests
     /// <summary>
     /// The rules the content server's jobs rest on.
     /// </summary>
+    [Trait("Category", "Database")]
     public class RuleTests : ContentServerTest
     {
         [Fact]
