@@ -115,12 +115,13 @@ namespace Velvenor.NetCim6.ContentServer.Tests
             const string mac = "00:11:22:33:44:55";
             var guid = Guid.NewGuid();
             var group = HostGroup("Lab", new[] { ContentServer(Name) });
-            Core.HostGroupManager.AddHostGroupBroadcastAddress(new HostGroupBroadcastAddressAttributes { BroadcastAddress = IPAddress.Parse("127.0.0.5"), Enabled = true }, group);
+            Core.HostGroupManager.AddHostGroupBroadcastAddress(new HostGroupBroadcastAddressAttributes { BroadcastAddress = IPAddress.Parse("127.255.255.255"), Enabled = true }, group);
             var host = Host("PC-A", group, HardwareType(), guid);
             Core.AccessToAllAgentRuntimeManager.SetNetworkInterfaces(guid, new[] { Nic("eth0", mac, "127.0.0.5") });
             Core.HostJobManager.CreateDeploymentJob(new DeploymentJobConfig { HostIDs = new[] { host }, Name = "Deploy", AvailableTime = DateTime.UtcNow, WakeOnLanEnabled = true });
             var agent = new RecordingAgent();
-            using (var wake = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.5"), 9)))
+            // Bound to the broadcast address itself: a socket on a unicast address gets no broadcasts.
+            using (var wake = new UdpClient(new IPEndPoint(IPAddress.Parse("127.255.255.255"), 9)))
             {
                 var agentHost = new ServiceHost(agent, new Uri("http://127.0.0.5:80/Agent"));
                 agentHost.AddServiceEndpoint(typeof(IAgentServer), new BasicHttpBinding(BasicHttpSecurityMode.None) { HostNameComparisonMode = HostNameComparisonMode.Exact }, "");
