@@ -9,8 +9,10 @@ namespace Velvenor.NetCim6.ContentServer.Core
     {
         public IAgentServer CreateAgentProxy(string serverName)
         {
-            var binding                          = new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly);
-            binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
+            // Mono can't authenticate with Windows credentials over HTTP: there the agents serve with security None.
+            var binding                          = Type.GetType("Mono.Runtime") != null
+                ? new BasicHttpBinding(BasicHttpSecurityMode.None)
+                : new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly) { Security = { Transport = { ClientCredentialType = HttpClientCredentialType.Windows } } };
             binding.ReceiveTimeout               = TimeSpan.FromSeconds(5);
             binding.SendTimeout                  = TimeSpan.FromSeconds(5);
             binding.OpenTimeout                  = TimeSpan.FromSeconds(5);
