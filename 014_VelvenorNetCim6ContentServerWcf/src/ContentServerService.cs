@@ -1,19 +1,22 @@
 using System;
 using System.Collections.Specialized;
 using System.Configuration;
+using System.Net;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceProcess;
 using log4net;
 using Velvenor.NetCim6.Common.PackageManagement;
 using Velvenor.NetCim6.ContentServer.Core;
+using Velvenor.NetCim6.Multicast.Server;
 
 namespace Velvenor.NetCim6.ContentServer.Wcf
 {
     /// <summary>
     /// The content server: the download client keeps the packages the server distributes to this content server
     /// (appSetting ContentServerName) under PackageRootPath, and WcfContentServer takes the server's Refresh and
-    /// PushHosts at ContentServerBaseAddress/ContentServer.
+    /// PushHosts at ContentServerBaseAddress/ContentServer. The multicast server serves the files under PackageRootPath
+    /// to the hosts that ask for them on MulticastCommandPort.
     /// </summary>
     public class ContentServerService : ServiceBase
     {
@@ -21,6 +24,7 @@ namespace Velvenor.NetCim6.ContentServer.Wcf
 
         private readonly PackageDownloadClient packageDownloadClient;
         private readonly WcfContentServer wcfContentServer;
+        private readonly MulticastProviderServer multicastProviderServer;
 
         private ServiceHost host;
 
@@ -40,6 +44,11 @@ namespace Velvenor.NetCim6.ContentServer.Wcf
                     new RegisterProcess(packageRootPath, distributedPackageManager));
                 var hostPushHandler = new HostPushHandler(new HostAgentProxyFactory(), new NetworkHelper());
                 wcfContentServer = new WcfContentServer(new ContentServerCore(packageDownloadClient, hostPushHandler));
+                multicastProviderServer = new MulticastProviderServer(packageRootPath, IPAddress.Parse(settings["MulticastInterfaceIPAddress"]),
+                    int.Parse(settings["MulticastCommandPort"]), IPAddress.Parse(settings["MulticastSenderIPAddress"]), int.Parse(settings["MulticastSenderPort"]),
+                    int.Parse(settings["MulticastChunkSize"]), int.Parse(settings["MulticastSendRate"]), int.Parse(settings["MulticastTtl"]),
+                    (LogLevel)Enum.Parse(typeof(LogLevel), settings["MulticastLogLevel"]));
+                multicastProviderServer.LogMessageReceived += (sender, e) => (e.Level >= LogLevel.Warning ? (Action<object>)Log.Warn : Log.Info)("Multicast: " + e.Message);
             }
             catch (Exception e)
             {
@@ -55,6 +64,7 @@ namespace Velvenor.NetCim6.ContentServer.Wcf
                 host = new ServiceHost(wcfContentServer, new Uri(new Uri(ConfigurationManager.AppSettings["ContentServerBaseAddress"]), "ContentServer"));
                 host.Open();
                 packageDownloadClient.Start();
+                multicastProviderServer.Start();
             }
             catch (Exception ex)
             {
@@ -69,6 +79,7 @@ namespace Velvenor.NetCim6.ContentServer.Wcf
             {
                 if (host?.State == CommunicationState.Opened) host.Close(); else host?.Abort();
                 packageDownloadClient.Stop();
+                multicastProviderServer.Stop();
             }
             catch (Exception ex)
             {

@@ -122,7 +122,7 @@ namespace Velvenor.NetCim6.Multicast.Tests
             Assert.Equal(2, result.MissingFiles.Count);
         }
 
-        private static string Setting(string key)
+        internal static string Setting(string key)
         {
             return ConfigurationManager.AppSettings[key];
         }
@@ -134,7 +134,7 @@ namespace Velvenor.NetCim6.Multicast.Tests
             return bytes;
         }
 
-        private static void Add(List<string> events, string line)
+        internal static void Add(List<string> events, string line)
         {
             lock (events) events.Add(line);
         }
@@ -148,49 +148,50 @@ namespace Velvenor.NetCim6.Multicast.Tests
             }
         }
 
-        /// <summary>One DownloadFiles call of a client, its events as lines.</summary>
-        private sealed class Download
+    }
+
+    /// <summary>One DownloadFiles call of a client, its events as lines.</summary>
+    internal sealed class Download
+    {
+        public readonly List<string> Events = new List<string>();
+        public readonly ManualResetEventSlim Progressed = new ManualResetEventSlim();
+        private readonly ManualResetEventSlim completed = new ManualResetEventSlim();
+        private readonly MulticastProviderClient client;
+        private readonly string folder;
+        private DownloadCompletedEventArgs result;
+
+        public Download(string folder, int retransmissionLimit)
         {
-            public readonly List<string> Events = new List<string>();
-            public readonly ManualResetEventSlim Progressed = new ManualResetEventSlim();
-            private readonly ManualResetEventSlim completed = new ManualResetEventSlim();
-            private readonly MulticastProviderClient client;
-            private readonly string folder;
-            private DownloadCompletedEventArgs result;
-
-            public Download(string folder, int retransmissionLimit)
+            this.folder = folder;
+            this.client = new MulticastProviderClient("127.0.0.1", int.Parse(MulticastTests.Setting("MulticastCommandPort")), IPAddress.Any, 2000, retransmissionLimit, ClientLogLevel.Info);
+            this.client.DownloadStarted += (s, e) => MulticastTests.Add(this.Events, "started " + e.Files.Count);
+            this.client.DownloadFileStarted += (s, e) => MulticastTests.Add(this.Events, "file started " + e.File.SourceRelativeFilePath);
+            this.client.DownloadFileProgressChanged += (s, e) =>
             {
-                this.folder = folder;
-                this.client = new MulticastProviderClient("127.0.0.1", int.Parse(Setting("MulticastCommandPort")), IPAddress.Any, 2000, retransmissionLimit, ClientLogLevel.Info);
-                this.client.DownloadStarted += (s, e) => Add(this.Events, "started " + e.Files.Count);
-                this.client.DownloadFileStarted += (s, e) => Add(this.Events, "file started " + e.File.SourceRelativeFilePath);
-                this.client.DownloadFileProgressChanged += (s, e) =>
-                {
-                    Add(this.Events, $"file progress {e.File.SourceRelativeFilePath} {e.BytesReceived}/{e.TotalBytesToReceive} {e.ProgressPercentage}");
-                    this.Progressed.Set();
-                };
-                this.client.DownloadProgressChanged += (s, e) => Add(this.Events, $"progress {e.BytesReceived}/{e.TotalBytesToReceive} {e.ProgressPercentage}");
-                this.client.DownloadFileCompleted += (s, e) => Add(this.Events, $"file completed {e.File.SourceRelativeFilePath} {e.Exception?.GetType().Name}");
-                this.client.DownloadCompleted += (s, e) =>
-                {
-                    Add(this.Events, "completed");
-                    this.result = e;
-                    this.completed.Set();
-                };
-            }
-
-            public Download Start(params string[] relativePaths)
+                MulticastTests.Add(this.Events, $"file progress {e.File.SourceRelativeFilePath} {e.BytesReceived}/{e.TotalBytesToReceive} {e.ProgressPercentage}");
+                this.Progressed.Set();
+            };
+            this.client.DownloadProgressChanged += (s, e) => MulticastTests.Add(this.Events, $"progress {e.BytesReceived}/{e.TotalBytesToReceive} {e.ProgressPercentage}");
+            this.client.DownloadFileCompleted += (s, e) => MulticastTests.Add(this.Events, $"file completed {e.File.SourceRelativeFilePath} {e.Exception?.GetType().Name}");
+            this.client.DownloadCompleted += (s, e) =>
             {
-                this.client.DownloadFiles(relativePaths.Select(p => new DownloadFileResourceInfo { SourceRelativeFilePath = p, DestinationAbsoluteFilePath = Path.Combine(this.folder, "dest", p) }).ToList());
-                return this;
-            }
+                MulticastTests.Add(this.Events, "completed");
+                this.result = e;
+                this.completed.Set();
+            };
+        }
 
-            public DownloadCompletedEventArgs Wait()
-            {
-                Assert.True(this.completed.Wait(60000), "DownloadCompleted not raised");
-                this.client.Dispose();
-                return this.result;
-            }
+        public Download Start(params string[] relativePaths)
+        {
+            this.client.DownloadFiles(relativePaths.Select(p => new DownloadFileResourceInfo { SourceRelativeFilePath = p, DestinationAbsoluteFilePath = Path.Combine(this.folder, "dest", p) }).ToList());
+            return this;
+        }
+
+        public DownloadCompletedEventArgs Wait()
+        {
+            Assert.True(this.completed.Wait(60000), "DownloadCompleted not raised");
+            this.client.Dispose();
+            return this.result;
         }
     }
 }
