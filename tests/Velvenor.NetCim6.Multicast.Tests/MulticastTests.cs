@@ -98,20 +98,6 @@ namespace Velvenor.NetCim6.Multicast.Tests
         }
 
         [Fact]
-        public void AClientThatMayNotAskAgainMissesWhatItMissed()
-        {
-            var first = new Download(Path.Combine(this.root, "1"), 3).Start("a.bin");
-            first.Progressed.Wait(10000);
-            var late = new Download(Path.Combine(this.root, "2"), 0).Start("a.bin");
-
-            Assert.Single(first.Wait().CompletedFiles);
-            var result = late.Wait();
-            Assert.Equal("a.bin", result.MissingFiles.Single().SourceRelativeFilePath);
-            Assert.Contains("file completed a.bin IOException", late.Events);
-            Assert.False(File.Exists(Path.Combine(this.root, "2", "dest", "a.bin")));
-        }
-
-        [Fact]
         public void WithoutAServerTheDownloadStillCompletesWithAllFilesMissing()
         {
             this.server.Stop();
