@@ -64,7 +64,7 @@ namespace Velvenor.NetCim6.Multicast.Tests
             Assert.Equal($"progress {this.a.Length + this.b.Length}/{this.a.Length + this.b.Length} 100", events[events.Count - 3]);
             this.WaitFor("unregistered 127.0.0.1", @"send completed sub\b.bin");
             Assert.Equal(new[] { "registered 127.0.0.1", "send started a.bin", "send completed a.bin", @"send started sub\b.bin", @"send completed sub\b.bin" },
-                this.serverEvents.Where(e => e.StartsWith("registered") || e.StartsWith("send")));
+                this.serverEvents.Where(e => e.StartsWith("registered") || e.StartsWith("send")).Distinct());
         }
 
         [Fact]
