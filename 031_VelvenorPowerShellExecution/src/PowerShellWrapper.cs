@@ -72,11 +72,12 @@ namespace Velvenor.PowerShell.Execution
                     // The script sees the environment object under this variable name, so renaming
                     // the name breaks scripts that reference it.
                     runspace.SessionStateProxy.SetVariable(environmentVariableName, environment);
-                    using (var scriptInvoker = new RunspaceInvoke(runspace))
+                    using (var scriptInvoker = System.Management.Automation.PowerShell.Create())
                     {
                         // Process scope changes the policy only for this host process, letting the
                         // script run without touching machine or user settings.
-                        scriptInvoker.Invoke("Set-ExecutionPolicy -ExecutionPolicy Unrestricted -Scope Process -Force");
+                        scriptInvoker.Runspace = runspace;
+                        scriptInvoker.AddScript("Set-ExecutionPolicy -ExecutionPolicy Unrestricted -Scope Process -Force").Invoke();
 
                         using (var powerShell = System.Management.Automation.PowerShell.Create())
                         {
