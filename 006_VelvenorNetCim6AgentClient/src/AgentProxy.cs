@@ -126,16 +126,17 @@ namespace Velvenor.NetCim6.Agent.Client
         private static BasicHttpBinding CreateBasicHttpBinding()
         {
             // TransportCredentialOnly authenticates with Windows credentials at the HTTP layer
-            // without TLS, which fits the http scheme. The Int32.MaxValue limits replace the
-            // 65536-byte default so large replies are not rejected.
-            return new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly)
+            // without TLS, which fits the http scheme; Mono can't sign in with them, so there the
+            // binding takes security None. The Int32.MaxValue limits replace the 65536-byte default
+            // so large replies are not rejected.
+            return new BasicHttpBinding(Type.GetType("Mono.Runtime") != null ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.TransportCredentialOnly)
                        {
                            Security =
                                {
                                    Transport =
                                        {
                                            ClientCredentialType =
-                                               HttpClientCredentialType.Windows
+                                               Type.GetType("Mono.Runtime") != null ? HttpClientCredentialType.None : HttpClientCredentialType.Windows
                                        }
                                },
                             MaxReceivedMessageSize = Int32.MaxValue, 

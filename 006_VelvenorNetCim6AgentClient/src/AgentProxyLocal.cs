@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using Velvenor.NetCim6.Agent.Common;
 
 namespace Velvenor.NetCim6.Agent.Client
@@ -16,12 +18,24 @@ namespace Velvenor.NetCim6.Agent.Client
 
         private readonly object lockObject = new object();
 
+        /// <summary>
+        /// The agent's local endpoint, which its host listens on and this proxy calls: a named pipe
+        /// on localhost, so only an agent on the same machine is reached. Mono has no named pipes:
+        /// there it is HTTP on the loopback address, at the port of appSetting AgentLocalPort.
+        /// </summary>
+        public static readonly EndpointAddress LocalAddress = Type.GetType("Mono.Runtime") != null
+            ? new EndpointAddress("http://127.0.0.1:" + ConfigurationManager.AppSettings["AgentLocalPort"] + "/NetCimAgentLocal")
+            : new EndpointAddress(@"net.pipe://localhost/NetCimAgentLocal");
+
+        public static Binding CreateLocalBinding()
+        {
+            return Type.GetType("Mono.Runtime") != null ? new BasicHttpBinding(BasicHttpSecurityMode.None) : (Binding)new NetNamedPipeBinding();
+        }
+
         public AgentProxyLocal()
         {
-            // A named pipe on localhost, so this proxy reaches only an agent on the same machine,
-            // and only if the agent listens on exactly this address.
-            var endpointAddress = new EndpointAddress(@"net.pipe://localhost/NetCimAgentLocal");
-            var binding = new NetNamedPipeBinding();
+            var endpointAddress = LocalAddress;
+            var binding = CreateLocalBinding();
 
             channelFactory = new ChannelFactory<IAgentServerLocal>(binding, endpointAddress);
             channel = channelFactory.CreateChannel();

@@ -94,10 +94,10 @@ namespace Velvenor.NetCim6.Agent.Core
             DirectSchedulerFactory.Instance.CreateScheduler(
                 "AgentScheduler",
                 "AgentScheduler",
-                new SimpleThreadPool(),
+                new DefaultThreadPool(),
                 new RAMJobStore());
 
-            taskScheduler = DirectSchedulerFactory.Instance.GetScheduler("AgentScheduler");
+            taskScheduler = DirectSchedulerFactory.Instance.GetScheduler("AgentScheduler").Result;
 
             // Schedule jobs.
 
@@ -108,7 +108,7 @@ namespace Velvenor.NetCim6.Agent.Core
 
             // Start job execution.
 
-            taskScheduler.Start();
+            taskScheduler.Start().Wait();
 
             // Start log agent
 
@@ -131,7 +131,7 @@ namespace Velvenor.NetCim6.Agent.Core
             Log.Debug("Force host job refresh.");
 
             JobKey jobKey = new JobKey(CheckForNewHostJobsJob.Name);
-            taskScheduler.TriggerJob(jobKey);
+            taskScheduler.TriggerJob(jobKey).Wait();
         }
 
         public NetCimConfig GetNetCimConfig()
@@ -167,7 +167,7 @@ namespace Velvenor.NetCim6.Agent.Core
                 // File.Create truncates an existing file of the same name. Dispose releases the
                 // handle before the restart. If the Tmp folder is missing, the exception is
                 // wrapped below.
-                File.Create(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "netCIM\\Tmp"), jobFileName)).Dispose();
+                File.Create(Path.Combine(Path.Combine(Environment.ExpandEnvironmentVariables("%SYSTEMROOT%"), "netCIM\\Tmp"), jobFileName)).Dispose();
 
                 Log.InfoFormat("Local rapid recovery job prepared for sequence ID {0}. Restart system.", sequenceID);
 
@@ -216,7 +216,7 @@ namespace Velvenor.NetCim6.Agent.Core
                 {
                     // Wait until recurring jobs have completed.
 
-                    taskScheduler.Shutdown(true);
+                    taskScheduler.Shutdown(true).Wait();
                 }
             }
 
@@ -256,7 +256,7 @@ namespace Velvenor.NetCim6.Agent.Core
             // A trigger with no start time or schedule fires once, immediately.
             var trigger = TriggerBuilder.Create().Build();
 
-            taskScheduler.ScheduleJob(jobDetail, trigger);
+            taskScheduler.ScheduleJob(jobDetail, trigger).Wait();
         }
 
         private void ScheduleCheckForNewHostJobsJob(Guid biosGuid, IProxyFactory proxyFactory)
@@ -278,7 +278,7 @@ namespace Velvenor.NetCim6.Agent.Core
                 .StartAt(DateBuilder.FutureDate(secondsUntilFirstRequest, IntervalUnit.Second))
                 .WithSimpleSchedule(x => x.WithIntervalInMinutes(JobRequestIntervalInMinutes).RepeatForever())
                 .Build();
-            taskScheduler.ScheduleJob(jobDetail, trigger);
+            taskScheduler.ScheduleJob(jobDetail, trigger).Wait();
         }
 
         private void ScheduleSendNetworkInterfacesJob(Guid biosGuid, IProxyFactory proxyFactory)
@@ -294,7 +294,7 @@ namespace Velvenor.NetCim6.Agent.Core
             var trigger = TriggerBuilder.Create()
                 .StartAt(DateBuilder.FutureDate(secondsUntilFirstRequest, IntervalUnit.Second))
                 .Build();
-            taskScheduler.ScheduleJob(jobDetail, trigger);
+            taskScheduler.ScheduleJob(jobDetail, trigger).Wait();
         }
 
         private void ScheduleAttachDataPartitionJob()
@@ -304,7 +304,7 @@ namespace Velvenor.NetCim6.Agent.Core
             jobDetail.JobDataMap.Add(new KeyValuePair<string, object>(AttachDataPartitionJob.ScriptEnvironmentParamName, scriptEnvironment));
             // Runs once, immediately. A failed mount is not retried.
             var trigger = TriggerBuilder.Create().Build();
-            taskScheduler.ScheduleJob(jobDetail, trigger);
+            taskScheduler.ScheduleJob(jobDetail, trigger).Wait();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Velvenor.NetCim6.Agent.Common;
 using Quartz;
 using System.Reflection;
@@ -16,7 +17,7 @@ namespace Velvenor.NetCim6.Agent.Core
         public const string ScriptEnvironmentParamName = "ScriptEnvironmentParamName";
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             try
             {
@@ -48,6 +49,8 @@ namespace Velvenor.NetCim6.Agent.Core
             {
                 Log.Error("Attach DataPartition failed.", ex);
             }
+
+            return Task.CompletedTask;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
+using System.Threading.Tasks;
 using Velvenor.NetCim6.Common.HostRuntimeManagement;
 using Quartz;
 using log4net;
@@ -21,7 +22,7 @@ namespace Velvenor.NetCim6.Agent.Core
         public const string NetCimBootEntryNameParamName = "NetCimBootEntryNameParamName";
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             Log.Debug("Check for new host jobs.");
 
@@ -36,7 +37,7 @@ namespace Velvenor.NetCim6.Agent.Core
 
                 Log.Debug("Connect to netCIM server.");
                 // A new proxy is created on every run.
-                IHostRuntimeManager runtimeManager = proxyFactory.CreateHostRuntimeMangerProxy();
+                IHostRuntimeManagerREST runtimeManager = proxyFactory.CreateHostRuntimeMangerProxy();
 
                 // Check for pending jobs
                 if (runtimeManager.GetJobStatus(workstationGuid.ToString()) == JobStatus.Pending)
@@ -60,6 +61,8 @@ namespace Velvenor.NetCim6.Agent.Core
             {
                 Log.Warn("Error while checking for new host jobs.", ex);
             }
+
+            return Task.CompletedTask;
         }
     }
 }

@@ -41,7 +41,7 @@ namespace Velvenor.NetCim6.Agent.Core
         /// <summary>
         /// Checks for a pending user logon task, waits for the user to log on and then reboots the system.
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             Log.Debug("Logon monitor started.");
 
@@ -155,7 +155,7 @@ namespace Velvenor.NetCim6.Agent.Core
 
                 // Any outcome other than an active logon, whether a wrong user or a timeout, is
                 // stored as Failed.
-                taskInfo.State = logonCompletedSuccessfully ? UserLogonState.Completed : UserLogonState.Failed;
+                taskInfo.State = logonCompletedSuccessfully ? UserLogonState.Success : UserLogonState.Error;
                 taskInfo.ErrorMessage = logonMonitorResult.ErrorMessage;
 
                 try
@@ -195,6 +195,8 @@ namespace Velvenor.NetCim6.Agent.Core
             }
 
             Log.Debug("Logon monitor completed.");
+
+            return Task.CompletedTask;
         }
 
         /// <summary>

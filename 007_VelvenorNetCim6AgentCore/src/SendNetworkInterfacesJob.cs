@@ -5,6 +5,7 @@ namespace Velvenor.NetCim6.Agent.Core
     using System.Linq;
     using System.Net.Sockets;
     using System.Reflection;
+    using System.Threading.Tasks;
 
     using log4net;
 
@@ -26,7 +27,7 @@ namespace Velvenor.NetCim6.Agent.Core
 
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             Log.Debug("Send network information to netCIM server.");
 
@@ -51,6 +52,8 @@ namespace Velvenor.NetCim6.Agent.Core
 
                 ReScheduleJob(context);
             }
+
+            return Task.CompletedTask;
         }
 
         private void ReScheduleJob(IJobExecutionContext context)
@@ -60,11 +63,11 @@ namespace Velvenor.NetCim6.Agent.Core
                 // The key uses Name in the default group, so the job must have been scheduled
                 // under exactly that key.
                 var jobKey = new JobKey(Name);
-                var jobDetail = context.Scheduler.GetJobDetail(jobKey);
+                var jobDetail = context.Scheduler.GetJobDetail(jobKey).Result;
 
                 // Deleting first frees the key, since scheduling a job whose key already exists
                 // fails. It also drops the job's current triggers.
-                context.Scheduler.DeleteJob(jobKey);
+                context.Scheduler.DeleteJob(jobKey).Wait();
 
                 // A one-shot trigger. Every failed run repeats this, so retries continue every
                 // five minutes until a send succeeds.
@@ -73,7 +76,7 @@ namespace Velvenor.NetCim6.Agent.Core
                     .StartAt(DateBuilder.FutureDate(5, IntervalUnit.Minute))
                     .Build();
 
-                context.Scheduler.ScheduleJob(jobDetail, trigger);
+                context.Scheduler.ScheduleJob(jobDetail, trigger).Wait();
             }
             catch (Exception exception)
             {

@@ -70,8 +70,8 @@ namespace Velvenor.NetCim6.Client
       var serverPort = Port > 0 ? Port : 80;
 
       // A fresh proxy is opened and closed for every batch, so no connection stays open between
-      // flushes. An empty LogServer takes the configured "*" client endpoint.
-      using (var proxy = string.IsNullOrEmpty(LogServer) ? new NetCimServerProxy() : new NetCimServerProxy(LogServer, serverPort))
+      // flushes.
+      using (var proxy = new NetCimServerProxy(LogServer, serverPort))
         proxy.LogManager.AddLogEntries(events.Select(e => GetLogEntry(e)), Environment.MachineName, Environment.UserName);
     }
 

@@ -138,7 +138,7 @@ namespace Velvenor.NetCim6.Client
       var binding = CreateBasicHttpBinding();
 
       // Use Windows-based (Negotiate or NTLM) authentication in intranet (and VPN) environments.
-      binding.Security.Transport.ClientCredentialType = System.ServiceModel.HttpClientCredentialType.Windows;
+      binding.Security.Transport.ClientCredentialType = Type.GetType("Mono.Runtime") != null ? HttpClientCredentialType.None : System.ServiceModel.HttpClientCredentialType.Windows;
 
       channelFactory = new ChannelFactory<IWcfNetCimServer>(binding, endpointAddress);
       channel = channelFactory.CreateChannel();
@@ -157,7 +157,7 @@ namespace Velvenor.NetCim6.Client
       var binding = CreateBasicHttpBinding();
 
       // Use Windows-based (Negotiate or NTLM) authentication in intranet (and VPN) environments.
-      binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
+      binding.Security.Transport.ClientCredentialType = Type.GetType("Mono.Runtime") != null ? HttpClientCredentialType.None : HttpClientCredentialType.Windows;
 
       channelFactory = new ChannelFactory<IWcfNetCimServer>(binding, endpointAddress);
       // Set before CreateChannel so that the new channel uses this credential.
@@ -209,11 +209,12 @@ namespace Velvenor.NetCim6.Client
 
     /// <summary>
     /// TransportCredentialOnly sends Windows credentials over plain HTTP, which is why the scheme
-    /// is http and not https.
+    /// is http and not https. Mono can't sign in with Windows credentials: there the binding and
+    /// the constructors take security None.
     /// </summary>
     private static BasicHttpBinding CreateBasicHttpBinding()
     {
-      return new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly)
+      return new BasicHttpBinding(Type.GetType("Mono.Runtime") != null ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.TransportCredentialOnly)
 	{
 	  MaxBufferPoolSize = int.MaxValue,
 	  MaxBufferSize = int.MaxValue,

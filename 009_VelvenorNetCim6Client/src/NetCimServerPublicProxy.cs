@@ -65,7 +65,7 @@ namespace Velvenor.NetCim6.Client
             var binding = CreateBasicHttpBinding();
             // TransportCredentialOnly sends Windows credentials over plain HTTP, without transport
             // encryption.
-            binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Windows;
+            binding.Security.Transport.ClientCredentialType = Type.GetType("Mono.Runtime") != null ? HttpClientCredentialType.None : HttpClientCredentialType.Windows;
             this.channelFactory = new ChannelFactory<IWcfNetCimServerPublic>(binding, address);
             this.channel = this.channelFactory.CreateChannel();
         }
@@ -118,8 +118,9 @@ namespace Velvenor.NetCim6.Client
         private static BasicHttpBinding CreateBasicHttpBinding()
         {
             // All size and reader quotas are raised to Int32.MaxValue so large replies are not
-            // rejected by the default limits.
-            return new BasicHttpBinding(BasicHttpSecurityMode.TransportCredentialOnly)
+            // rejected by the default limits. Mono can't sign in with Windows credentials: there the
+            // binding and the constructor take security None.
+            return new BasicHttpBinding(Type.GetType("Mono.Runtime") != null ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.TransportCredentialOnly)
             {
                 MaxBufferPoolSize = Int32.MaxValue,
                 MaxBufferSize = Int32.MaxValue,

@@ -68,7 +68,8 @@ namespace System.Management.Automation
                     string line;
                     while ((line = process.StandardOutput.ReadLine()) != null)
                     {
-                        if (line.Length < 2)
+                        // What PowerShell writes to the console itself, such as module loading, is not a record.
+                        if (line.Length < 2 || line[1] != ' ' || "OEWVDX".IndexOf(line[0]) < 0)
                             continue;
                         var value = JsonConvert.DeserializeObject<JToken>(line.Substring(2), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                         var text = (value as JValue)?.Value as string;

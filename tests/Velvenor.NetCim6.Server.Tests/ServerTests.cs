@@ -88,7 +88,7 @@ namespace Velvenor.NetCim6.Server.Tests
         public void TheRemoteLogAppender_SendsEventsThatTheLogManagerLists()
         {
             Serve();
-            var appender = new NetCimRemoteLogAppender { BufferSize = 0 };
+            var appender = new NetCimRemoteLogAppender { BufferSize = 0, LogServer = BaseAddress.Host, Port = BaseAddress.Port };
             appender.ActivateOptions();
             appender.DoAppend(new LoggingEvent(typeof(ServerTests), null, "Agent", Level.Warn, "disk almost full", null));
             var entry = Core.LogManager.ListLogEntries().Items.Single(e => e.Message == "disk almost full");

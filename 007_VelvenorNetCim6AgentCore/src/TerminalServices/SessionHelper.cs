@@ -116,6 +116,9 @@ namespace Velvenor.NetCim6.Agent.Core.TerminalServices
         { 
             // Stays empty, and is returned empty, when the enumeration reports no sessions.
             List<Session> sessions = new List<Session>();
+            // Mono has no terminal services (wtsapi32): no session is found, and the logon monitor waits to its timeout.
+            if (Type.GetType("Mono.Runtime") != null)
+                return sessions;
             //use the server handle in these calls to enumerate the sessions on the terminal server
             IntPtr hServer = WTSOpenServer("localhost");
             IntPtr ptrSessionInfo = IntPtr.Zero;
