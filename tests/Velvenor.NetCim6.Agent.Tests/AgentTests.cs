@@ -126,6 +126,17 @@ namespace Velvenor.NetCim6.Agent.Tests
         }
 
         [Fact]
+        public void TheLogonMonitor_WithoutTheUsersLogon_MarksTheTaskFailedAfterItsTimeout_AndRestarts()
+        {
+            var task = Path.Combine(Folder, "netCIM", "Tmp", "userLogonTask.json");
+            File.WriteAllText(task, "{\"UserName\":\"ann\",\"LogonTimeout\":300,\"LogonSuccessWaitTime\":0,\"State\":0}");
+            StartAgent();
+            Eventually(() => Tools.Contains("shutdown /r /f /t 0"));
+            var result = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(task));
+            Assert.Equal((2, "Logon timeout."), ((int)result["State"], (string)result["ErrorMessage"]));
+        }
+
+        [Fact]
         public void AScriptThatFails_SurfacesAsTheRuntimeExceptionOfTheScriptRun()
         {
             Assert.Equal("No boot entry named 'netCIM'.", Assert.Throws<RuntimeException>(() => new ScriptEnvironment(Scripts).SetTemporaryBootSequence("netCIM")).Message);
