@@ -1,6 +1,8 @@
 using System;
 using System.Configuration;
+using System.Data.Entity.Core.EntityClient;
 using Velvenor.NetCim6.Core;
+using Velvenor.NetCim6.Entities;
 using Velvenor.NetCim6.Wcf;
 using WindowsSignIn;
 
@@ -18,7 +20,16 @@ namespace Velvenor.NetCim6.Tests
         private readonly NetCimServer server = new NetCimServer();
         private WcfNetCimServerHosts hosts;
 
-        static HostedServer() => CallerIdentity.Install();
+        static HostedServer()
+        {
+            CallerIdentity.Install();
+            // A service host of the test's own (not the server's first) loads System.Web under Mono; EF then finds the
+            // res://* model through ASP.NET's BuildManager, which swaps in the web configuration, with no appSettings.
+            // Loading the model first keeps it out.
+            typeof(NetCimEntities).Assembly.GetName();
+            using (var connection = new EntityConnection("name=NetCimEntities"))
+                connection.GetMetadataWorkspace();
+        }
 
         protected void Serve(bool limited = false)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity.Core.EntityClient;
 using System.Data.SqlServerCe;
 using System.Diagnostics;
 using System.IO;
@@ -11,7 +10,6 @@ using Microsoft.Win32;
 using Quartz;
 using Quartz.Impl;
 using Velvenor.NetCim6.Agent.Wcf;
-using NetCimEntities = Velvenor.NetCim6.Entities.NetCimEntities;
 using Velvenor.NetCim6.Tests;
 using Xunit;
 
@@ -36,11 +34,6 @@ namespace Velvenor.NetCim6.Agent.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "agent-test-registry-" + Guid.NewGuid().ToString("N"))).FullName);
             Environment.SetEnvironmentVariable("PATH", Path.Combine(stubs, "WindowsTools") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             Environment.SetEnvironmentVariable("PSModulePath", stubs);
-            // The agent's service hosts load System.Web under Mono; EF then finds the res://* model through ASP.NET's
-            // BuildManager, which swaps in the web configuration (no appSettings). Loading the model first keeps it out.
-            typeof(NetCimEntities).Assembly.GetName();
-            using (var connection = new EntityConnection("name=NetCimEntities"))
-                connection.GetMetadataWorkspace();
         }
 
         protected AgentTest()
