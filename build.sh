@@ -11,6 +11,7 @@ fi
 if ! command -v wimlib-imagex >/dev/null; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y wimtools </dev/null
+fi
 # PowerShell, to which the System.Management.Automation stand-in hands scripts on.
 export PATH="$PATH:$HOME/.dotnet/tools"
 if ! command -v pwsh >/dev/null; then
