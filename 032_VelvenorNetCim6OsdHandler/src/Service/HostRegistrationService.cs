@@ -1,5 +1,5 @@
 using Velvenor.NetCim6.OsdHandler.Model;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.Common.HostManagement;
 using Velvenor.NetCim6.OsdHandler.View;
 using Velvenor.NetCim6.OsdHandler.ViewModel;

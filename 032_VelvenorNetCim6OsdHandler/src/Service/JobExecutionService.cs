@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Velvenor.NetCim6.OsdHandler.Model;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.OsdHandler.ViewModel;
 using Velvenor.NetCim6.OsdHandler.Util;
 

@@ -33,8 +33,8 @@ namespace Velvenor.NetCim6.OsdHandler.Service
 
             var profile = proxy.PermissionManager.GetUserPermissionProfile();
 
-            if (profile == null || (!profile.Role.HasFlag(Role.GlobalAdministrator) &&
-                                    !profile.Role.HasFlag(Role.GlobalContributor)))
+            if (profile == null || (!profile.Role.HasFlag(Role.Administrator) &&
+                                    !profile.Role.HasFlag(Role.User)))
             {
                 proxy = null;
                 throw new Exception();

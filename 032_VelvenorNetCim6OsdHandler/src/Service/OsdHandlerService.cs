@@ -160,7 +160,7 @@ namespace Velvenor.NetCim6.OsdHandler.Service
                     this.OnHandlerActivitiesLoaded(jobName);
                     break;
 
-                case State.RecoveryMode:
+                case State.RecoverSequence:
                     // currentDeploymentJobIsValid is set when RestoreData completes. If that state
                     // never completed in this run, no job state is reported here.
                     if (this.currentDeploymentJobIsValid)
@@ -169,7 +169,7 @@ namespace Velvenor.NetCim6.OsdHandler.Service
                     }
                     break;
 
-                case State.ManualMode:
+                case State.ShowRecoveryMenu:
                     if (this.currentDeploymentJobIsValid)
                     {
                         OnHandlerJobStateChanged(JobState.NoJob);
@@ -193,7 +193,7 @@ namespace Velvenor.NetCim6.OsdHandler.Service
             switch (e.State.State)
             {
 
-                case State.BootMenu:
+                case State.ShowRecoveryMenu:
                     break;
 
                 case State.RestoreData:
@@ -277,7 +277,7 @@ namespace Velvenor.NetCim6.OsdHandler.Service
         private void TaskProgressChanged(object sender, TaskProgressChangedEventArgs e)
         {
             // Only valid if task type is package download and current step is Step 2
-            if (e.Task.Type == TaskType.DownloadPackage && e.TaskStepNumber == 2)
+            if (e.Task.Type == TaskType.DownloadPackages && e.TaskStepNumber == 2)
             {
                 // The progress is reported against a fixed maximum of 100, so e.Percentage is
                 // passed through as the current value. For example, 40 percent becomes 40 of 100.
@@ -310,30 +310,30 @@ namespace Velvenor.NetCim6.OsdHandler.Service
                         displayName = string.Format("{0} - Complete OSD Sequence Setup", completeSetupDeploymentSequenceTask.DeploymentSequenceConfig.Name);
                         break;
 
-                    case TaskType.CopyFilesFromStorageManager:
+                    case TaskType.CopyBinaries:
                         activity = new HandlerActivity();
                         displayName = "Copy netCIM Files";
                         break;
 
-                    case TaskType.ConfigureBootManager:
+                    case TaskType.CreateFinalBootManagerConfig:
                         activity = new HandlerActivity();
                         displayName = "Configure Boot Manager";
                         break;
 
-                    case TaskType.DownloadPackage:
+                    case TaskType.DownloadPackages:
                         // Download tasks get the download activity type so that they can show the
                         // progress sent by TaskProgressChanged.
                         activity = new HandlerActivityDownload();
                         displayName = "Download Packages";
                         break;
 
-                    case TaskType.FinalizeDeploymentSequence:
+                    case TaskType.FinalizeOsdSequence:
                         activity = new HandlerActivity();
                         var finalizeDeploymentSequenceTask = taskInfo.Task as FinalizeOsdSequenceTask;
                         displayName = string.Format("{0} - Finalize OSD Sequence", finalizeDeploymentSequenceTask.DeploymentSequenceConfig.Name);
                         break;
 
-                    case TaskType.PrepareBootManager:
+                    case TaskType.PrepareBootFiles:
                         activity = new HandlerActivity();
                         displayName = "Prepare Boot Manager Files";
                         break;
@@ -376,7 +376,7 @@ namespace Velvenor.NetCim6.OsdHandler.Service
                         var cleanupDataPartition = taskInfo.Task as CleanupDataPartitionTask;
                         displayName = string.Format("{0} - Cleanup data partition disk", cleanupDataPartition.DeploymentSequenceConfig.Name);
                         break;
-                    case TaskType.CleanupDeploymentSequence:
+                    case TaskType.CleanupOsdSequence:
                         activity = new HandlerActivity();
                         var cleanupDeploymentSequence = taskInfo.Task as CleanupOsdSequenceTask;
                         displayName = string.Format("{0} - Cleanup OSD sequence", cleanupDeploymentSequence.DeploymentSequenceConfig.Name);
@@ -385,12 +385,12 @@ namespace Velvenor.NetCim6.OsdHandler.Service
                         activity = new HandlerActivity();
                         displayName = "Set temporary boot sequence";
                         break;
-                    case TaskType.PrepareUserLogonCreation:
+                    case TaskType.PrepareUserLogon:
                         activity = new HandlerActivity();
                         var prepareUserLogonCreationTask = taskInfo.Task as PrepareUserLogonTask;
                         displayName = string.Format("{0} - Prepare user logon: {1}", prepareUserLogonCreationTask.DeploymentSequenceConfig.Name, prepareUserLogonCreationTask.UserLogonName);
                         break;
-                    case TaskType.FinalizeUserLogonCreation:
+                    case TaskType.FinalizeUserLogon:
                         activity = new HandlerActivity();
                         var finalizeUserLogonCreationTask = taskInfo.Task as FinalizeUserLogonTask;
                         displayName = string.Format("{0} - Finalize user logon: {1}", finalizeUserLogonCreationTask.DeploymentSequenceConfig.Name, finalizeUserLogonCreationTask.UserLogonName);
@@ -425,15 +425,15 @@ namespace Velvenor.NetCim6.OsdHandler.Service
 
             switch (taskState)
             {
-                case TaskState.NotExecuted:
+                case TaskState.Pending:
                     activityState = HandlerActivityState.None;
                     break;
 
-                case TaskState.Error:
+                case TaskState.Failed:
                     activityState = HandlerActivityState.CompletedError;
                     break;
 
-                case TaskState.Success:
+                case TaskState.Completed:
                     activityState = HandlerActivityState.CompletedSuccess;
                     break;
 
@@ -454,7 +454,7 @@ namespace Velvenor.NetCim6.OsdHandler.Service
                 case Core.FirmwareType.Legacy:
                     model = FirmwareType.Legacy;
                     break;
-                case Core.FirmwareType.UEFI:
+                case Core.FirmwareType.Uefi:
                     model = FirmwareType.Uefi;
                     break;
             }
@@ -697,7 +697,7 @@ namespace Velvenor.NetCim6.OsdHandler.Service
         }
        
         /// <summary>
-        /// Uses the creation time of the sequence's primary virtual disk file as the time of its
+        /// Uses the creation time of the sequence's work disk, which a recovery recreates, as the time of its
         /// recovery snapshot. Any exception is logged and gives null.
         /// </summary>
         public DateTime? GetSequenceRecoveryTime(OsdSequence sequence)
@@ -705,7 +705,7 @@ namespace Velvenor.NetCim6.OsdHandler.Service
             DateTime? time = null;
             try
             {
-                string path = VirtualDiskHelper.GetVirtualDiskPath(new FileSystemHelper(), sequence.VirtualOSPackagePath, sequence.Version, sequence.ID, VirtualOSFileType.OsdSequencePrimary);
+                string path = VirtualDiskHelper.GetVirtualDiskPath(new FileSystemHelper(), sequence.VirtualOSPackagePath, sequence.Version, sequence.ID, VirtualOSFileType.Work);
                 Log.DebugFormat("Getting creation time of file \"{0}\".", path);
                 // File.GetCreationTime does not throw for a missing file. It returns a fixed
                 // default date instead, so a missing disk gives that date, not null.

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.OsdHandler.Model;
 using Velvenor.NetCim6.OsdHandler.Util;
 

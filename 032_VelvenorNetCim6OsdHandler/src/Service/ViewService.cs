@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.OsdHandler.Util;
 using Velvenor.NetCim6.OsdHandler.View;
 using Velvenor.NetCim6.OsdHandler.ViewModel;

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using Velvenor.NetCim6.OsdHandler.Model;
 using Velvenor.NetCim6.OsdHandler.Service;
 using Velvenor.NetCim6.OsdHandler.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Velvenor.NetCim6.OsdHandler.View
 {

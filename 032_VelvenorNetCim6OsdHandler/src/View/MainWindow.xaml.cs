@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.OsdHandler.Core;
 using Velvenor.NetCim6.OsdHandler.ViewModel;
 using Velvenor.NetCim6.OsdHandler.Model;

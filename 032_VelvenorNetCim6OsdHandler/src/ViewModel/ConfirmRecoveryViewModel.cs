@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Velvenor.NetCim6.OsdHandler.Core;
 using Velvenor.NetCim6.OsdHandler.Model;
 using Velvenor.NetCim6.OsdHandler.Service;

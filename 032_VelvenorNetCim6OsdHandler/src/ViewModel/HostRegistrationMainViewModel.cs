@@ -6,7 +6,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Velvenor.NetCim6.OsdHandler.Core;
 using Velvenor.NetCim6.OsdHandler.Model;
-using Velvenor.NetCim6.OsdHandler.ViewModel.Messages;
 
 namespace Velvenor.NetCim6.OsdHandler.ViewModel
 {

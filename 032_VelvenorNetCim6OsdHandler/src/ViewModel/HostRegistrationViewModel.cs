@@ -9,10 +9,9 @@ using System.ComponentModel;
 using Velvenor.NetCim6.OsdHandler.Core;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Velvenor.NetCim6.OsdHandler.ViewModel.Messages;
 using GalaSoft.MvvmLight.Messaging;
 using Velvenor.NetCim6.OsdHandler.Service;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Velvenor.NetCim6.OsdHandler.ViewModel
 {

@@ -1,6 +1,6 @@
 using Velvenor.NetCim6.OsdHandler.Service;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Windows.Input;
 
 namespace Velvenor.NetCim6.OsdHandler.ViewModel

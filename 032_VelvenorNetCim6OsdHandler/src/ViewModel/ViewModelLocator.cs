@@ -2,7 +2,7 @@ using Velvenor.NetCim6.OsdHandler.Model;
 using Velvenor.NetCim6.OsdHandler.Service;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Velvenor.NetCim6.OsdHandler.ViewModel
 {
@@ -20,7 +20,7 @@ namespace Velvenor.NetCim6.OsdHandler.ViewModel
         {
             // Set before the registrations so ServiceLocator.Current, used throughout the view
             // models, resolves from SimpleIoc.Default.
-            Microsoft.Practices.ServiceLocation.ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
 
             // All registrations go into the process-wide SimpleIoc.Default container. Without a
             // key, GetInstance creates a type on first request and returns that same instance
