@@ -116,7 +116,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
             // anything else Failed.
             if (hostID != null)
             {
-                var hostJobState = error == null ? HostJobState.Completed : HostJobState.Failed;
+                var hostJobState = error == null ? HostJobState.Succeeded : HostJobState.Failed;
 
                 try
                 {

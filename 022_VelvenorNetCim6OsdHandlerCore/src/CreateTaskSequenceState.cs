@@ -129,7 +129,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
 
             switch (hostJobType)
             {
-                case HostJobType.FullDeploymentJob:
+                case HostJobType.Deployment:
                     var fullDeploymentJob = newJob as DeploymentJob;
                     IDeploymentJobHelper deploymentJobHelper = new DeploymentJobHelper();
                     IEnumerable<PackageReferenceItem> packageReferenceItems = deploymentJobHelper.ReadPackageReferenceItems(fullDeploymentJob);
@@ -178,7 +178,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
 
                         return taskqueue;
                     }
-                case HostJobType.RapidRecoveryJob:
+                case HostJobType.RapidRecovery:
                     Log.Info("Creating rapid recovery task sequence.");
                     var rapidRecoveryJob = newJob as RapidRecoveryJob;
                     var taskSequence = new TaskQueue();
@@ -199,7 +199,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
         /// </summary>
         private void ValidateJob(AbstractJob job, IHandlerEnvironment environment)
         {
-            if (job.Type == HostJobType.FullDeploymentJob)
+            if (job.Type == HostJobType.Deployment)
             {
                 var fullDeploymentJob = job as DeploymentJob;
                 if (fullDeploymentJob != null && fullDeploymentJob.Sequences != null)
@@ -219,7 +219,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                      */
                     if (environment.FirmwareType == FirmwareType.Uefi)
                     {
-                        var validOsArchitecture = environment.ComputerArchitecture == ComputerArchitecture.Amd64 ? OSArchitecture.Amd64 : OSArchitecture.i386;
+                        var validOsArchitecture = environment.ComputerArchitecture == ComputerArchitecture.x64 ? OSArchitecture.x64 : OSArchitecture.x86;
                         IEnumerable<DeploymentSequenceConfig> invalidOsArchitectures = fullDeploymentJob.Sequences.Where(x => x.VirtualOS.OSArchitecture != validOsArchitecture);
                         if (invalidOsArchitectures.Any())
                         {

@@ -36,7 +36,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                         {
                             // A rapid recovery job needs a local deployment, which this path does
                             // not have, so it is rejected.
-                            if (hostJobData.Job.Type == Common.HostJobManagement.HostJobType.RapidRecoveryJob)
+                            if (hostJobData.Job.Type == Common.HostJobManagement.HostJobType.RapidRecovery)
                             {
                                 Log.ErrorFormat("Invalid job type '{0}'", hostJobData.Job.Type);
                                 var error = new Error { Message = string.Format("Invalid job type '{0}'", hostJobData.Job.Type) };

@@ -37,7 +37,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                 Log.DebugFormat("GetJobStatus done, {0}", jobStatus);
                 if (jobStatus != null)
                 {
-                    if (jobStatus == JobStatus.Ok)
+                    if (jobStatus == JobStatus.NoJobs)
                     {
                         // Ok means nothing new: a non-native-boot machine recovers its stored
                         // sequence, a native-boot one closes.
@@ -71,7 +71,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                             if (!hostJobData.JobAlreadyRunning.Value)
                             {
                                 // Rapid recovery is refused on native boot machines.
-                                if (currentDeploymentJob.NativeBootEnabled && newJob.Type == Common.HostJobManagement.HostJobType.RapidRecoveryJob)
+                                if (currentDeploymentJob.NativeBootEnabled && newJob.Type == Common.HostJobManagement.HostJobType.RapidRecovery)
                                 {
                                     Log.Error("Invalid job type");
                                     var error = new Error { Message = "Invalid job type" };

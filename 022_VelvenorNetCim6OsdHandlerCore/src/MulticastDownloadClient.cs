@@ -142,7 +142,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
         case LogLevel.Info:
           Log.Info(args.Message);
           break;
-        case LogLevel.Warn:
+        case LogLevel.Warning:
           Log.Warn(args.Message);
           break;
       }
@@ -162,7 +162,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
       var eh = this.DownloadFileProgressChanged;
       if (eh != null)
       {
-        var newEventArgs = new OsdHandler.Core.DownloadFileProgressChangedEventArgs(
+        var newEventArgs = new Core.DownloadFileProgressChangedEventArgs(
           e.File.DestinationAbsoluteFilePath.Replace(this.PackageRootPath.EndsWith(@"\") ? this.PackageRootPath : this.PackageRootPath + @"\", string.Empty),
           e.BytesReceived,
           e.TotalBytesToReceive);
@@ -175,7 +175,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
       var eh = this.DownloadFileCompleted;
       if (eh != null)
       {
-        var newEventArgs = new OsdHandler.Core.DownloadFileCompletedEventArgs(
+        var newEventArgs = new Core.DownloadFileCompletedEventArgs(
           e.File.DestinationAbsoluteFilePath.Replace(this.PackageRootPath.EndsWith(@"\") ? this.PackageRootPath : this.PackageRootPath + @"\", string.Empty), e.Exception);
         eh(this, newEventArgs);
       }

@@ -84,7 +84,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core {
 								try {
 									Log.Debug("Check job already active");
 									var state = environment.HostRuntimeManager.GetHostJobState(currentDeploymentJob.JobID);
-									if (state == null || state != HostJobState.Active) {
+									if (state == null || state != HostJobState.Running) {
 										Log.Debug("Job no longer exists or has been canceled, get next job.");
 										next = new GetJobState(currentDeploymentJob);
 									} else {

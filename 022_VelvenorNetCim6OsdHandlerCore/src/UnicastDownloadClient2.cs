@@ -147,7 +147,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
       }
     }
 
-    private void WebClientDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+    private void WebClientDownloadProgressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e)
     {
       var userState = e.UserState as UserState;
 

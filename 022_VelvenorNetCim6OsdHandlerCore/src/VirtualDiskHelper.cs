@@ -12,14 +12,14 @@ namespace Velvenor.NetCim6.OsdHandler.Core
         public static string GetVirtualDiskPath(IFileSystemHelper fileSystemHelper, string virtualOSPackagePath, int version, int sequenceID, VirtualOSFileType diskType)
         {
             // Check if VHD exists
-            string diskPath = Path.Combine(virtualOSPackagePath, CreateVirtualDiskFileName(version, sequenceID, diskType, VirtualHardDiskFormat.VHD));
+            string diskPath = Path.Combine(virtualOSPackagePath, CreateVirtualDiskFileName(version, sequenceID, diskType, VirtualHardDiskFormat.Vhd));
             if (fileSystemHelper.FileExists(diskPath))
             {
                 return diskPath;
             }
             
             // VHD doesn't exist so check if VHDX exists
-            diskPath = Path.Combine(virtualOSPackagePath, CreateVirtualDiskFileName(version, sequenceID, diskType, VirtualHardDiskFormat.VHDX));
+            diskPath = Path.Combine(virtualOSPackagePath, CreateVirtualDiskFileName(version, sequenceID, diskType, VirtualHardDiskFormat.Vhdx));
             if (fileSystemHelper.FileExists(diskPath))
             {
                 return diskPath;
@@ -61,7 +61,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                 sequenceID = 0;
             }
 
-            string fileExtension = diskFormat == VirtualHardDiskFormat.VHD ? ".vhd" : ".vhdx";
+            string fileExtension = diskFormat == VirtualHardDiskFormat.Vhd ? ".vhd" : ".vhdx";
             string sequenceString = sequenceID != 0 ? String.Format("s{0}_", sequenceID) : String.Empty;
             // The type is encoded by the first letter of its enum name, so two types with the same
             // initial would collide.

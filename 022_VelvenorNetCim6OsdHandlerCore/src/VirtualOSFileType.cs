@@ -2,7 +2,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
 {
 	public enum VirtualOSFileType
 	{
-        Base,
+        None,
         Generalized,
         Customized,
         Work,
