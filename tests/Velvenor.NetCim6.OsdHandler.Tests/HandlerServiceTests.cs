@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Velvenor.NetCim6.OsdHandler.Configuration;
+using Velvenor.NetCim6.OsdHandler.Core;
+using Velvenor.NetCim6.OsdHandler.Model;
+using Velvenor.NetCim6.OsdHandler.Service;
+using Xunit;
+
+namespace Velvenor.NetCim6.OsdHandler.Tests
+{
+    /// <summary>
+    /// The OSD handler app's bridge (032 OsdHandlerService) over a run of the deployment handler (022), as the app's
+    /// start joins them. Only what Mono loads: the app's views and its activity types with progress need WPF.
+    /// </summary>
+    public class HandlerServiceTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), "OsdHandlerServiceTests-" + Guid.NewGuid().ToString("N"));
+
+        public HandlerServiceTests()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "Scripts"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
+        private OsdHandlerSection Section(int port)
+        {
+            return new OsdHandlerSection
+            {
+                Scripts = new ScriptsElement { Path = Path.Combine(root, "Scripts") },
+                NetCimServer = new NetCimServerElement
+                {
+                    Address = new AddressElement { HostName = "127.0.0.1", Port = port },
+                    Credential = new CredentialElement { UserName = "osd" }
+                }
+            };
+        }
+
+        [Fact]
+        public async Task ARunThatFailsAtItsStartCompletesWithItsErrorSoTheAppEnds()
+        {
+            var service = new OsdHandlerService();
+            service.Init(Section(18750), ExecContext.WindowsSetupSuccess);
+            var states = new List<State>();
+            HandlerRunCompletedEventArgs completed = null;
+            service.HandlerStateChanged += (s, e) => states.Add(e.State);
+            service.HandlerRunCompleted += (s, e) => completed = e;
+
+            await service.ExecuteAsync();
+
+            Assert.Equal(new[] { State.Initialize, State.Closing, State.Closed }, states.ToArray());
+            Assert.Equal(HandlerActivityState.CompletedError, completed.State);
+            Assert.Equal("InitializeState failed", completed.Error.Message);
+            Assert.False(completed.Shutdown);
+        }
+    }
+}
