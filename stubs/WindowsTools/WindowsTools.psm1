@@ -18,4 +18,41 @@ function Get-CimInstance {
     }
 }
 
-Export-ModuleMember -Function Get-CimInstance
+# Volumes of disk 0 are the folders in $env:WINDOWS_TOOLS_LOG.disk (see diskpart), named by their label; a
+# mounted virtual disk's volume is the folder <image path>.volume. This machine gives them no drive letter, so
+# their Path is the folder.
+function Get-DiskFolder { if ($env:WINDOWS_TOOLS_LOG) { "$env:WINDOWS_TOOLS_LOG.disk" } else { Join-Path ([IO.Path]::GetTempPath()) 'windows-tools.disk' } }
+
+function Get-Volume {
+    param([string] $FileSystemLabel, [Parameter(ValueFromPipeline)] $DiskImage)
+    process {
+        if ($DiskImage) {
+            Write-ToolsLog "Get-Volume -DiskImage $($DiskImage.ImagePath)"
+            $folder = "$($DiskImage.ImagePath).volume"
+            return [pscustomobject]@{ FileSystemLabel = ''; DriveLetter = $null; Path = "$folder/" }
+        }
+        Write-ToolsLog "Get-Volume -FileSystemLabel $FileSystemLabel"
+        $folder = Join-Path (Get-DiskFolder) $FileSystemLabel
+        if (-not $FileSystemLabel -or -not (Test-Path -LiteralPath $folder -PathType Container)) {
+            Write-Error "No MSFT_Volume objects found with property 'FileSystemLabel' equal to '$FileSystemLabel'."
+            return
+        }
+        [pscustomobject]@{ FileSystemLabel = $FileSystemLabel; DriveLetter = $null; Path = "$folder/" }
+    }
+}
+
+function Mount-DiskImage {
+    param([Parameter(Mandatory)] [string] $ImagePath, [string] $Access = 'ReadWrite', [switch] $PassThru)
+    Write-ToolsLog "Mount-DiskImage -ImagePath $ImagePath -Access $Access"
+    if (-not (Test-Path -LiteralPath $ImagePath -PathType Leaf)) { throw "The system cannot find the file specified: $ImagePath" }
+    New-Item -ItemType Directory -Force -Path "$ImagePath.volume" | Out-Null
+    if ($PassThru) { [pscustomobject]@{ ImagePath = $ImagePath; Attached = $true } }
+}
+
+function Dismount-DiskImage {
+    param([Parameter(Mandatory)] [string] $ImagePath)
+    Write-ToolsLog "Dismount-DiskImage -ImagePath $ImagePath"
+    [pscustomobject]@{ ImagePath = $ImagePath; Attached = $false }
+}
+
+Export-ModuleMember -Function Get-CimInstance, Get-Volume, Mount-DiskImage, Dismount-DiskImage

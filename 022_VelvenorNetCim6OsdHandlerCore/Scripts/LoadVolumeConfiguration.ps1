@@ -1,0 +1,29 @@
+# Answers four lines: boot volume root, netCIM volume root, netCIM root directory, its real path. In WinPE the
+# volumes are found by label (Boot, netCIM); in Windows the netCIM volume is reached at %SystemRoot%\netCIM and the
+# boot volume is mounted at %SystemDrive%\netCIMBoot. Before the disk is prepared all four are empty.
+. (Join-Path $NetCimScriptEnvironment.ScriptPath 'Common.ps1')
+$netCimVolume = Get-Volume -FileSystemLabel netCIM -ErrorAction SilentlyContinue
+$bootVolume = Get-Volume -FileSystemLabel Boot -ErrorAction SilentlyContinue
+if (-not $netCimVolume -or -not $bootVolume) {
+    # A disk not yet prepared: no paths.
+    '', '', '', ''
+}
+elseif ([int]$NetCimScriptEnvironment.Context -eq 1) {
+    $netCimRoot = Get-VolumeRootPath $netCimVolume
+    Get-VolumeRootPath $bootVolume
+    $netCimRoot
+    $netCimRoot
+    $netCimVolume.Path
+}
+else {
+    $bootMountPoint = Join-Path $env:SystemDrive 'netCIMBoot\'
+    if (-not (Test-Path -LiteralPath $bootMountPoint)) {
+        New-Item -ItemType Directory -Path $bootMountPoint | Out-Null
+        Invoke-Tool mountvol $bootMountPoint $bootVolume.Path | Out-Null
+    }
+    $netCimMountPoint = Join-Path $env:SYSTEMROOT 'netCIM\'
+    $bootMountPoint
+    $netCimMountPoint
+    $netCimMountPoint
+    $netCimVolume.Path
+}
