@@ -1,6 +1,7 @@
 # Answers four lines: boot volume root, netCIM volume root, netCIM root directory, its real path. In WinPE the
-# volumes are found by label (Boot, netCIM); in Windows the netCIM volume is reached at %SystemRoot%\netCIM and the
-# boot volume is mounted at %SystemDrive%\netCIMBoot. Before the disk is prepared all four are empty.
+# volumes are found by label (Boot, netCIM); in Windows the netCIM volume is mounted at %SystemRoot%\netCIM and the
+# boot volume at %SystemDrive%\netCIMBoot, and the root directory is reached by the volume path, which stays when
+# the mount points are removed. Before the disk is prepared all four are empty.
 . (Join-Path $NetCimScriptEnvironment.ScriptPath 'Common.ps1')
 $netCimVolume = Get-Volume -FileSystemLabel netCIM -ErrorAction SilentlyContinue
 $bootVolume = Get-Volume -FileSystemLabel Boot -ErrorAction SilentlyContinue
@@ -21,9 +22,8 @@ else {
         New-Item -ItemType Directory -Path $bootMountPoint | Out-Null
         Invoke-Tool mountvol $bootMountPoint $bootVolume.Path | Out-Null
     }
-    $netCimMountPoint = Join-Path $env:SYSTEMROOT 'netCIM\'
     $bootMountPoint
-    $netCimMountPoint
-    $netCimMountPoint
+    Join-Path $env:SYSTEMROOT 'netCIM\'
+    $netCimVolume.Path
     $netCimVolume.Path
 }

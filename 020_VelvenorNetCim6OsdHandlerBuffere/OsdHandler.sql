@@ -1,0 +1,13 @@
+-- The OSD handler's log buffer, %SYSTEMROOT%\NetCim\Log\OsdHandler.sdf (a SQLite file, read through the SQL CE
+-- stand-in), shipped in the boot image: the handler's log writes the rows, the log agent reads them by column
+-- position and deletes those it sent.
+CREATE TABLE LogEntry (
+    Id INTEGER PRIMARY KEY AUTOINCREMENT,
+    Date DATETIME NOT NULL,
+    Application TEXT NOT NULL,
+    Thread TEXT NOT NULL,
+    Level TEXT NOT NULL,
+    Logger TEXT NOT NULL,
+    Message TEXT NOT NULL,
+    Exception TEXT NOT NULL
+);
