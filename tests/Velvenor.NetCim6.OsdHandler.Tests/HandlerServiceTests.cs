@@ -28,11 +28,14 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Directory.Delete(root, true);
         }
 
-        private OsdHandlerSection Section(int port)
+        /// <summary>
+        /// The app's osdHandler section: the server's address, the handler's account and the scripts' folder.
+        /// </summary>
+        public static OsdHandlerSection Section(string scripts, int port)
         {
             return new OsdHandlerSection
             {
-                Scripts = new ScriptsElement { Path = Path.Combine(root, "Scripts") },
+                Scripts = new ScriptsElement { Path = scripts },
                 NetCimServer = new NetCimServerElement
                 {
                     Address = new AddressElement { HostName = "127.0.0.1", Port = port },
@@ -45,7 +48,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         public async Task ARunThatFailsAtItsStartCompletesWithItsErrorSoTheAppEnds()
         {
             var service = new OsdHandlerService();
-            service.Init(Section(18750), ExecContext.WindowsSetupSuccess);
+            service.Init(Section(Path.Combine(root, "Scripts"), 18750), ExecContext.WindowsSetupSuccess);
             var states = new List<State>();
             HandlerRunCompletedEventArgs completed = null;
             service.HandlerStateChanged += (s, e) => states.Add(e.State);
@@ -57,6 +60,40 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Assert.Equal(HandlerActivityState.CompletedError, completed.State);
             Assert.Equal("InitializeState failed", completed.Error.Message);
             Assert.False(completed.Shutdown);
+        }
+    }
+
+    /// <summary>
+    /// The bridge over a WinPE run of the handler on the test's machine (OsdHandlerRun), against the hosted server.
+    /// </summary>
+    [Trait("Category", "Database")]
+    public sealed class HostRegistrationBridgeTests : OsdHandlerRun
+    {
+        [Fact]
+        public async Task AnUnknownHost_IsShownTheRegistration_AndWhenItIsClosedWithoutAJobTheRunAsksForShutdown()
+        {
+            Serve();
+            var service = new OsdHandlerService();
+            service.Init(HandlerServiceTests.Section(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts"), BaseAddress.Port), ExecContext.WinPE);
+            HandlerRegisterHostEventArgs registration = null;
+            HandlerRunCompletedEventArgs completed = null;
+            service.HandlerShowHostRegistrationDialog += (s, e) => registration = e;
+            service.HandlerRunCompleted += (s, e) => completed = e;
+
+            Task run = service.ExecuteAsync();
+            // The user closes the registration without a job: the state waits for that answer once it has started.
+            while (!run.IsCompleted)
+            {
+                if (registration != null)
+                    service.HostRegistrationClosed(false);
+                await Task.WhenAny(run, Task.Delay(200));
+            }
+
+            await run;
+            Assert.Equal((BaseAddress.Host, BaseAddress.Port, new ScriptEnvironment(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts")).GetSMBiosGuid()),
+                (registration.NetCimServerHostName, registration.NetCimServerPort, registration.SMBiosGuid));
+            Assert.Equal(HandlerActivityState.CompletedSuccess, completed.State);
+            Assert.True(completed.Shutdown);
         }
     }
 }
