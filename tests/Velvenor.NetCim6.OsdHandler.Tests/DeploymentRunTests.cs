@@ -1,11 +1,17 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
+using System.Net;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.HostJobManagement;
 using Velvenor.NetCim6.Common.LogManagement;
+using Velvenor.NetCim6.Multicast.Server;
 using Velvenor.NetCim6.OsdHandler.Core;
+using ServerLogLevel = Velvenor.NetCim6.Multicast.Server.LogLevel;
 using Xunit;
 
 // Mono finds the contract of a "*" client endpoint by name in the loaded assemblies; these forwarders answer before
@@ -67,6 +73,81 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Assert.Equal(HostJobState.Succeeded, JobState(host));
             Assert.Equal("deployment run", Core.LogManager.ListLogEntries(new LogEntryFilter { Logger = "OsdHandlerTests" }).Items.Single().Message);
             Assert.Equal(0, LogRows(WinPELogDatabase));
+        }
+
+        [Fact]
+        public void AnUnknownBiosGuid_GoesToHostRegistration_AndClosesForShutdownWhenNoDeploymentIsStarted()
+        {
+            Serve();
+            var registering = new CancellationTokenSource();
+            var states = Run(ExecContext.WinPE, onStart: state =>
+            {
+                // The app's registration dialog answers once the state waits for it.
+                if (state is RegisterHostState registerHost)
+                    Task.Run(async () => { while (!registering.IsCancellationRequested) { registerHost.Continue(false); await Task.Delay(100); } });
+            });
+            registering.Cancel();
+
+            Assert.Equal("Initialize, GetFullDeploymentJob, RegisterHost, Closing, Closed", Visited(states));
+            Assert.True(((ClosedState)states.Last()).Shutdown);
+            Assert.Null(((ClosedState)states.Last()).Error);
+        }
+
+        [Fact]
+        public void AKnownHostWithoutJob_ClosesWithTheErrorOfTheState()
+        {
+            Serve();
+            Host("PC-OSD", HostGroup(), HardwareType(), new ScriptEnvironment(Scripts).GetSMBiosGuid());
+
+            var states = Run(ExecContext.WinPE);
+
+            Assert.Equal("Initialize, GetFullDeploymentJob, Closing, Closed", Visited(states));
+            Assert.Equal("No job data available", ((ClosedState)states.Last()).Error.Message);
+        }
+
+        [Fact]
+        public void AFailingTask_CompletesTheSequenceWithItsError_AndTheJobEndsFailed()
+        {
+            var host = DeploymentJob("Write-Output unused");
+            File.Delete(Directory.GetFiles(Path.Combine(Share, "netCimContent"), "001.vhd", SearchOption.AllDirectories).Single());
+
+            var states = Run(ExecContext.WinPE);
+
+            Assert.Equal("Initialize, GetFullDeploymentJob, CreateTaskSequence, RunTaskSequence, CompleteTaskSequence, Closing, Closed", Visited(states));
+            Assert.Contains("1 package files could not be downloaded", ((ClosedState)states.Last()).Error.Message);
+            Assert.Equal(HostJobState.Failed, JobState(host));
+            Assert.False(File.Exists(Path.Combine(Disk, "netCIM", "Cfg", "taskQueue.dmp")));
+        }
+
+        [Fact]
+        public void AMulticastJob_DownloadsTheLargeFilesFromTheContentServersMulticastServer_AndTheSmallOnesOverHttp()
+        {
+            var host = DeploymentJob("Write-Output unused", multicast: true);
+            var sent = new List<string>();
+            var content = Path.Combine(Share, "netCimContent");
+            var server = new MulticastProviderServer(content, IPAddress.Parse(ContentServerAddress), 18710, IPAddress.Parse("239.255.86.70"), 18711, 8192, 4 * 1048576, 1, ServerLogLevel.Info);
+            server.SendFileCompleted += (sender, e) => { lock (sent) sent.Add(e.File.RelativeFilePath); };
+            server.Start();
+            var transferMethods = new List<string>();
+            try
+            {
+                Run(ExecContext.WinPE, onStart: state =>
+                {
+                    if (state is RunTaskSequenceState run)
+                        run.TaskProgressChanged += (sender, e) => { if (e.Task.Type == TaskType.DownloadPackages && e.TaskStepNumber == 2) transferMethods.Add(e.ExtendedValues["TransferMethod"]); };
+                });
+            }
+            finally
+            {
+                server.Stop();
+            }
+
+            var generalized = Directory.GetFiles(content, "001g.vhd", SearchOption.AllDirectories).Single();
+            Assert.Equal(new[] { generalized.Substring(content.Length + 1) }, sent);
+            var package = Path.GetFileName(Path.GetDirectoryName(generalized)).Split('_')[0];
+            Assert.Equal(File.ReadAllBytes(generalized), File.ReadAllBytes(Path.Combine(Disk, "netCIM", "Pkg", package, "001g.vhd")));
+            Assert.Equal(new[] { "Multicast", "HTTP" }, transferMethods.Distinct());
+            Assert.Equal(HostJobState.Running, JobState(host));
         }
     }
 }

@@ -45,6 +45,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             LogDatabase(WinPELogDatabase);
         }
 
+        protected static string Scripts => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts");
+
         protected string Share => Path.Combine(Root, "share");
 
         protected string Disk => Path.Combine(Root, "tools.log.disk");
@@ -79,7 +81,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
                 PackageAnalyser = new PackageAnalyser(fileSystemHelper, new ResourceReader(), new PackageManagerProxy(factory, 2, 500)),
                 FileSystemHelper = fileSystemHelper,
                 WindowsRegistryHelper = new WindowsRegistryHelper(),
-                ScriptEnvironment = new ScriptEnvironment(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts")),
+                ScriptEnvironment = new ScriptEnvironment(Scripts),
                 HostRuntimeManager = new HostRuntimeManagerProxy(factory, 2, 500),
                 StorageManager = new FileSystemStorageManager(fileSystemHelper),
                 TaskFactory = new Core.TaskFactory(),
@@ -120,9 +122,16 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             var bootImage = Core.BootImageManager.AddBootImage(new BootImageAttributes { Name = "PE" }, true);
             PackageFiles(Core.BootImageManager.GetBootImage(bootImage).Package.ID, ("sources/boot.wim", 500));
 
+            if (multicast)
+            {
+                // The content servers' multicast command port, and the smallest file size sent by multicast in KiB.
+                Setting("MulticastCommandPort", "18710");
+                Setting("MulticastMinimumFileSize", "64");
+            }
+
             var versionID = Core.VirtualOSManager.GetVirtualOS(virtualOS).Versions.Single().ID;
             var group = HostGroup("Lab", new[] { ContentServer(ContentServerAddress) }, Sequence("Win10", versionID, action));
-            var host = Host("PC-OSD", group, HardwareType(), biosGuid ?? new ScriptEnvironment(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts")).GetSMBiosGuid());
+            var host = Host("PC-OSD", group, HardwareType(), biosGuid ?? new ScriptEnvironment(Scripts).GetSMBiosGuid());
             var distribution = PackageDistributionDataAccessFactory.CreatePackageDistributionDataAccess();
             distribution.AddDistributedPackages(distribution.ListAllocatedPackages(), PackageDistributionState.Distributed);
             foreach (var package in Core.PackageManager.ListPackages().Items)
@@ -133,6 +142,15 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             ServeShare();
             Core.HostJobManager.CreateDeploymentJob(new DeploymentJobConfig { HostIDs = new[] { host }, Name = "Deploy", AvailableTime = DateTime.UtcNow.AddMinutes(-1), MulticastEnabled = multicast });
             return host;
+        }
+
+        private static void Setting(string name, string value)
+        {
+            using (var context = Entities.EntitiesFactory.CreateNetCimEntities())
+            {
+                context.Setting.Add(new Entities.Setting { Name = name, Value = value });
+                context.SaveChanges();
+            }
         }
 
         /// <summary>
