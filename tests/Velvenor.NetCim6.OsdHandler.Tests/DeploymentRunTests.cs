@@ -1,23 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Collections.Generic;
 using System.Net;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.HostJobManagement;
 using Velvenor.NetCim6.Common.LogManagement;
 using Velvenor.NetCim6.Multicast.Server;
 using Velvenor.NetCim6.OsdHandler.Core;
 using ServerLogLevel = Velvenor.NetCim6.Multicast.Server.LogLevel;
 using Xunit;
-
-// Mono finds the contract of a "*" client endpoint by name in the loaded assemblies; these forwarders answer before
-// Core's WIF-based classes are read (see the server tests).
-[assembly: TypeForwardedTo(typeof(IWcfNetCimServer))]
-[assembly: TypeForwardedTo(typeof(IWcfNetCimServerPublic))]
 
 namespace Velvenor.NetCim6.OsdHandler.Tests
 {

@@ -32,6 +32,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         private const string HandlerGroupSid = "S-1-5-21-7-7-7-1010";
         private static readonly string Stubs = FindUp("stubs");
         private static readonly string OriginalPath = Environment.GetEnvironmentVariable("PATH");
+        // Mono reads the machine registry's folder once, at the first registry access of the process.
+        private static readonly string Registry = Path.Combine(Path.GetTempPath(), "osd-registry-" + Process.GetCurrentProcess().Id);
         protected readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "osd-" + Guid.NewGuid().ToString("N"))).FullName;
         private Process share;
 
@@ -40,7 +42,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Stubs, "WindowsTools") + Path.PathSeparator + OriginalPath);
             Environment.SetEnvironmentVariable("PSModulePath", Stubs);
             Environment.SetEnvironmentVariable("WINDOWS_TOOLS_LOG", Path.Combine(Root, "tools.log"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry);
             BootWinPE();
             LogDatabase(WinPELogDatabase);
         }
