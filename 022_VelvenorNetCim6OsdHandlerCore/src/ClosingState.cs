@@ -112,7 +112,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                 }
             }
 
-            // The job is reported only when a host ID is known; a null error means Completed,
+            // The job is reported only when a host ID is known; a null error means Succeeded,
             // anything else Failed.
             if (hostID != null)
             {

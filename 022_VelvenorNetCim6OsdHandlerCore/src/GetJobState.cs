@@ -39,7 +39,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                 {
                     if (jobStatus == JobStatus.NoJobs)
                     {
-                        // Ok means nothing new: a non-native-boot machine recovers its stored
+                        // NoJobs means nothing new: a non-native-boot machine recovers its stored
                         // sequence, a native-boot one closes.
                         if (!currentDeploymentJob.NativeBootEnabled)
                         {

@@ -175,7 +175,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         }
 
         /// <summary>
-        /// The handler's log database (OsdHandler.sql) with one row the log agent is to send.
+        /// The handler's log database (the log buffer schema of the agent, Agent.sql) with one row the log agent is to send.
         /// </summary>
         protected static void LogDatabase(string path, string message = "deployment run")
         {
@@ -183,7 +183,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             using (var connection = new SqliteConnection("Data Source=" + path))
             {
                 connection.Open();
-                using (var command = new SqliteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OsdHandler.sql")), connection))
+                using (var command = new SqliteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LogEntry.sql")), connection))
                     command.ExecuteNonQuery();
                 using (var command = new SqliteCommand("INSERT INTO LogEntry (Date, Application, Thread, Level, Logger, Message, Exception) VALUES (@date, 'OsdHandler', '1', 'INFO', 'OsdHandlerTests', @message, '')", connection))
                 {
