@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Threading;
-using System.Threading.Tasks;
 using Velvenor.NetCim6.Common.HostJobManagement;
 using Velvenor.NetCim6.Common.LogManagement;
 using Velvenor.NetCim6.Multicast.Server;
@@ -29,8 +27,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             // WinPE: the disk is prepared, the packages are downloaded and the sequence's Windows set up, then the run
             // reboots into Windows setup with the task queue saved.
             var states = Run(ExecContext.WinPE);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
             Assert.Equal("Initialize, GetFullDeploymentJob, CreateTaskSequence, RunTaskSequence, RebootTaskSequence, Closing, Closed", Visited(states));
-            Assert.Null(((ClosedState)states.Last()).Error);
             var netCim = Path.Combine(Disk, "netCIM");
             Assert.True(File.Exists(Path.Combine(netCim, "NetCimRoot.dat")));
             Assert.True(File.Exists(Path.Combine(netCim, "Cfg", "taskQueue.dmp")));
@@ -49,8 +47,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             // reboots into WinPE.
             Boot(windows);
             states = Run(ExecContext.WindowsSetupSuccess);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
             Assert.Equal("Initialize, RestoreData, RunTaskSequence, RebootTaskSequence, Closing, Closed", Visited(states));
-            Assert.Null(((ClosedState)states.Last()).Error);
             Assert.Equal("PC-OSD 10", File.ReadAllText(Path.Combine(netCim, "Log", "action.txt")).Trim());
             Assert.Contains("bcdedit /create /d netCIM /application osloader", ToolsLog);
 
@@ -58,28 +56,28 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             // configured, and the job ends Succeeded with the handler's log entries on the server.
             BootWinPE();
             states = Run(ExecContext.WinPE);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
             Assert.Equal("Initialize, RestoreData, RunTaskSequence, CompleteTaskSequence, Closing, Closed", Visited(states));
-            Assert.Null(((ClosedState)states.Last()).Error);
             Assert.Contains(@"Velvenor\netCIM\Config\SequenceCompleted=REG_DWORD:1", File.ReadAllText(Path.Combine(windows, "Windows", "System32", "config", "SOFTWARE")));
             Assert.Single(Directory.GetFiles(virtualOSPackage, "s*_001w.vhd"));
             Assert.False(File.Exists(Path.Combine(netCim, "Cfg", "taskQueue.dmp")));
             Assert.Equal(HostJobState.Succeeded, JobState(host));
             Assert.Equal("deployment run", Core.LogManager.ListLogEntries(new LogEntryFilter { Logger = "OsdHandlerTests" }).Items.Single().Message);
             Assert.Equal(0, LogRows(WinPELogDatabase));
+
+            // WinPE with no new job: the recovery menu boots the sequence the user picks, once.
+            states = Run<ShowRecoveryMenuState>(ExecContext.WinPE, menu => menu.SetTemporaryBootSequence(menu.CurrentDeploymentJob.Sequences.Single().ID));
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
+            Assert.Equal("Initialize, RestoreData, GetJob, RecoverSequence, ShowRecoveryMenu, SetTemporaryBootSequence, Closing, Closed", Visited(states));
+            Assert.Matches(@"bcdedit /bootsequence \{[0-9a-f-]{36}\}", ToolsLog);
         }
 
         [Fact]
         public void AnUnknownBiosGuid_GoesToHostRegistration_AndClosesForShutdownWhenNoDeploymentIsStarted()
         {
             Serve();
-            var registering = new CancellationTokenSource();
-            var states = Run(ExecContext.WinPE, onStart: state =>
-            {
-                // The app's registration dialog answers once the state waits for it.
-                if (state is RegisterHostState registerHost)
-                    Task.Run(async () => { while (!registering.IsCancellationRequested) { registerHost.Continue(false); await Task.Delay(100); } });
-            });
-            registering.Cancel();
+
+            var states = Run<RegisterHostState>(ExecContext.WinPE, registerHost => registerHost.Continue(false));
 
             Assert.Equal("Initialize, GetFullDeploymentJob, RegisterHost, Closing, Closed", Visited(states));
             Assert.True(((ClosedState)states.Last()).Shutdown);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Mono.Data.Sqlite;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.BootImageManagement;
@@ -80,14 +81,14 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             var fileSystemHelper = new FileSystemHelper();
             return new HandlerEnvironment
             {
-                PackageAnalyser = new PackageAnalyser(fileSystemHelper, new ResourceReader(), new PackageManagerProxy(factory, 2, 500)),
+                PackageAnalyser = new PackageAnalyser(fileSystemHelper, new ResourceReader(), new PackageManagerProxy(factory, 6, 5000)),
                 FileSystemHelper = fileSystemHelper,
                 WindowsRegistryHelper = new WindowsRegistryHelper(),
                 ScriptEnvironment = new ScriptEnvironment(Scripts),
-                HostRuntimeManager = new HostRuntimeManagerProxy(factory, 2, 500),
+                HostRuntimeManager = new HostRuntimeManagerProxy(factory, 6, 5000),
                 StorageManager = new FileSystemStorageManager(fileSystemHelper),
                 TaskFactory = new Core.TaskFactory(),
-                LogAgent = new LogAgent("osd", 10000, new LogManagerProxy(factory, 2, 500)),
+                LogAgent = new LogAgent("osd", 10000, new LogManagerProxy(factory, 6, 5000)),
                 NetCimServerHostName = BaseAddress.Host,
                 NetCimServerPort = BaseAddress.Port
             };
@@ -104,6 +105,27 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             handler.StateCompleted += (sender, e) => states.Add(e.State);
             handler.Run(context);
             return states;
+        }
+
+        /// <summary>
+        /// Runs the handler and gives the app's answer to the state that waits for the user, again and again until the
+        /// run ends.
+        /// </summary>
+        protected List<AbstractState> Run<TWaiting>(ExecContext context, Action<TWaiting> answer) where TWaiting : AbstractState
+        {
+            var done = false;
+            try
+            {
+                return Run(context, onStart: state =>
+                {
+                    if (state is TWaiting waiting)
+                        Task.Run(async () => { while (!done) { answer(waiting); await Task.Delay(100); } });
+                });
+            }
+            finally
+            {
+                done = true;
+            }
         }
 
         /// <summary>
