@@ -1,17 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using Velvenor.NetCim6.Common;
+using System.Net;
 using Velvenor.NetCim6.Common.HostJobManagement;
 using Velvenor.NetCim6.Common.LogManagement;
+using Velvenor.NetCim6.Multicast.Server;
 using Velvenor.NetCim6.OsdHandler.Core;
+using ServerLogLevel = Velvenor.NetCim6.Multicast.Server.LogLevel;
 using Xunit;
-
-// Mono finds the contract of a "*" client endpoint by name in the loaded assemblies; these forwarders answer before
-// Core's WIF-based classes are read (see the server tests).
-[assembly: TypeForwardedTo(typeof(IWcfNetCimServer))]
-[assembly: TypeForwardedTo(typeof(IWcfNetCimServerPublic))]
 
 namespace Velvenor.NetCim6.OsdHandler.Tests
 {
@@ -30,8 +27,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             // WinPE: the disk is prepared, the packages are downloaded and the sequence's Windows set up, then the run
             // reboots into Windows setup with the task queue saved.
             var states = Run(ExecContext.WinPE);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
             Assert.Equal("Initialize, GetFullDeploymentJob, CreateTaskSequence, RunTaskSequence, RebootTaskSequence, Closing, Closed", Visited(states));
-            Assert.Null(((ClosedState)states.Last()).Error);
             var netCim = Path.Combine(Disk, "netCIM");
             Assert.True(File.Exists(Path.Combine(netCim, "NetCimRoot.dat")));
             Assert.True(File.Exists(Path.Combine(netCim, "Cfg", "taskQueue.dmp")));
@@ -50,8 +47,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             // reboots into WinPE.
             Boot(windows);
             states = Run(ExecContext.WindowsSetupSuccess);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
             Assert.Equal("Initialize, RestoreData, RunTaskSequence, RebootTaskSequence, Closing, Closed", Visited(states));
-            Assert.Null(((ClosedState)states.Last()).Error);
             Assert.Equal("PC-OSD 10", File.ReadAllText(Path.Combine(netCim, "Log", "action.txt")).Trim());
             Assert.Contains("bcdedit /create /d netCIM /application osloader", ToolsLog);
 
@@ -59,14 +56,89 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             // configured, and the job ends Succeeded with the handler's log entries on the server.
             BootWinPE();
             states = Run(ExecContext.WinPE);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
             Assert.Equal("Initialize, RestoreData, RunTaskSequence, CompleteTaskSequence, Closing, Closed", Visited(states));
-            Assert.Null(((ClosedState)states.Last()).Error);
             Assert.Contains(@"Velvenor\netCIM\Config\SequenceCompleted=REG_DWORD:1", File.ReadAllText(Path.Combine(windows, "Windows", "System32", "config", "SOFTWARE")));
             Assert.Single(Directory.GetFiles(virtualOSPackage, "s*_001w.vhd"));
             Assert.False(File.Exists(Path.Combine(netCim, "Cfg", "taskQueue.dmp")));
             Assert.Equal(HostJobState.Succeeded, JobState(host));
             Assert.Equal("deployment run", Core.LogManager.ListLogEntries(new LogEntryFilter { Logger = "OsdHandlerTests" }).Items.Single().Message);
             Assert.Equal(0, LogRows(WinPELogDatabase));
+
+            // WinPE with no new job: the recovery menu boots the sequence the user picks, once.
+            states = Run<ShowRecoveryMenuState>(ExecContext.WinPE, menu => menu.SetTemporaryBootSequence(menu.CurrentDeploymentJob.Sequences.Single().ID));
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
+            Assert.Equal("Initialize, RestoreData, GetJob, RecoverSequence, ShowRecoveryMenu, SetTemporaryBootSequence, Closing, Closed", Visited(states));
+            Assert.Matches(@"bcdedit /bootsequence \{[0-9a-f-]{36}\}", ToolsLog);
+        }
+
+        [Fact]
+        public void AnUnknownBiosGuid_GoesToHostRegistration_AndClosesForShutdownWhenNoDeploymentIsStarted()
+        {
+            Serve();
+
+            var states = Run<RegisterHostState>(ExecContext.WinPE, registerHost => registerHost.Continue(false));
+
+            Assert.Equal("Initialize, GetFullDeploymentJob, RegisterHost, Closing, Closed", Visited(states));
+            Assert.True(((ClosedState)states.Last()).Shutdown);
+            Assert.Null(((ClosedState)states.Last()).Error);
+        }
+
+        [Fact]
+        public void AKnownHostWithoutJob_ClosesWithTheErrorOfTheState()
+        {
+            Serve();
+            Host("PC-OSD", HostGroup(), HardwareType(), new ScriptEnvironment(Scripts).GetSMBiosGuid());
+
+            var states = Run(ExecContext.WinPE);
+
+            Assert.Equal("Initialize, GetFullDeploymentJob, Closing, Closed", Visited(states));
+            Assert.Equal("No job data available", ((ClosedState)states.Last()).Error.Message);
+        }
+
+        [Fact]
+        public void AFailingTask_CompletesTheSequenceWithItsError_AndTheJobEndsFailed()
+        {
+            var host = DeploymentJob("Write-Output unused");
+            File.Delete(Directory.GetFiles(Path.Combine(Share, "netCimContent"), "001.vhd", SearchOption.AllDirectories).Single());
+
+            var states = Run(ExecContext.WinPE);
+
+            Assert.Equal("Initialize, GetFullDeploymentJob, CreateTaskSequence, RunTaskSequence, CompleteTaskSequence, Closing, Closed", Visited(states));
+            Assert.Contains("1 package files could not be downloaded", ((ClosedState)states.Last()).Error.Message);
+            Assert.Equal(HostJobState.Failed, JobState(host));
+            Assert.False(File.Exists(Path.Combine(Disk, "netCIM", "Cfg", "taskQueue.dmp")));
+        }
+
+        [Fact]
+        public void AMulticastJob_DownloadsTheLargeFilesFromTheContentServersMulticastServer_AndTheSmallOnesOverHttp()
+        {
+            var host = DeploymentJob("Write-Output unused", multicast: true);
+            var sent = new List<string>();
+            var content = Path.Combine(Share, "netCimContent");
+            var server = new MulticastProviderServer(content, IPAddress.Parse(ContentServerAddress), 18710, IPAddress.Parse("239.255.86.70"), 18711, 8192, 4 * 1048576, 1, ServerLogLevel.Info);
+            server.SendFileCompleted += (sender, e) => { lock (sent) sent.Add(e.File.RelativeFilePath); };
+            server.Start();
+            var transferMethods = new List<string>();
+            try
+            {
+                Run(ExecContext.WinPE, onStart: state =>
+                {
+                    if (state is RunTaskSequenceState run)
+                        run.TaskProgressChanged += (sender, e) => { if (e.Task.Type == TaskType.DownloadPackages && e.TaskStepNumber == 2) transferMethods.Add(e.ExtendedValues["TransferMethod"]); };
+                });
+            }
+            finally
+            {
+                server.Stop();
+            }
+
+            var generalized = Directory.GetFiles(content, "001g.vhd", SearchOption.AllDirectories).Single();
+            Assert.Equal(new[] { generalized.Substring(content.Length + 1) }, sent);
+            var package = Path.GetFileName(Path.GetDirectoryName(generalized)).Split('_')[0];
+            Assert.Equal(File.ReadAllBytes(generalized), File.ReadAllBytes(Path.Combine(Disk, "netCIM", "Pkg", package, "001g.vhd")));
+            Assert.Equal(new[] { "Multicast", "HTTP" }, transferMethods.Distinct());
+            Assert.Equal(HostJobState.Running, JobState(host));
         }
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Mono.Data.Sqlite;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.BootImageManagement;
@@ -32,6 +33,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         private const string HandlerGroupSid = "S-1-5-21-7-7-7-1010";
         private static readonly string Stubs = FindUp("stubs");
         private static readonly string OriginalPath = Environment.GetEnvironmentVariable("PATH");
+        // Mono reads the machine registry's folder once, at the first registry access of the process.
+        private static readonly string Registry = Path.Combine(Path.GetTempPath(), "osd-registry-" + Process.GetCurrentProcess().Id);
         protected readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "osd-" + Guid.NewGuid().ToString("N"))).FullName;
         private Process share;
 
@@ -40,10 +43,12 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Stubs, "WindowsTools") + Path.PathSeparator + OriginalPath);
             Environment.SetEnvironmentVariable("PSModulePath", Stubs);
             Environment.SetEnvironmentVariable("WINDOWS_TOOLS_LOG", Path.Combine(Root, "tools.log"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry);
             BootWinPE();
             LogDatabase(WinPELogDatabase);
         }
+
+        protected static string Scripts => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts");
 
         protected string Share => Path.Combine(Root, "share");
 
@@ -76,14 +81,14 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             var fileSystemHelper = new FileSystemHelper();
             return new HandlerEnvironment
             {
-                PackageAnalyser = new PackageAnalyser(fileSystemHelper, new ResourceReader(), new PackageManagerProxy(factory, 2, 500)),
+                PackageAnalyser = new PackageAnalyser(fileSystemHelper, new ResourceReader(), new PackageManagerProxy(factory, 6, 5000)),
                 FileSystemHelper = fileSystemHelper,
                 WindowsRegistryHelper = new WindowsRegistryHelper(),
-                ScriptEnvironment = new ScriptEnvironment(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts")),
-                HostRuntimeManager = new HostRuntimeManagerProxy(factory, 2, 500),
+                ScriptEnvironment = new ScriptEnvironment(Scripts),
+                HostRuntimeManager = new HostRuntimeManagerProxy(factory, 6, 5000),
                 StorageManager = new FileSystemStorageManager(fileSystemHelper),
                 TaskFactory = new Core.TaskFactory(),
-                LogAgent = new LogAgent("osd", 10000, new LogManagerProxy(factory, 2, 500)),
+                LogAgent = new LogAgent("osd", 10000, new LogManagerProxy(factory, 6, 5000)),
                 NetCimServerHostName = BaseAddress.Host,
                 NetCimServerPort = BaseAddress.Port
             };
@@ -100,6 +105,27 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             handler.StateCompleted += (sender, e) => states.Add(e.State);
             handler.Run(context);
             return states;
+        }
+
+        /// <summary>
+        /// Runs the handler and gives the app's answer to the state that waits for the user, again and again until the
+        /// run ends.
+        /// </summary>
+        protected List<AbstractState> Run<TWaiting>(ExecContext context, Action<TWaiting> answer) where TWaiting : AbstractState
+        {
+            var done = false;
+            try
+            {
+                return Run(context, onStart: state =>
+                {
+                    if (state is TWaiting waiting)
+                        Task.Run(async () => { while (!done) { answer(waiting); await Task.Delay(100); } });
+                });
+            }
+            finally
+            {
+                done = true;
+            }
         }
 
         /// <summary>
@@ -120,9 +146,16 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             var bootImage = Core.BootImageManager.AddBootImage(new BootImageAttributes { Name = "PE" }, true);
             PackageFiles(Core.BootImageManager.GetBootImage(bootImage).Package.ID, ("sources/boot.wim", 500));
 
+            if (multicast)
+            {
+                // The content servers' multicast command port, and the smallest file size sent by multicast in KiB.
+                Setting("MulticastCommandPort", "18710");
+                Setting("MulticastMinimumFileSize", "64");
+            }
+
             var versionID = Core.VirtualOSManager.GetVirtualOS(virtualOS).Versions.Single().ID;
             var group = HostGroup("Lab", new[] { ContentServer(ContentServerAddress) }, Sequence("Win10", versionID, action));
-            var host = Host("PC-OSD", group, HardwareType(), biosGuid ?? new ScriptEnvironment(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts")).GetSMBiosGuid());
+            var host = Host("PC-OSD", group, HardwareType(), biosGuid ?? new ScriptEnvironment(Scripts).GetSMBiosGuid());
             var distribution = PackageDistributionDataAccessFactory.CreatePackageDistributionDataAccess();
             distribution.AddDistributedPackages(distribution.ListAllocatedPackages(), PackageDistributionState.Distributed);
             foreach (var package in Core.PackageManager.ListPackages().Items)
@@ -133,6 +166,15 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             ServeShare();
             Core.HostJobManager.CreateDeploymentJob(new DeploymentJobConfig { HostIDs = new[] { host }, Name = "Deploy", AvailableTime = DateTime.UtcNow.AddMinutes(-1), MulticastEnabled = multicast });
             return host;
+        }
+
+        private static void Setting(string name, string value)
+        {
+            using (var context = Entities.EntitiesFactory.CreateNetCimEntities())
+            {
+                context.Setting.Add(new Entities.Setting { Name = name, Value = value });
+                context.SaveChanges();
+            }
         }
 
         /// <summary>
@@ -155,7 +197,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         }
 
         /// <summary>
-        /// The handler's log database (OsdHandler.sql) with one row the log agent is to send.
+        /// The handler's log database (the log buffer schema of the agent, Agent.sql) with one row the log agent is to send.
         /// </summary>
         protected static void LogDatabase(string path, string message = "deployment run")
         {
@@ -163,7 +205,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             using (var connection = new SqliteConnection("Data Source=" + path))
             {
                 connection.Open();
-                using (var command = new SqliteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OsdHandler.sql")), connection))
+                using (var command = new SqliteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LogEntry.sql")), connection))
                     command.ExecuteNonQuery();
                 using (var command = new SqliteCommand("INSERT INTO LogEntry (Date, Application, Thread, Level, Logger, Message, Exception) VALUES (@date, 'OsdHandler', '1', 'INFO', 'OsdHandlerTests', @message, '')", connection))
                 {
