@@ -112,11 +112,11 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                 }
             }
 
-            // The job is reported only when a host ID is known; a null error means Completed,
+            // The job is reported only when a host ID is known; a null error means Succeeded,
             // anything else Failed.
             if (hostID != null)
             {
-                var hostJobState = error == null ? HostJobState.Completed : HostJobState.Failed;
+                var hostJobState = error == null ? HostJobState.Succeeded : HostJobState.Failed;
 
                 try
                 {

@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Velvenor.NetCim6.Common.HostJobManagement;
+using Velvenor.NetCim6.Common.LogManagement;
+using Velvenor.NetCim6.Multicast.Server;
+using Velvenor.NetCim6.OsdHandler.Core;
+using ServerLogLevel = Velvenor.NetCim6.Multicast.Server.LogLevel;
+using Xunit;
+
+namespace Velvenor.NetCim6.OsdHandler.Tests
+{
+    /// <summary>
+    /// The handler's deployment run, state by state, from the handler's own wiring against the hosted server and the
+    /// content server's share, with the Windows tools stood in.
+    /// </summary>
+    [Trait("Category", "Database")]
+    public sealed class DeploymentRunTests : OsdHandlerRun
+    {
+        [Fact]
+        public void ADeploymentJob_RunsFromWinPEThroughWindowsSetupAndBack_AndEndsSucceeded()
+        {
+            var host = DeploymentJob("Set-Content -Path (Join-Path $NetCimScriptEnvironment.LogPath 'action.txt') -Value \"$($NetCimScriptEnvironment.HostName) $(Get-Content setup.txt -Raw | Measure-Object -Character | Select-Object -ExpandProperty Characters)\"");
+
+            // WinPE: the disk is prepared, the packages are downloaded and the sequence's Windows set up, then the run
+            // reboots into Windows setup with the task queue saved.
+            var states = Run(ExecContext.WinPE);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
+            Assert.Equal("Initialize, GetFullDeploymentJob, CreateTaskSequence, RunTaskSequence, RebootTaskSequence, Closing, Closed", Visited(states));
+            var netCim = Path.Combine(Disk, "netCIM");
+            Assert.True(File.Exists(Path.Combine(netCim, "NetCimRoot.dat")));
+            Assert.True(File.Exists(Path.Combine(netCim, "Cfg", "taskQueue.dmp")));
+            var virtualOSPackage = Directory.GetDirectories(Path.Combine(netCim, "Pkg")).Single(x => File.Exists(Path.Combine(x, "001g.vhd")));
+            var shared = Directory.GetDirectories(Path.Combine(Share, "netCimContent")).Single(x => File.Exists(Path.Combine(x, "001g.vhd")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(shared, "001g.vhd")), File.ReadAllBytes(Path.Combine(virtualOSPackage, "001g.vhd")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(shared, "001.vhd")), File.ReadAllBytes(Path.Combine(virtualOSPackage, "001.vhd")));
+            var customized = Directory.GetFiles(virtualOSPackage, "s*_001c.vhd").Single();
+            var windows = customized + ".volume";
+            Assert.Contains("SetupComplete", string.Join(",", Directory.GetFiles(Path.Combine(windows, "Windows", "Setup", "Scripts"))));
+            Assert.Contains(@"Velvenor\netCIM\Config\SequenceCompleted=REG_DWORD:0", File.ReadAllText(Path.Combine(windows, "Windows", "System32", "config", "SOFTWARE")));
+            Assert.Contains("bcdedit /create /d Win10 /application osloader", ToolsLog);
+            Assert.Equal(HostJobState.Running, JobState(host));
+
+            // Windows setup: the queue is restored and the deployment action runs in the set-up Windows, which then
+            // reboots into WinPE.
+            Boot(windows);
+            states = Run(ExecContext.WindowsSetupSuccess);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
+            Assert.Equal("Initialize, RestoreData, RunTaskSequence, RebootTaskSequence, Closing, Closed", Visited(states));
+            Assert.Equal("PC-OSD 10", File.ReadAllText(Path.Combine(netCim, "Log", "action.txt")).Trim());
+            Assert.Contains("bcdedit /create /d netCIM /application osloader", ToolsLog);
+
+            // WinPE: the sequence is finalized (its tags say completed, its work snapshot made), the boot manager
+            // configured, and the job ends Succeeded with the handler's log entries on the server.
+            BootWinPE();
+            states = Run(ExecContext.WinPE);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
+            Assert.Equal("Initialize, RestoreData, RunTaskSequence, CompleteTaskSequence, Closing, Closed", Visited(states));
+            Assert.Contains(@"Velvenor\netCIM\Config\SequenceCompleted=REG_DWORD:1", File.ReadAllText(Path.Combine(windows, "Windows", "System32", "config", "SOFTWARE")));
+            Assert.Single(Directory.GetFiles(virtualOSPackage, "s*_001w.vhd"));
+            Assert.False(File.Exists(Path.Combine(netCim, "Cfg", "taskQueue.dmp")));
+            Assert.Equal(HostJobState.Succeeded, JobState(host));
+            Assert.Equal("deployment run", Core.LogManager.ListLogEntries(new LogEntryFilter { Logger = "OsdHandlerTests" }).Items.Single().Message);
+            Assert.Equal(0, LogRows(WinPELogDatabase));
+
+            // WinPE with no new job: the recovery menu boots the sequence the user picks, once.
+            states = Run<ShowRecoveryMenuState>(ExecContext.WinPE, menu => menu.SetTemporaryBootSequence(menu.CurrentDeploymentJob.Sequences.Single().ID));
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
+            Assert.Equal("Initialize, RestoreData, GetJob, RecoverSequence, ShowRecoveryMenu, SetTemporaryBootSequence, Closing, Closed", Visited(states));
+            Assert.Matches(@"bcdedit /bootsequence \{[0-9a-f-]{36}\}", ToolsLog);
+        }
+
+        [Fact]
+        public void AnUnknownBiosGuid_GoesToHostRegistration_AndClosesForShutdownWhenNoDeploymentIsStarted()
+        {
+            Serve();
+
+            var states = Run<RegisterHostState>(ExecContext.WinPE, registerHost => registerHost.Continue(false));
+
+            Assert.Equal("Initialize, GetFullDeploymentJob, RegisterHost, Closing, Closed", Visited(states));
+            Assert.True(((ClosedState)states.Last()).Shutdown);
+            Assert.Null(((ClosedState)states.Last()).Error);
+        }
+
+        [Fact]
+        public void AKnownHostWithoutJob_ClosesWithTheErrorOfTheState()
+        {
+            Serve();
+            Host("PC-OSD", HostGroup(), HardwareType(), new ScriptEnvironment(Scripts).GetSMBiosGuid());
+
+            var states = Run(ExecContext.WinPE);
+
+            Assert.Equal("Initialize, GetFullDeploymentJob, Closing, Closed", Visited(states));
+            Assert.Equal("No job data available", ((ClosedState)states.Last()).Error.Message);
+        }
+
+        [Fact]
+        public void AFailingTask_CompletesTheSequenceWithItsError_AndTheJobEndsFailed()
+        {
+            var host = DeploymentJob("Write-Output unused");
+            File.Delete(Directory.GetFiles(Path.Combine(Share, "netCimContent"), "001.vhd", SearchOption.AllDirectories).Single());
+
+            var states = Run(ExecContext.WinPE);
+
+            Assert.Equal("Initialize, GetFullDeploymentJob, CreateTaskSequence, RunTaskSequence, CompleteTaskSequence, Closing, Closed", Visited(states));
+            Assert.Contains("1 package files could not be downloaded", ((ClosedState)states.Last()).Error.Message);
+            Assert.Equal(HostJobState.Failed, JobState(host));
+            Assert.False(File.Exists(Path.Combine(Disk, "netCIM", "Cfg", "taskQueue.dmp")));
+        }
+
+        [Fact]
+        public void AMulticastJob_DownloadsTheLargeFilesFromTheContentServersMulticastServer_AndTheSmallOnesOverHttp()
+        {
+            var host = DeploymentJob("Write-Output unused", multicast: true);
+            var sent = new List<string>();
+            var content = Path.Combine(Share, "netCimContent");
+            var server = new MulticastProviderServer(content, IPAddress.Parse(ContentServerAddress), 18710, IPAddress.Parse("239.255.86.70"), 18711, 8192, 4 * 1048576, 1, ServerLogLevel.Info);
+            server.SendFileCompleted += (sender, e) => { lock (sent) sent.Add(e.File.RelativeFilePath); };
+            server.Start();
+            var transferMethods = new List<string>();
+            try
+            {
+                Run(ExecContext.WinPE, onStart: state =>
+                {
+                    if (state is RunTaskSequenceState run)
+                        run.TaskProgressChanged += (sender, e) => { if (e.Task.Type == TaskType.DownloadPackages && e.TaskStepNumber == 2) transferMethods.Add(e.ExtendedValues["TransferMethod"]); };
+                });
+            }
+            finally
+            {
+                server.Stop();
+            }
+
+            var generalized = Directory.GetFiles(content, "001g.vhd", SearchOption.AllDirectories).Single();
+            Assert.Equal(new[] { generalized.Substring(content.Length + 1) }, sent);
+            var package = Path.GetFileName(Path.GetDirectoryName(generalized)).Split('_')[0];
+            Assert.Equal(File.ReadAllBytes(generalized), File.ReadAllBytes(Path.Combine(Disk, "netCIM", "Pkg", package, "001g.vhd")));
+            Assert.Equal(new[] { "Multicast", "HTTP" }, transferMethods.Distinct());
+            Assert.Equal(HostJobState.Running, JobState(host));
+        }
+    }
+}
