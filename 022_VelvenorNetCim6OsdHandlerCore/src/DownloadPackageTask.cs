@@ -100,7 +100,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                     }
                 }
 
-                progressManager.Stop(TimeSpan.FromSeconds(1));
+                progressManager.Stop(TimeSpan.FromSeconds(10));
             }
 
             try

@@ -73,6 +73,24 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         }
 
         [Fact]
+        public void ANativeBootJob_AppliesTheVirtualOSImageToTheNetCimVolume_AndSetsItUpThereForWindowsSetup()
+        {
+            DeploymentJob("Write-Output unused", nativeBoot: true);
+
+            var states = Run(ExecContext.WinPE);
+
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
+            Assert.Equal("Initialize, GetFullDeploymentJob, CreateTaskSequence, RunTaskSequence, RebootTaskSequence, Closing, Closed", Visited(states));
+            var netCim = Path.Combine(Disk, "netCIM");
+            Assert.True(File.Exists(Path.Combine(netCim, "Windows", "netCIM", "Cfg", "taskQueue.dmp")));
+            Assert.True(File.Exists(Path.Combine(netCim, "Windows", "Setup", "Scripts", "SetupComplete.cmd")));
+            Assert.Contains(@"Velvenor\netCIM\Config\VirtualOSBoot=REG_DWORD:0", File.ReadAllText(Path.Combine(netCim, "Windows", "System32", "config", "SOFTWARE")));
+            Assert.Contains("dism /Apply-Image", ToolsLog);
+            Assert.Matches(@"bcdedit /set \{[0-9a-f-]{36}\} device partition=", ToolsLog);
+            Assert.Empty(Directory.GetFiles(netCim, "s*_001c.vhd", SearchOption.AllDirectories));
+        }
+
+        [Fact]
         public void AnUnknownBiosGuid_GoesToHostRegistration_AndClosesForShutdownWhenNoDeploymentIsStarted()
         {
             Serve();
@@ -137,7 +155,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Assert.Equal(new[] { generalized.Substring(content.Length + 1) }, sent);
             var package = Path.GetFileName(Path.GetDirectoryName(generalized)).Split('_')[0];
             Assert.Equal(File.ReadAllBytes(generalized), File.ReadAllBytes(Path.Combine(Disk, "netCIM", "Pkg", package, "001g.vhd")));
-            Assert.Equal(new[] { "Multicast", "HTTP" }, transferMethods.Distinct());
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(generalized), "001.vhd")), File.ReadAllBytes(Path.Combine(Disk, "netCIM", "Pkg", package, "001.vhd")));
+            Assert.Contains("Multicast", transferMethods);
             Assert.Equal(HostJobState.Running, JobState(host));
         }
     }

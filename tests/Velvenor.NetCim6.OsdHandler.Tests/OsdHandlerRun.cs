@@ -131,9 +131,10 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         /// <summary>
         /// The server with a host of this machine's SMBIOS GUID in a group served by the content server, whose sequence
         /// has a virtual OS package (files 001.vhd and 001g.vhd) and the given deployment action; the packages are
-        /// distributed to the content server, whose share holds them; a default boot image; a due deployment job.
+        /// distributed to the content server, whose share holds them; a default boot image; a due deployment job. The
+        /// group may boot Windows natively from the netCIM volume instead of from a virtual disk.
         /// </summary>
-        protected int DeploymentJob(string actionCode, bool multicast = false, Guid? biosGuid = null)
+        protected int DeploymentJob(string actionCode, bool multicast = false, bool nativeBoot = false)
         {
             Serve();
             Core.PermissionManager.AddPermissionProfile(new PermissionProfileAttributes { SID = HandlerGroupSid, Roles = Role.OsdHandler, HasAccessToAllHostGroups = true, HostGroupIDs = new int[0] });
@@ -154,8 +155,9 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             }
 
             var versionID = Core.VirtualOSManager.GetVirtualOS(virtualOS).Versions.Single().ID;
-            var group = HostGroup("Lab", new[] { ContentServer(ContentServerAddress) }, Sequence("Win10", versionID, action));
-            var host = Host("PC-OSD", group, HardwareType(), biosGuid ?? new ScriptEnvironment(Scripts).GetSMBiosGuid());
+            var group = GroupAttributes("Lab", new[] { ContentServer(ContentServerAddress) }, Sequence("Win10", versionID, action));
+            group.NativeBootEnabled = nativeBoot;
+            var host = Host("PC-OSD", Core.HostGroupManager.AddHostGroup(group), HardwareType(), new ScriptEnvironment(Scripts).GetSMBiosGuid());
             var distribution = PackageDistributionDataAccessFactory.CreatePackageDistributionDataAccess();
             distribution.AddDistributedPackages(distribution.ListAllocatedPackages(), PackageDistributionState.Distributed);
             foreach (var package in Core.PackageManager.ListPackages().Items)
