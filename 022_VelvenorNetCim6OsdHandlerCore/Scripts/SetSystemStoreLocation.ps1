@@ -1,5 +1,4 @@
-# Makes the BCD store on the boot volume the system store.
+# Makes the boot volume hold the system store under UEFI; under BIOS the active boot volume holds it already.
 . (Join-Path $NetCimScriptEnvironment.ScriptPath 'Common.ps1')
 $e = $NetCimScriptEnvironment
-$store = if ([int]$e.FirmwareType -eq 1) { 'EFI\Microsoft\Boot\BCD' } else { 'Boot\BCD' }
-Invoke-Tool bcdedit /store (Join-Path $e.BootVolumeRootPath $store) /sysstore | Out-Null
+if ([int]$e.FirmwareType -eq 1) { Invoke-Tool bcdedit /sysstore $e.BootVolumeRootPath.TrimEnd('\') | Out-Null }
