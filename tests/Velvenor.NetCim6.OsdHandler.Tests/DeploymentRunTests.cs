@@ -129,6 +129,24 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         }
 
         [Fact]
+        public void AFailedWindowsSetup_RemovesTheSetupHook_AndTheJobEndsFailed()
+        {
+            var host = DeploymentJob("Write-Output unused");
+            Run(ExecContext.WinPE);
+            var windows = Directory.GetDirectories(Path.Combine(Disk, "netCIM", "Pkg")).SelectMany(x => Directory.GetFiles(x, "s*_001c.vhd")).Single() + ".volume";
+
+            // Windows setup failed and its error handler starts the handler: the queued deployment action can't run.
+            Boot(windows);
+            var states = Run(ExecContext.WindowsSetupError);
+
+            Assert.Equal("Initialize, RestoreData, RunTaskSequence, CompleteTaskSequence, Closing, Closed", Visited(states));
+            Assert.Contains("Invalid execution context 'WindowsSetupError'", ((ClosedState)states.Last()).Error.Message);
+            Assert.Empty(Directory.GetFiles(Path.Combine(windows, "Windows", "Setup", "Scripts")));
+            Assert.Contains(@"reg delete HKLM\SYSTEM\Setup /v CmdLine /f", ToolsLog);
+            Assert.Equal(HostJobState.Failed, JobState(host));
+        }
+
+        [Fact]
         public void AMulticastJob_DownloadsTheLargeFilesFromTheContentServersMulticastServer_AndTheSmallOnesOverHttp()
         {
             var host = DeploymentJob("Write-Output unused", multicast: true);
