@@ -39,7 +39,11 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             var customized = Directory.GetFiles(virtualOSPackage, "s*_001c.vhd").Single();
             var windows = customized + ".volume";
             Assert.Contains("SetupComplete", string.Join(",", Directory.GetFiles(Path.Combine(windows, "Windows", "Setup", "Scripts"))));
-            Assert.Contains(@"Velvenor\netCIM\Config\SequenceCompleted=REG_DWORD:0", File.ReadAllText(Path.Combine(windows, "Windows", "System32", "config", "SOFTWARE")));
+            var tags = File.ReadAllText(Path.Combine(windows, "Windows", "System32", "config", "SOFTWARE"));
+            Assert.Contains(@"Velvenor\netCIM\Config\SequenceCompleted=REG_DWORD:0", tags);
+            var dataDisk = Directory.GetFiles(Path.Combine(netCim, "Data", "DataDisk"), "s*.vhdx").Single();
+            Assert.Contains(@"Velvenor\netCIM\Config\DataPartitionDriveLetter=REG_SZ:D", tags);
+            Assert.Contains(@"Velvenor\netCIM\Config\DataPartitionPath=REG_SZ:" + dataDisk, tags);
             Assert.Contains("bcdedit /create /d Win10 /application osloader", ToolsLog);
             Assert.Equal(HostJobState.Running, JobState(host));
 

@@ -130,7 +130,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
 
         /// <summary>
         /// The server with a host of this machine's SMBIOS GUID in a group served by the content server, whose sequence
-        /// has a virtual OS package (files 001.vhd and 001g.vhd) and the given deployment action; the packages are
+        /// has a virtual OS package (files 001.vhd and 001g.vhd), the given deployment action and a data partition D:; the packages are
         /// distributed to the content server, whose share holds them; a default boot image; a due deployment job. The
         /// group may boot Windows natively from the netCIM volume instead of from a virtual disk.
         /// </summary>
@@ -157,6 +157,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             var versionID = Core.VirtualOSManager.GetVirtualOS(virtualOS).Versions.Single().ID;
             var group = GroupAttributes("Lab", new[] { ContentServer(ContentServerAddress) }, Sequence("Win10", versionID, action));
             group.NativeBootEnabled = nativeBoot;
+            group.DeploymentSequenceAssignments[0].DataPartitionDriveLetter = 'D';
+            group.DeploymentSequenceAssignments[0].DataPartitionSize = 20;
             var host = Host("PC-OSD", Core.HostGroupManager.AddHostGroup(group), HardwareType(), new ScriptEnvironment(Scripts).GetSMBiosGuid());
             var distribution = PackageDistributionDataAccessFactory.CreatePackageDistributionDataAccess();
             distribution.AddDistributedPackages(distribution.ListAllocatedPackages(), PackageDistributionState.Distributed);
