@@ -38,6 +38,17 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         protected readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "osd-" + Guid.NewGuid().ToString("N"))).FullName;
         private Process share;
 
+        static OsdHandlerRun()
+        {
+            EventHandler removeRegistry = (sender, e) =>
+            {
+                if (Directory.Exists(Registry))
+                    Directory.Delete(Registry, true);
+            };
+            AppDomain.CurrentDomain.DomainUnload += removeRegistry;
+            AppDomain.CurrentDomain.ProcessExit += removeRegistry;
+        }
+
         protected OsdHandlerRun()
         {
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Stubs, "WindowsTools") + Path.PathSeparator + OriginalPath);
