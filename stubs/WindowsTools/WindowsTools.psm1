@@ -19,16 +19,17 @@ function Get-CimInstance {
 }
 
 # Volumes of disk 0 are the folders in $env:WINDOWS_TOOLS_LOG.disk (see diskpart), named by their label; a
-# mounted virtual disk's volume is the folder <image path>.volume. This machine gives them no drive letter, so
-# their Path is the folder.
+# mounted virtual disk's volume is a folder in $env:WINDOWS_TOOLS_LOG.disk.vdisk named after the image's path.
+# This machine gives them no drive letter, so their Path is the folder.
 function Get-DiskFolder { if ($env:WINDOWS_TOOLS_LOG) { "$env:WINDOWS_TOOLS_LOG.disk" } else { Join-Path ([IO.Path]::GetTempPath()) 'windows-tools.disk' } }
+function Get-VirtualDiskVolumeFolder([string] $ImagePath) { Join-Path "$(Get-DiskFolder).vdisk" ($ImagePath -replace '[\\/:]', '_') }
 
 function Get-Volume {
     param([string] $FileSystemLabel, [Parameter(ValueFromPipeline)] $DiskImage)
     process {
         if ($DiskImage) {
             Write-ToolsLog "Get-Volume -DiskImage $($DiskImage.ImagePath)"
-            $folder = "$($DiskImage.ImagePath).volume"
+            $folder = Get-VirtualDiskVolumeFolder $DiskImage.ImagePath
             return [pscustomobject]@{ FileSystemLabel = ''; DriveLetter = $null; Path = "$folder/" }
         }
         Write-ToolsLog "Get-Volume -FileSystemLabel $FileSystemLabel"
@@ -45,7 +46,7 @@ function Mount-DiskImage {
     param([Parameter(Mandatory)] [string] $ImagePath, [string] $Access = 'ReadWrite', [switch] $PassThru)
     Write-ToolsLog "Mount-DiskImage -ImagePath $ImagePath -Access $Access"
     if (-not (Test-Path -LiteralPath $ImagePath -PathType Leaf)) { throw "The system cannot find the file specified: $ImagePath" }
-    New-Item -ItemType Directory -Force -Path "$ImagePath.volume" | Out-Null
+    New-Item -ItemType Directory -Force -Path (Get-VirtualDiskVolumeFolder $ImagePath) | Out-Null
     if ($PassThru) { [pscustomobject]@{ ImagePath = $ImagePath; Attached = $true } }
 }
 

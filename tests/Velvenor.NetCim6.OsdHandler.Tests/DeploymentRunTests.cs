@@ -37,7 +37,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Assert.Equal(File.ReadAllBytes(Path.Combine(shared, "001g.vhd")), File.ReadAllBytes(Path.Combine(virtualOSPackage, "001g.vhd")));
             Assert.Equal(File.ReadAllBytes(Path.Combine(shared, "001.vhd")), File.ReadAllBytes(Path.Combine(virtualOSPackage, "001.vhd")));
             var customized = Directory.GetFiles(virtualOSPackage, "s*_001c.vhd").Single();
-            var windows = customized + ".volume";
+            var windows = VolumeOf(customized);
             Assert.Contains("SetupComplete", string.Join(",", Directory.GetFiles(Path.Combine(windows, "Windows", "Setup", "Scripts"))));
             var tags = File.ReadAllText(Path.Combine(windows, "Windows", "System32", "config", "SOFTWARE"));
             Assert.Contains(@"Velvenor\netCIM\Config\SequenceCompleted=REG_DWORD:0", tags);
@@ -137,7 +137,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         {
             var host = DeploymentJob("Write-Output unused");
             Run(ExecContext.WinPE);
-            var windows = Directory.GetDirectories(Path.Combine(Disk, "netCIM", "Pkg")).SelectMany(x => Directory.GetFiles(x, "s*_001c.vhd")).Single() + ".volume";
+            var windows = VolumeOf(Directory.GetDirectories(Path.Combine(Disk, "netCIM", "Pkg")).SelectMany(x => Directory.GetFiles(x, "s*_001c.vhd")).Single());
 
             // Windows setup failed and its error handler starts the handler: the queued deployment action can't run.
             Boot(windows);

@@ -65,6 +65,11 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
 
         protected string Disk => Path.Combine(Root, "tools.log.disk");
 
+        /// <summary>
+        /// The folder the stand-ins attach a virtual disk's volume as.
+        /// </summary>
+        protected string VolumeOf(string image) => Path.Combine(Disk + ".vdisk", image.Replace('/', '_').Replace('\\', '_').Replace(':', '_'));
+
         protected string WinPELogDatabase => Path.Combine(Root, "WinPE", "Windows", "NetCim", "Log", "OsdHandler.sdf");
 
         protected string ToolsLog => File.Exists(Path.Combine(Root, "tools.log")) ? File.ReadAllText(Path.Combine(Root, "tools.log")) : "";
