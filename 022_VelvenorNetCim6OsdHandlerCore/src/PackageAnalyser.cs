@@ -212,12 +212,13 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                     var localPackageResourceInfos = this.ReadLocalPackageResourceSummary(packagePath);
                     // Paths are matched case-insensitively by lowering both sides. Only file
                     // entries whose size or modified time differ count as Modified; matching
-                    // directories are never Modified.
+                    // directories are never Modified. Times are compared to the microsecond: Mono
+                    // sets file times to the microsecond only.
                     var joinedResourceInfos =
                         (from remoteResourceInfo in remotePackageResourceInfos
                          join localResourceInfo in localPackageResourceInfos on remoteResourceInfo.Path.ToLower() equals localResourceInfo.Path.ToLower()
                          where remoteResourceInfo.Type == ResourceType.File &&
-                             ((remoteResourceInfo.Size != localResourceInfo.Size) || remoteResourceInfo.ModifiedTime != localResourceInfo.ModifiedTime)
+                             ((remoteResourceInfo.Size != localResourceInfo.Size) || remoteResourceInfo.ModifiedTime?.Ticks / 10 != localResourceInfo.ModifiedTime?.Ticks / 10)
                          select remoteResourceInfo).ToList();
 
                     // Except removes duplicate paths. The join below then brings back every entry
@@ -392,7 +393,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
                         (from remoteResourceInfo in remotePackageResourceInfos
                          join localResourceInfo in localPackageResourceInfos on remoteResourceInfo.Path.ToLower() equals localResourceInfo.Path.ToLower()
                          where remoteResourceInfo.Type == ResourceType.File &&
-                             ((remoteResourceInfo.Size != localResourceInfo.Size) || (remoteResourceInfo.ModifiedTime != localResourceInfo.ModifiedTime))
+                             ((remoteResourceInfo.Size != localResourceInfo.Size) || (remoteResourceInfo.ModifiedTime?.Ticks / 10 != localResourceInfo.ModifiedTime?.Ticks / 10))
                          select remoteResourceInfo).ToList();
 
                     var remotePaths = remotePackageResourceInfos.Select(x => x.Path.ToLower()).ToList();
