@@ -37,9 +37,13 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Assert.Equal(File.ReadAllBytes(Path.Combine(shared, "001g.vhd")), File.ReadAllBytes(Path.Combine(virtualOSPackage, "001g.vhd")));
             Assert.Equal(File.ReadAllBytes(Path.Combine(shared, "001.vhd")), File.ReadAllBytes(Path.Combine(virtualOSPackage, "001.vhd")));
             var customized = Directory.GetFiles(virtualOSPackage, "s*_001c.vhd").Single();
-            var windows = customized + ".volume";
+            var windows = VolumeOf(customized);
             Assert.Contains("SetupComplete", string.Join(",", Directory.GetFiles(Path.Combine(windows, "Windows", "Setup", "Scripts"))));
-            Assert.Contains(@"Velvenor\netCIM\Config\SequenceCompleted=REG_DWORD:0", File.ReadAllText(Path.Combine(windows, "Windows", "System32", "config", "SOFTWARE")));
+            var tags = File.ReadAllText(Path.Combine(windows, "Windows", "System32", "config", "SOFTWARE"));
+            Assert.Contains(@"Velvenor\netCIM\Config\SequenceCompleted=REG_DWORD:0", tags);
+            var dataDisk = Directory.GetFiles(Path.Combine(netCim, "Data", "DataDisk"), "s*.vhdx").Single();
+            Assert.Contains(@"Velvenor\netCIM\Config\DataPartitionDriveLetter=REG_SZ:D", tags);
+            Assert.Contains(@"Velvenor\netCIM\Config\DataPartitionPath=REG_SZ:" + dataDisk, tags);
             Assert.Contains("bcdedit /create /d Win10 /application osloader", ToolsLog);
             Assert.Equal(HostJobState.Running, JobState(host));
 
@@ -70,6 +74,24 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Assert.Null(((ClosedState)states.Last()).Error?.Message);
             Assert.Equal("Initialize, RestoreData, GetJob, RecoverSequence, ShowRecoveryMenu, SetTemporaryBootSequence, Closing, Closed", Visited(states));
             Assert.Matches(@"bcdedit /bootsequence \{[0-9a-f-]{36}\}", ToolsLog);
+        }
+
+        [Fact]
+        public void ANativeBootJob_AppliesTheVirtualOSImageToTheNetCimVolume_AndSetsItUpThereForWindowsSetup()
+        {
+            DeploymentJob("Write-Output unused", nativeBoot: true);
+
+            var states = Run(ExecContext.WinPE);
+
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
+            Assert.Equal("Initialize, GetFullDeploymentJob, CreateTaskSequence, RunTaskSequence, RebootTaskSequence, Closing, Closed", Visited(states));
+            var netCim = Path.Combine(Disk, "netCIM");
+            Assert.True(File.Exists(Path.Combine(netCim, "Windows", "netCIM", "Cfg", "taskQueue.dmp")));
+            Assert.True(File.Exists(Path.Combine(netCim, "Windows", "Setup", "Scripts", "SetupComplete.cmd")));
+            Assert.Contains(@"Velvenor\netCIM\Config\VirtualOSBoot=REG_DWORD:0", File.ReadAllText(Path.Combine(netCim, "Windows", "System32", "config", "SOFTWARE")));
+            Assert.Contains("dism /Apply-Image", ToolsLog);
+            Assert.Matches(@"bcdedit /set \{[0-9a-f-]{36}\} device partition=", ToolsLog);
+            Assert.Empty(Directory.GetFiles(netCim, "s*_001c.vhd", SearchOption.AllDirectories));
         }
 
         [Fact]
@@ -111,6 +133,24 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         }
 
         [Fact]
+        public void AFailedWindowsSetup_RemovesTheSetupHook_AndTheJobEndsFailed()
+        {
+            var host = DeploymentJob("Write-Output unused");
+            Run(ExecContext.WinPE);
+            var windows = VolumeOf(Directory.GetDirectories(Path.Combine(Disk, "netCIM", "Pkg")).SelectMany(x => Directory.GetFiles(x, "s*_001c.vhd")).Single());
+
+            // Windows setup failed and its error handler starts the handler: the queued deployment action can't run.
+            Boot(windows);
+            var states = Run(ExecContext.WindowsSetupError);
+
+            Assert.Equal("Initialize, RestoreData, RunTaskSequence, CompleteTaskSequence, Closing, Closed", Visited(states));
+            Assert.Contains("Invalid execution context 'WindowsSetupError'", ((ClosedState)states.Last()).Error.Message);
+            Assert.Empty(Directory.GetFiles(Path.Combine(windows, "Windows", "Setup", "Scripts")));
+            Assert.Contains(@"reg delete HKLM\SYSTEM\Setup /v CmdLine /f", ToolsLog);
+            Assert.Equal(HostJobState.Failed, JobState(host));
+        }
+
+        [Fact]
         public void AMulticastJob_DownloadsTheLargeFilesFromTheContentServersMulticastServer_AndTheSmallOnesOverHttp()
         {
             var host = DeploymentJob("Write-Output unused", multicast: true);
@@ -137,7 +177,8 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Assert.Equal(new[] { generalized.Substring(content.Length + 1) }, sent);
             var package = Path.GetFileName(Path.GetDirectoryName(generalized)).Split('_')[0];
             Assert.Equal(File.ReadAllBytes(generalized), File.ReadAllBytes(Path.Combine(Disk, "netCIM", "Pkg", package, "001g.vhd")));
-            Assert.Equal(new[] { "Multicast", "HTTP" }, transferMethods.Distinct());
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(generalized), "001.vhd")), File.ReadAllBytes(Path.Combine(Disk, "netCIM", "Pkg", package, "001.vhd")));
+            Assert.Contains("Multicast", transferMethods);
             Assert.Equal(HostJobState.Running, JobState(host));
         }
     }

@@ -38,6 +38,17 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         protected readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "osd-" + Guid.NewGuid().ToString("N"))).FullName;
         private Process share;
 
+        static OsdHandlerRun()
+        {
+            EventHandler removeRegistry = (sender, e) =>
+            {
+                if (Directory.Exists(Registry))
+                    Directory.Delete(Registry, true);
+            };
+            AppDomain.CurrentDomain.DomainUnload += removeRegistry;
+            AppDomain.CurrentDomain.ProcessExit += removeRegistry;
+        }
+
         protected OsdHandlerRun()
         {
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Stubs, "WindowsTools") + Path.PathSeparator + OriginalPath);
@@ -53,6 +64,11 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         protected string Share => Path.Combine(Root, "share");
 
         protected string Disk => Path.Combine(Root, "tools.log.disk");
+
+        /// <summary>
+        /// The folder the stand-ins attach a virtual disk's volume as.
+        /// </summary>
+        protected string VolumeOf(string image) => Path.Combine(Disk + ".vdisk", image.Replace('/', '_').Replace('\\', '_').Replace(':', '_'));
 
         protected string WinPELogDatabase => Path.Combine(Root, "WinPE", "Windows", "NetCim", "Log", "OsdHandler.sdf");
 
@@ -130,10 +146,11 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
 
         /// <summary>
         /// The server with a host of this machine's SMBIOS GUID in a group served by the content server, whose sequence
-        /// has a virtual OS package (files 001.vhd and 001g.vhd) and the given deployment action; the packages are
-        /// distributed to the content server, whose share holds them; a default boot image; a due deployment job.
+        /// has a virtual OS package (files 001.vhd and 001g.vhd), the given deployment action and a data partition D:; the packages are
+        /// distributed to the content server, whose share holds them; a default boot image; a due deployment job. The
+        /// group may boot Windows natively from the netCIM volume instead of from a virtual disk.
         /// </summary>
-        protected int DeploymentJob(string actionCode, bool multicast = false, Guid? biosGuid = null)
+        protected int DeploymentJob(string actionCode, bool multicast = false, bool nativeBoot = false)
         {
             Serve();
             Core.PermissionManager.AddPermissionProfile(new PermissionProfileAttributes { SID = HandlerGroupSid, Roles = Role.OsdHandler, HasAccessToAllHostGroups = true, HostGroupIDs = new int[0] });
@@ -154,8 +171,11 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             }
 
             var versionID = Core.VirtualOSManager.GetVirtualOS(virtualOS).Versions.Single().ID;
-            var group = HostGroup("Lab", new[] { ContentServer(ContentServerAddress) }, Sequence("Win10", versionID, action));
-            var host = Host("PC-OSD", group, HardwareType(), biosGuid ?? new ScriptEnvironment(Scripts).GetSMBiosGuid());
+            var group = GroupAttributes("Lab", new[] { ContentServer(ContentServerAddress) }, Sequence("Win10", versionID, action));
+            group.NativeBootEnabled = nativeBoot;
+            group.DeploymentSequenceAssignments[0].DataPartitionDriveLetter = 'D';
+            group.DeploymentSequenceAssignments[0].DataPartitionSize = 20;
+            var host = Host("PC-OSD", Core.HostGroupManager.AddHostGroup(group), HardwareType(), new ScriptEnvironment(Scripts).GetSMBiosGuid());
             var distribution = PackageDistributionDataAccessFactory.CreatePackageDistributionDataAccess();
             distribution.AddDistributedPackages(distribution.ListAllocatedPackages(), PackageDistributionState.Distributed);
             foreach (var package in Core.PackageManager.ListPackages().Items)
