@@ -96,5 +96,19 @@ namespace Velvenor.NetCim6.Tests
         internal static string NicName(int hostID) =>
             NetworkInterfaceDataAccessFactory.CreateNetworkInterfaceDataAccess(PermissionDataAccessFactory.CreateOpenRuntimePermissionReader())
                 .ListNetworkInterfaces(new NetworkInterfaceFilter { HostIDs = new List<int> { hostID } }).Items.Single().Name;
+
+        /// <summary>
+        /// Sets the value of the configuration entry the database script seeded under that name.
+        /// </summary>
+        internal static void Setting(string name, string value, bool readOnly = false)
+        {
+            using (var context = Velvenor.NetCim6.Entities.EntitiesFactory.CreateNetCimEntities())
+            {
+                var setting = context.Setting.Single(x => x.Name == name);
+                setting.Value = value;
+                setting.IsReadOnly = readOnly;
+                context.SaveChanges();
+            }
+        }
     }
 }

@@ -53,17 +53,6 @@ namespace Velvenor.NetCim6.Core.Tests
             }
         }
 
-        internal static void Setting(string name, string value, bool readOnly = false)
-        {
-            using (var context = Entities.EntitiesFactory.CreateNetCimEntities())
-            {
-                var setting = context.Setting.Single(x => x.Name == name);
-                setting.Value = value;
-                setting.IsReadOnly = readOnly;
-                context.SaveChanges();
-            }
-        }
-
         public void Dispose()
         {
             Core.Stop();

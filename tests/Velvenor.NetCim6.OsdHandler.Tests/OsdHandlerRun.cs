@@ -188,15 +188,6 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             return host;
         }
 
-        private static void Setting(string name, string value)
-        {
-            using (var context = Entities.EntitiesFactory.CreateNetCimEntities())
-            {
-                context.Setting.Add(new Entities.Setting { Name = name, Value = value });
-                context.SaveChanges();
-            }
-        }
-
         /// <summary>
         /// Fills the package's folder with files of the given sizes and updates the package to its next revision.
         /// </summary>
