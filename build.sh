@@ -12,6 +12,11 @@ if ! command -v wimlib-imagex >/dev/null; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y wimtools </dev/null
 fi
+# sqlite3: 032's build makes the handler's empty log database, OsdHandler.sdf, with it.
+if ! command -v sqlite3 >/dev/null; then
+  apt-get update
+  DEBIAN_FRONTEND=noninteractive apt-get install -y sqlite3 </dev/null
+fi
 # PowerShell, to which the System.Management.Automation stand-in hands scripts on.
 export PATH="$PATH:$HOME/.dotnet/tools"
 if ! command -v pwsh >/dev/null; then

@@ -21,7 +21,8 @@ namespace Velvenor.NetCim6.Agent.Client
         /// <summary>
         /// The agent's local endpoint, which its host listens on and this proxy calls: a named pipe
         /// on localhost, so only an agent on the same machine is reached. Mono has no named pipes:
-        /// there it is HTTP on the loopback address, at the port of appSetting AgentLocalPort.
+        /// there it is HTTP on the loopback address, at the port of appSetting AgentLocalPort, whose host compares
+        /// host names exactly and so answers on that address only.
         /// </summary>
         public static readonly EndpointAddress LocalAddress = Type.GetType("Mono.Runtime") != null
             ? new EndpointAddress("http://127.0.0.1:" + ConfigurationManager.AppSettings["AgentLocalPort"] + "/NetCimAgentLocal")
@@ -29,7 +30,7 @@ namespace Velvenor.NetCim6.Agent.Client
 
         public static Binding CreateLocalBinding()
         {
-            return Type.GetType("Mono.Runtime") != null ? new BasicHttpBinding(BasicHttpSecurityMode.None) : (Binding)new NetNamedPipeBinding();
+            return Type.GetType("Mono.Runtime") != null ? new BasicHttpBinding(BasicHttpSecurityMode.None) { HostNameComparisonMode = HostNameComparisonMode.Exact } : (Binding)new NetNamedPipeBinding();
         }
 
         public AgentProxyLocal()

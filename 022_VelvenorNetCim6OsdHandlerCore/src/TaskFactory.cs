@@ -247,8 +247,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
 
         /// <summary>
         /// Returns true only when host name, unattend XML, variables, OS version, driver collection
-        /// and actions all match. HostName and UnattendXml must be non-null on the completed
-        /// sequence.
+        /// and actions all match. A null host name or unattend XML matches only another null one.
         /// </summary>
         private static bool CompareSequence(DeploymentSequenceConfig completedSequence, DeploymentSequenceConfig newSequence)
         {
@@ -257,7 +256,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
             var completedSequenceVirtualOS = completedSequence.VirtualOS.VirtualOSVersionItems.Single(x => x.Version == completedSequence.VirtualOS.PackageReference.Version);
             var newSequenceVirtualOS = newSequence.VirtualOS.VirtualOSVersionItems.Single(x => x.Version == newSequence.VirtualOS.PackageReference.Version);
 
-            if (completedSequence.HostName.Equals(newSequence.HostName) && completedSequence.UnattendXml.Equals(newSequence.UnattendXml))
+            if (string.Equals(completedSequence.HostName, newSequence.HostName) && string.Equals(completedSequence.UnattendXml, newSequence.UnattendXml))
             {
                 // Variables are compared after sorting by key, so their order does not matter.
                 // Pair equality covers both key and value. A null list only matches another null

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Management.Automation;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
+using System.ServiceModel;
 using log4net.Config;
 using Velvenor.NetCim6.Agent.Client;
 using Velvenor.NetCim6.Agent.Common;
@@ -26,7 +27,7 @@ namespace Velvenor.NetCim6.Agent.Tests
     public sealed class AgentTests : AgentTest
     {
         [Fact]
-        public void TheAgent_ServesTheConfigOfTheRegistry_AtItsLocalEndpoint()
+        public void TheAgent_ServesTheConfigOfTheRegistry_AtItsLocalEndpoint_OnTheLoopbackAddressOnly()
         {
             Config(("SequenceID", 7), ("SequenceName", "Win10 Lab"), ("HostGroupName", "Lab"), ("VirtualOSVersion", 3), ("DataPartitionDriveLetter", "D:"));
             StartAgent();
@@ -35,6 +36,11 @@ namespace Velvenor.NetCim6.Agent.Tests
                 var config = proxy.GetNetCimConfig();
                 Assert.Equal((7, "Win10 Lab", "Lab", 3, 'D', false), (config.SequenceID, config.SequenceName, config.HostGroupName, config.VirtualOSVersion, config.DataPartitionDriveLetter.Value, config.SequenceCompleted));
             }
+
+            // Another address of this machine, at the same port, is not answered.
+            var other = new UriBuilder(AgentProxyLocal.LocalAddress.Uri) { Host = "127.0.0.6" }.Uri;
+            using (var factory = new ChannelFactory<IAgentServerLocal>(AgentProxyLocal.CreateLocalBinding(), new EndpointAddress(other)))
+                Assert.ThrowsAny<CommunicationException>(() => factory.CreateChannel().GetNetCimConfig());
         }
 
         [Fact]

@@ -18,13 +18,15 @@ namespace Velvenor.NetCim6.BootImageTool.Tests
 {
     /// <summary>
     /// The create job: the create page's view model over the tool's configuration and BootImageService, with an ADK
-    /// layout, a small WinPE image (wimtools) and a stand-in OsdHandler folder this test makes at the paths of
+    /// layout, a small WinPE image (wimtools) and 032's build output as the OsdHandler folder, at the paths of
     /// App.config's bootImageTool section. The image's DEFAULT hive is Mono's emulated HKLM\winpe-default.
     /// </summary>
     public sealed class CreateTests : IDisposable, ICreateActions, IMessageService
     {
         private const string Root = "/tmp/NetCimBootImageToolTests";
         private const string Hive = @"winpe-default\Keyboard Layout\Preload";
+        // The OsdHandler folder as 032's build leaves it.
+        private static readonly string OsdHandlerBuild = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "Velvenor.NetCim6.BootImageTool.Tests"), "032_VelvenorNetCim6OsdHandler");
         private static readonly string[] RuntimeFiles = { "msvcp120.dll", "msvcr120.dll" };
         private readonly List<string> messages = new List<string>();
         private readonly string output = Path.Combine(Root, "output");
@@ -46,12 +48,12 @@ namespace Velvenor.NetCim6.BootImageTool.Tests
             Write(Path.Combine(Root, "background.jpg"), "netCIM background");
             Write(Path.Combine(Root, "drivers", "nic", "nic.inf"));
             Write(Path.Combine(Root, "drivers", "nic", "nic.sys"));
-            foreach (var file in new[] { "OsdHandler.exe", "OsdHandlerLauncher.exe", "OsdHandler.sdf" })
-                Write(Path.Combine(Root, "osdhandler", file));
-            Write(Path.Combine(Root, "osdhandler", "OsdHandler.exe.config"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><configSections>" +
-                "<section name=\"osdHandler\" type=\"Velvenor.NetCim6.OsdHandler.Configuration.OsdHandlerSection, Velvenor.NetCim6.OsdHandler.Configuration\" />" +
-                "</configSections><osdHandler><scripts path=\"\" /><netCimServer><address hostName=\"netcimserver\" port=\"80\" />" +
-                "<credential userName=\"\" password=\"\" isPlainPassword=\"true\" /></netCimServer></osdHandler></configuration>");
+            foreach (var file in Directory.GetFiles(OsdHandlerBuild, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(Root, "osdhandler", file.Substring(OsdHandlerBuild.Length).TrimStart(Path.DirectorySeparatorChar));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
 
             // The WinPE image: its shipped background, its DEFAULT hive file and one edition, WindowsPE.
             string content = Path.Combine(Root, "image");
@@ -126,7 +128,7 @@ namespace Velvenor.NetCim6.BootImageTool.Tests
             string windows = Path.Combine(image, "Windows");
             Assert.Equal(new[] { "[LaunchApps]", @"%SystemRoot%\netCIM\Bin\OsdHandler\OsdHandlerLauncher.exe" }, File.ReadAllLines(Path.Combine(windows, "System32", "Winpeshl.ini")));
             Assert.Equal("netCIM background", File.ReadAllText(Path.Combine(windows, "System32", "winpe.jpg")));
-            Assert.True(File.Exists(Path.Combine(windows, "netCIM", "Log", "OsdHandler.sdf")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(OsdHandlerBuild, "OsdHandler.sdf")), File.ReadAllBytes(Path.Combine(windows, "netCIM", "Log", "OsdHandler.sdf")));
             Assert.False(File.Exists(Path.Combine(windows, "netCIM", "Bin", "OsdHandler", "OsdHandler.sdf")));
             Assert.True(File.Exists(Path.Combine(windows, "netCIM", "Bin", "Tools", "cmtrace.exe")));
             Assert.True(File.Exists(Path.Combine(windows, "System32", "msvcr120.dll")));

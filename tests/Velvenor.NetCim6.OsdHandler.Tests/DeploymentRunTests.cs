@@ -20,7 +20,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
     public sealed class DeploymentRunTests : OsdHandlerRun
     {
         [Fact]
-        public void ADeploymentJob_RunsFromWinPEThroughWindowsSetupAndBack_AndEndsSucceeded()
+        public void ADeploymentJob_RunsFromWinPEThroughWindowsSetupAndBack_AndEndsSucceeded_AndASecondJobUpdatesTheHost()
         {
             var host = DeploymentJob("Set-Content -Path (Join-Path $NetCimScriptEnvironment.LogPath 'action.txt') -Value \"$($NetCimScriptEnvironment.HostName) $(Get-Content setup.txt -Raw | Measure-Object -Character | Select-Object -ExpandProperty Characters)\"");
 
@@ -57,7 +57,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Assert.Contains("bcdedit /create /d netCIM /application osloader", ToolsLog);
 
             // WinPE: the sequence is finalized (its tags say completed, its work snapshot made), the boot manager
-            // configured, and the job ends Succeeded with the handler's log entries on the server.
+            // configured, and the job ends Succeeded with the handler's log lines sent to the server and deleted.
             BootWinPE();
             states = Run(ExecContext.WinPE);
             Assert.Null(((ClosedState)states.Last()).Error?.Message);
@@ -66,14 +66,23 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Assert.Single(Directory.GetFiles(virtualOSPackage, "s*_001w.vhd"));
             Assert.False(File.Exists(Path.Combine(netCim, "Cfg", "taskQueue.dmp")));
             Assert.Equal(HostJobState.Succeeded, JobState(host));
-            Assert.Equal("deployment run", Core.LogManager.ListLogEntries(new LogEntryFilter { Logger = "OsdHandlerTests" }).Items.Single().Message);
-            Assert.Equal(0, LogRows(WinPELogDatabase));
+            var logged = Core.LogManager.ListLogEntries(new LogEntryFilter { Logger = typeof(Core.OsdHandler).FullName }).Items.Select(x => x.Message);
+            Assert.Contains("Run handler in context 'WindowsSetupSuccess'", logged);
+            Assert.Equal(0, LogRows(WinPELogDatabase, "Run handler in context 'WindowsSetupSuccess'"));
 
             // WinPE with no new job: the recovery menu boots the sequence the user picks, once.
             states = Run<ShowRecoveryMenuState>(ExecContext.WinPE, menu => menu.SetTemporaryBootSequence(menu.CurrentDeploymentJob.Sequences.Single().ID));
             Assert.Null(((ClosedState)states.Last()).Error?.Message);
             Assert.Equal("Initialize, RestoreData, GetJob, RecoverSequence, ShowRecoveryMenu, SetTemporaryBootSequence, Closing, Closed", Visited(states));
             Assert.Matches(@"bcdedit /bootsequence \{[0-9a-f-]{36}\}", ToolsLog);
+
+            // WinPE with a second deployment job of the same sequence: the deployed sequence is kept, and the job
+            // ends Succeeded.
+            Core.HostJobManager.CreateDeploymentJob(new DeploymentJobConfig { HostIDs = new[] { host }, Name = "Update", AvailableTime = DateTime.UtcNow.AddMinutes(-1) });
+            states = Run(ExecContext.WinPE);
+            Assert.Null(((ClosedState)states.Last()).Error?.Message);
+            Assert.Equal("Initialize, RestoreData, GetJob, CreateTaskSequence, RunTaskSequence, CompleteTaskSequence, Closing, Closed", Visited(states));
+            Assert.Equal(HostJobState.Succeeded, JobState(host, "Update"));
         }
 
         [Fact]

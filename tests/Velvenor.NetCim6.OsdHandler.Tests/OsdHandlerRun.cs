@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
+using log4net.Config;
 using Mono.Data.Sqlite;
 using Velvenor.NetCim6.Common;
 using Velvenor.NetCim6.Common.BootImageManagement;
@@ -56,7 +57,9 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             Environment.SetEnvironmentVariable("WINDOWS_TOOLS_LOG", Path.Combine(Root, "tools.log"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Registry);
             BootWinPE();
+            // WinPE's log database as the boot image tool puts it there, and the app's log configuration (App.OnStartup).
             LogDatabase(WinPELogDatabase);
+            XmlConfigurator.Configure(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OsdHandler.exe.config")));
         }
 
         protected static string Scripts => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts");
@@ -208,16 +211,18 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
         }
 
         /// <summary>
-        /// The handler's log database (the log buffer schema of the agent, Agent.sql) with one row the log agent is to send.
+        /// The handler's log database as 032's build ships it (OsdHandler.sdf), with one row the log agent is to send
+        /// when a message is given.
         /// </summary>
-        protected static void LogDatabase(string path, string message = "deployment run")
+        protected static void LogDatabase(string path, string message = null)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OsdHandler.sdf"), path);
+            if (message == null)
+                return;
             using (var connection = new SqliteConnection("Data Source=" + path))
             {
                 connection.Open();
-                using (var command = new SqliteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LogEntry.sql")), connection))
-                    command.ExecuteNonQuery();
                 using (var command = new SqliteCommand("INSERT INTO LogEntry (Date, Application, Thread, Level, Logger, Message, Exception) VALUES (@date, 'OsdHandler', '1', 'INFO', 'OsdHandlerTests', @message, '')", connection))
                 {
                     command.Parameters.AddWithValue("@date", DateTime.Now.AddSeconds(-5));
@@ -227,19 +232,25 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
             }
         }
 
-        protected static long LogRows(string path)
+        /// <summary>
+        /// The rows of the log database, or those of the message.
+        /// </summary>
+        protected static long LogRows(string path, string message = null)
         {
             using (var connection = new SqliteConnection("Data Source=" + path))
             {
                 connection.Open();
-                using (var command = new SqliteCommand("SELECT COUNT(*) FROM LogEntry", connection))
+                using (var command = new SqliteCommand("SELECT COUNT(*) FROM LogEntry WHERE @message IS NULL OR Message = @message", connection))
+                {
+                    command.Parameters.AddWithValue("@message", message);
                     return (long)command.ExecuteScalar();
+                }
             }
         }
 
         protected static string Visited(IEnumerable<AbstractState> states) => string.Join(", ", states.Select(x => x.State));
 
-        protected HostJobState JobState(int host) => Core.HostJobManager.ListHostJobs(new HostJobFilter { HostID = host }).Items.Single().State;
+        protected HostJobState JobState(int host, string job = "Deploy") => Core.HostJobManager.ListHostJobs(new HostJobFilter { HostID = host, Name = job }).Items.Single().State;
 
         /// <summary>
         /// The content server's netCimContent share: a static file server on port 80 of its own loopback address.
@@ -294,6 +305,7 @@ namespace Velvenor.NetCim6.OsdHandler.Tests
                 share.WaitForExit();
             }
 
+            log4net.LogManager.GetRepository().ResetConfiguration();
             base.Dispose();
             Directory.Delete(Root, true);
         }

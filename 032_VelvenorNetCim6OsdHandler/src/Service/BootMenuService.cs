@@ -15,7 +15,8 @@ namespace Velvenor.NetCim6.OsdHandler.Service
     /// <summary>
     /// The boot menu of a deployed host. Its entries stay disabled while the handler checks for jobs or recovers
     /// automatically; once no job is found the countdown starts, and when it runs out the first sequence boots. A
-    /// timeout of 0 or less boots the first sequence at once. Input on the window stops the countdown.
+    /// timeout of 0 or less boots the first sequence a second later, without a countdown. Input on the window stops
+    /// the countdown.
     /// </summary>
     public class BootMenuService : IBootMenuService
     {
@@ -88,16 +89,15 @@ namespace Velvenor.NetCim6.OsdHandler.Service
                 case JobState.NoJob:
                     StatusService.HideStatus();
                     DispatchService.Invoke(() => ServiceLocator.Current.GetInstance<BootMenuViewModel>().ControlsEnabled = true);
+                    // The recovery menu's state waits for a choice only after this event, so even without a
+                    // countdown the default sequence boots on the timer's first tick.
+                    secondsLeft = bootMenuTimeout;
                     if (bootMenuTimeout > 0)
                     {
-                        secondsLeft = bootMenuTimeout;
                         ShowCountdown();
-                        timer.Start();
                     }
-                    else
-                    {
-                        BootDefaultSequence();
-                    }
+
+                    timer.Start();
                     break;
             }
         }
