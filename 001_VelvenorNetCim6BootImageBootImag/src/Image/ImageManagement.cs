@@ -394,6 +394,22 @@ namespace Velvenor.NetCim6.BootImage.BootImageTool.Image
                             catch (Exception ex)
                             {
                                 Log.Error("Failed to set keyboard layout in registry.", ex);
+                                if (key != null)
+                                {
+                                    key.Close();
+                                    key = null;
+                                    Log.DebugFormat("Closed registry key \"{0}\".", keyboardLayoutPreloadPath);
+                                }
+
+                                // If default registry was manually loaded, unload it before leaving
+                                if (defaultHiveKeyPath.Equals(defaultHiveMountSubKeyName))
+                                {
+                                    var error = NativeMethods.RegUnLoadKey(NativeMethods.HKEY_LOCAL_MACHINE, defaultHiveMountSubKeyName);
+                                    if (error != 0)
+                                    {
+                                        Log.Error("Failed to unload default registry hive");
+                                    }
+                                }
                                 throw ex;
                             }
                             finally
