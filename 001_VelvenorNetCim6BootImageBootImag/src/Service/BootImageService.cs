@@ -71,14 +71,17 @@ namespace Velvenor.NetCim6.BootImage.BootImageTool.Service
                 BootImageWorkingCopyAttributes workingCopyAttributes = await imgMgmt.CreateWorkingCopyAsync(attributes.AdkInstallationPath, attributes.PxeFilesPath, attributes.OutputPath, attributes.Architecture);
 
                 // Cancellation is checked only between the two steps. If it is set here, servicing
-                // is skipped, yet completion below is still raised with success = true.
+                // is skipped and completion is raised with success = false.
                 if (!cancelletionToken.IsCancellationRequested)
                 { 
                     // service boot image
                     await imgMgmt.ServiceImageAsync(workingCopyAttributes.WimFilePath, workingCopyAttributes.MountPath, 1, attributes.KeyboardLayoutID, workingCopyAttributes.PackagePath, attributes.DriversSourcePath, attributes.OsdHandlerPath, attributes.AdditionalToolsPath, attributes.WinPEBackgroundImagePath, attributes.UserName, attributes.SecurePassword, attributes.ManagementServer, attributes.Architecture);
+                    OnBootImageTaskCompleted(true);
                 }
-
-                OnBootImageTaskCompleted(true);
+                else
+                {
+                    OnBootImageTaskCompleted(false, "The operation was cancelled before the image was serviced.", "Cancelled.");
+                }
             }
             catch (Exception ex)
             {
