@@ -315,11 +315,11 @@ namespace Velvenor.IO
                     parameter_vhdx.BlockSizeInBytes = DiskBlockSize.Default;
                     parameter_vhdx.SectorSizeInBytes = DiskSectorSize.Size512B;
                     parameter_vhdx.OpenFlags = OpenVirtualDiskFlag.None;
-                    parameter_vhdx.ParentPath = null;
+                    parameter_vhdx.ParentPath = parentFilePath;
                     parameter_vhdx.ParentVirtualStorageType = new VirtualStorageType();
-                    // For the version 2 parameters the parent path is passed as SourcePath, and
-                    // ParentPath stays null.
-                    parameter_vhdx.SourcePath = parentFilePath;
+                    // For the version 2 parameters the parent path is passed as ParentPath, and
+                    // SourcePath stays null.
+                    parameter_vhdx.SourcePath = null;
                     parameter_vhdx.SourceVirtualStorageType = new VirtualStorageType();
 
                     createParameters.Version = CreateVirtualDiskVersion.Version2;
