@@ -317,9 +317,9 @@ namespace Velvenor.IO.VirtualHardDiskWinApi
         public UInt32 SectorSizeInBytes;
 
         /// <summary>
-        /// Flags that control the behavior of the call, including whether to allow opening parent disks that are missing or contain differencing chain inconsistencies, detecting chain inconsistencies, and returning only meta operations.
+        /// The physical sector size in bytes of the virtual disk.
         /// </summary>
-        public OpenVirtualDiskFlag OpenFlags;
+        public UInt32 PhysicalSectorSizeInBytes;
 
         /// <summary>
         /// The path to the differencing disk's parent file. The caller should specify a distinct virtual storage type for the ParentPath. If specified, the CreateVirtualDisk function will copy the Version 2 parent locator of the new differencing disk to the parent path indicated in SourcePath or ParentPath parameter.
@@ -330,20 +330,30 @@ namespace Velvenor.IO.VirtualHardDiskWinApi
         public String ParentPath;
 
         /// <summary>
-        /// Specifies the virtual storage type of the parent virtual hard disk.
-        /// </summary>
-        public VirtualStorageType ParentVirtualStorageType;
-
-        /// <summary>
         /// The optional path to a source file. If this member is specified, the file is copied to create the new virtual disk.
         /// </summary>
         [MarshalAs(UnmanagedType.LPWStr)]
         public String SourcePath;
 
         /// <summary>
+        /// Flags that control the behavior of the call, including whether to allow opening parent disks that are missing or contain differencing chain inconsistencies, detecting chain inconsistencies, and returning only meta operations.
+        /// </summary>
+        public OpenVirtualDiskFlag OpenFlags;
+
+        /// <summary>
+        /// Specifies the virtual storage type of the parent virtual hard disk.
+        /// </summary>
+        public VirtualStorageType ParentVirtualStorageType;
+
+        /// <summary>
         /// Specifies the virtual storage type of the source virtual hard disk.
         /// </summary>
         public VirtualStorageType SourceVirtualStorageType;
+
+        /// <summary>
+        /// The resiliency identifier of the virtual disk.
+        /// </summary>
+        public Guid ResiliencyGuid;
     }
 
     /// <summary>
