@@ -104,10 +104,21 @@ namespace Velvenor.NetCim6.Agent.Client
                     {
                         // The proxy channel is closed before the factory that created it.
                         if (channel != null)
-                            ((IClientChannel)channel).Close();
+                        {
+                            IClientChannel clientChannel = (IClientChannel)channel;
+                            if (clientChannel.State == CommunicationState.Faulted)
+                                clientChannel.Abort();
+                            else
+                                clientChannel.Close();
+                        }
 
                         if (channelFactory != null)
-                            channelFactory.Close();
+                        {
+                            if (channelFactory.State == CommunicationState.Faulted)
+                                channelFactory.Abort();
+                            else
+                                channelFactory.Close();
+                        }
                     }
 
                     channel = null;
