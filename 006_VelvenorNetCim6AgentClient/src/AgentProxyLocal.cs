@@ -79,7 +79,13 @@ namespace Velvenor.NetCim6.Agent.Client
                     lock (lockObject)
                     {
                         if (channel != null)
-                            ((IClientChannel)channel).Close();
+                        {
+                            var clientChannel = (IClientChannel)channel;
+                            if (clientChannel.State == CommunicationState.Faulted)
+                                clientChannel.Abort();
+                            else
+                                clientChannel.Close();
+                        }
 
                         if (channelFactory != null)
                             channelFactory.Close();
