@@ -104,6 +104,13 @@ namespace Velvenor.NetCim6.Agent.Core.TerminalServices
         /// <returns></returns>
         [DllImport("Wtsapi32.dll")]
         private static extern bool WTSQuerySessionInformation(IntPtr hServer, int sessionId, SessionInfoType wtsInfoClass, out IntPtr ppBuffer, out uint pBytesReturned);
+
+        /// <summary>
+        /// Frees memory allocated by a terminal services function.
+        /// </summary>
+        /// <param name="pMemory">The memory to free.</param>
+        [DllImport("wtsapi32.dll")]
+        private static extern void WTSFreeMemory(IntPtr pMemory);
         #endregion
 
         #region Methods
@@ -145,11 +152,15 @@ namespace Velvenor.NetCim6.Agent.Core.TerminalServices
                 IntPtr pBuffer;
                 // Each enumerated session is queried for its full details through the same server
                 // handle.
-                WTSQuerySessionInformation(hServer, si.SessionID, SessionInfoType.SessionInfo,
-                    out pBuffer, out bytes);
+                if (!WTSQuerySessionInformation(hServer, si.SessionID, SessionInfoType.SessionInfo,
+                    out pBuffer, out bytes) || pBuffer == IntPtr.Zero)
+                {
+                    continue;
+                }
                 
                 WTS_INFO info = (WTS_INFO)Marshal.PtrToStructure(pBuffer,
                     typeof(WTS_INFO));
+                WTSFreeMemory(pBuffer);
 
                // FromFileTime treats the value as 100-nanosecond ticks since 1601 UTC and returns
                // local time.
@@ -166,6 +177,11 @@ namespace Velvenor.NetCim6.Agent.Core.TerminalServices
                     State = info.State
                 });
 
+            }
+
+            if (ptrSessionInfo != IntPtr.Zero)
+            {
+                WTSFreeMemory(ptrSessionInfo);
             }
 
             // Closed only after the loop, because every query above uses this handle.
