@@ -183,10 +183,10 @@ namespace Velvenor.NetCim6.Client
             // Close, unlike Abort, waits for a graceful shutdown and can throw if the channel has
             // faulted.
             if (channel != null)
-              ((IClientChannel)channel).Close();
+              CloseOrAbort((IClientChannel)channel);
 
             if (channelFactory != null)
-              channelFactory.Close();
+              CloseOrAbort(channelFactory);
           }
 
           channel = null;
@@ -194,6 +194,14 @@ namespace Velvenor.NetCim6.Client
           disposed = true;
         }
       }
+    }
+
+    private static void CloseOrAbort(ICommunicationObject communicationObject)
+    {
+      if (communicationObject.State == CommunicationState.Faulted)
+        communicationObject.Abort();
+      else
+        communicationObject.Close();
     }
 
     /// <summary>
