@@ -92,9 +92,20 @@ namespace Velvenor.NetCim6.Client
                         // The channel is closed before its factory, since closing the factory also
                         // closes the channels it made.
                         if (this.channel != null)
-                            ((IClientChannel)this.channel).Close();
+                        {
+                            var clientChannel = (IClientChannel)this.channel;
+                            if (clientChannel.State == CommunicationState.Faulted)
+                                clientChannel.Abort();
+                            else
+                                clientChannel.Close();
+                        }
                         if (this.channelFactory != null)
-                            this.channelFactory.Close();
+                        {
+                            if (this.channelFactory.State == CommunicationState.Faulted)
+                                this.channelFactory.Abort();
+                            else
+                                this.channelFactory.Close();
+                        }
                     }
 
                     this.channel = null;
