@@ -29,9 +29,8 @@ namespace Velvenor.NetCim6.Common.HostGroupManagement
 			HostGroupBroadcastAddress other = obj as HostGroupBroadcastAddress;
 			if (other == null)
 				return false;
-			// base.Equals is object reference equality here, since the attributes class declares
-			// no Equals, so two distinct instances never compare equal.
-			if (base.Equals(other) &&
+			// The attributes class declares no Equals, so its fields are compared here directly.
+			if ((other.GetType() == this.GetType()) &&
 				(other.ID == this.ID) &&
 				(other.CreationTime == this.CreationTime) &&
 				(other.HostGroupID == this.HostGroupID) &&
@@ -45,9 +44,8 @@ namespace Velvenor.NetCim6.Common.HostGroupManagement
 
 		public override int GetHashCode()
 		{
-			// base.GetHashCode is the reference hash, and GetHashCode throws when BroadcastAddress
-			// is null.
-			return base.GetHashCode() ^
+			// GetHashCode throws when BroadcastAddress is null.
+			return this.GetType().GetHashCode() ^
 				this.ID.GetHashCode() ^
 				this.CreationTime.GetHashCode() ^ 
 				this.BroadcastAddress.GetHashCode() ^
