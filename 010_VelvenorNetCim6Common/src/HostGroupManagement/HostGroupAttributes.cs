@@ -120,9 +120,8 @@ namespace Velvenor.NetCim6.Common.HostGroupManagement
                 return false;
             }
 
-            // HostPassword is dereferenced here, so comparing against a group whose HostPassword
-            // is null throws instead of returning false.
-            if (!hostGroup.HostPassword.Equals(this.HostPassword))
+            // HostPassword may be null on either side; both null counts as equal.
+            if (!object.Equals(hostGroup.HostPassword, this.HostPassword))
             {
                 return false;
             }
@@ -159,7 +158,7 @@ namespace Velvenor.NetCim6.Common.HostGroupManagement
                 (this.Description != null ? this.Description.GetHashCode() : 0) ^
                 this.NativeBootEnabled.GetHashCode() ^
                 this.BootMenuTimeout.GetHashCode() ^
-                this.HostPassword.GetHashCode();
+                (this.HostPassword != null ? this.HostPassword.GetHashCode() : 0);
 
             if (this.ContentServerIDs != null)
             {
