@@ -85,8 +85,8 @@ namespace Velvenor.NetCim6.Common.HostManagement
         }
 
         /// <summary>
-        /// Comparison is ordinal and case-sensitive, so "aa:..." and "AA:..." are not equal even
-        /// though both pass validation. A default value equals an explicit "00:00:00:00:00:00"
+        /// Comparison is ordinal and ignores case, so "aa:..." and "AA:..." are equal, as both
+        /// pass validation. A default value equals an explicit "00:00:00:00:00:00"
         /// because ToString maps null to that text.
         /// </summary>
         public override bool Equals(object obj)
@@ -101,7 +101,7 @@ namespace Velvenor.NetCim6.Common.HostManagement
             {
                 return macObj.ToString() == null && this.ToString() == null;
             }
-            return macObj.ToString().Equals(this.ToString());
+            return string.Equals(macObj.ToString(), this.ToString(), StringComparison.OrdinalIgnoreCase);
         }
 
         public override int GetHashCode()
@@ -112,7 +112,7 @@ namespace Velvenor.NetCim6.Common.HostManagement
             {
                 return 0;
             }
-            return macAddress.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(macAddress);
         }
 
         /// <summary>
