@@ -139,8 +139,8 @@ namespace Velvenor.NetCim6.Common.HostRuntimeManagement
                 return false;
             }
 
-            // A job without a boot image is never equal to another job, not even to itself.
-            return dataObj.BootImage != null && dataObj.BootImage.Equals(BootImage);
+            // Boot images are compared; both null counts as equal, and only one null counts as unequal.
+            return dataObj.BootImage == null ? this.BootImage == null : dataObj.BootImage.Equals(BootImage);
         }
 
         /// <summary>
