@@ -148,8 +148,8 @@ namespace Velvenor.NetCim6.Common.HostRuntimeManagement
         }
 
         /// <summary>
-        /// Variables contributes its reference hash, not a hash of its contents, so two equal
-        /// sequences holding distinct dictionary instances can hash differently.
+        /// Variables contributes a hash of its entries, combined without regard to order, so two
+        /// equal sequences holding distinct dictionary instances hash alike.
         /// </summary>
         public override int GetHashCode()
         {
@@ -160,7 +160,7 @@ namespace Velvenor.NetCim6.Common.HostRuntimeManagement
                  (UnattendXml == null ? 0 : UnattendXml.GetHashCode()) ^
                  (DataPartition == null ? 0 : DataPartition.GetHashCode()) ^
                  (VirtualOS == null ? 0 : VirtualOS.GetHashCode()) ^
-                 (Variables == null ? 0 : Variables.GetHashCode()) ^
+                 (Variables == null ? 0 : Variables.Aggregate(0, (h, kv) => h ^ kv.Key.GetHashCode() ^ (kv.Value == null ? 0 : kv.Value.GetHashCode()))) ^
                  (DriverCollection == null ? 0 : DriverCollection.GetHashCode());
             // XOR over the actions ignores their order, although Equals depends on it; that only
             // causes extra hash collisions. Two identical actions cancel each other out.
