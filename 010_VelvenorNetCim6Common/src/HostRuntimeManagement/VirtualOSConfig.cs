@@ -75,7 +75,8 @@ namespace Velvenor.NetCim6.Common.HostRuntimeManagement
                 dataObj.OSVersion == this.OSVersion &&
                 dataObj.OSArchitecture == this.OSArchitecture &&
                 dataObj.TargetVersionModificationTime == this.TargetVersionModificationTime &&
-                dataObj.PackageReference != null && dataObj.PackageReference.Equals(this.PackageReference) &&
+                ((dataObj.PackageReference != null && dataObj.PackageReference.Equals(this.PackageReference)) ||
+                (dataObj.PackageReference == null && this.PackageReference == null)) &&
                 ((dataObj.VirtualOSVersionItems != null && this.VirtualOSVersionItems != null &&
                 dataObj.VirtualOSVersionItems.SequenceEqual(this.VirtualOSVersionItems)) ||
                 (dataObj.VirtualOSVersionItems == null && this.VirtualOSVersionItems == null));
