@@ -104,11 +104,13 @@ namespace Velvenor.NetCim6.ContentServer.Client
             {
                 if (disposing)
                 {
-                    // The channel is closed before the factory that created it, and both closes
-                    // happen under the lock.
+                    // The channel is closed, or aborted if faulted, before the factory that created
+                    // it, and both happen under the lock.
                     lock (lockObject)
                     {
-                        ((ICommunicationObject)channel)?.Close();
+                        var communicationObject = (ICommunicationObject)channel;
+                        if (communicationObject?.State == CommunicationState.Faulted) communicationObject.Abort();
+                        else communicationObject?.Close();
                         channelFactory?.Close();
                     }
 
