@@ -39,7 +39,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
                         State = PackageDistributionState.Distributing
                     };
                     // Only the first 1000 matches are read (offset 0, count 1000). The other list
-                    // calls in this class use the same limit.
+                    // calls in this class use the same limit, except ListPackageIDs, which reads all pages.
                     var multiResult = proxy.PackageDistributionManager.ListDistributedPackages(filter, null, 0, 1000).Items;
                     if (multiResult.Any())
                     {
@@ -217,8 +217,19 @@ namespace Velvenor.NetCim6.ContentServer.Core
                     {
                         ContentServerName = contentServerName
                     };
-                    var multiResult = proxy.PackageDistributionManager.ListDistributedPackages(filter, null, 0, 1000).Items;
-                    return multiResult.Select(x => x.PackageID).ToList();
+                    var packageIDs = new System.Collections.Generic.List<string>();
+                    int offset = 0;
+                    while (true)
+                    {
+                        var multiResult = proxy.PackageDistributionManager.ListDistributedPackages(filter, null, offset, 1000).Items.ToList();
+                        packageIDs.AddRange(multiResult.Select(x => x.PackageID));
+                        if (multiResult.Count < 1000)
+                        {
+                            break;
+                        }
+                        offset += multiResult.Count;
+                    }
+                    return packageIDs;
                 }
             }
             catch (Exception e)
