@@ -380,7 +380,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
                     this.webClient = new WebClient();
                     this.webClient.DownloadFileCompleted += webClient_DownloadFileCompleted;
 
-                    while (resourceInfoQueue.Count > 0 && downloadFileError == null)
+                    while (resourceInfoQueue.Count > 0 && downloadFileError == null && !cancellationTokenSource.Token.IsCancellationRequested)
                     {
                         var resourceInfo = resourceInfoQueue.Dequeue();
 
@@ -410,9 +410,9 @@ namespace Velvenor.NetCim6.ContentServer.Core
                     }
                 }
 
-                var result = resourceInfoQueue.Count == 0 && downloadFileError == null;
+                var result = resourceInfoQueue.Count == 0 && downloadFileError == null && !cancellationTokenSource.Token.IsCancellationRequested;
 
-                errorMessage = result ? null : webClientErrorMessage;
+                errorMessage = result ? null : (webClientErrorMessage ?? "Download package resources cancelled");
 
                 Log.DebugFormat("Download package resources completed. Result: '{0}'", result);
 
