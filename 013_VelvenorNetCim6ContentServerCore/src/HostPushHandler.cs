@@ -35,9 +35,9 @@ namespace Velvenor.NetCim6.ContentServer.Core
         {
             Parallel.ForEach(macAddresses, m =>
                 {
-                    Parallel.ForEach(broadcastAddresses, async x =>
+                    Parallel.ForEach(broadcastAddresses, x =>
                         {
-                            await this.SendWakeUp(m, x, 6);
+                            this.SendWakeUp(m, x, 6).Wait();
                         });
                 });
         }
@@ -89,22 +89,27 @@ namespace Velvenor.NetCim6.ContentServer.Core
 
         /// <summary>
         /// The input is enumerated three times, so it must yield the same items on every pass.
+        /// The hosts are refreshed once their wake packets are sent, about a minute later, so this
+        /// runs in the background and the caller's push returns at once.
         /// </summary>
         public void PushHosts(IEnumerable<HostPushConfiguration> hostPushConfigurations)
         {
-            Parallel.ForEach(hostPushConfigurations, x =>
-                {
-                    this.WakeUpHost(x.MacAddresses, x.SubnetBroadcastAddresses);
-                });
+            Task.Run(() =>
+            {
+                Parallel.ForEach(hostPushConfigurations, x =>
+                    {
+                        this.WakeUpHost(x.MacAddresses, x.SubnetBroadcastAddresses);
+                    });
 
-            // Host names and IP addresses are both refreshed. A host listed both ways gets two
-            // refresh commands.
-            var sum = hostPushConfigurations.SelectMany(x => x.SequenceHostNames).ToList();
-            sum.AddRange(hostPushConfigurations.SelectMany(x => x.IPAddresses.Select(y => y.ToString())));
-            Parallel.ForEach(sum, async x =>
-                {
-                    await this.RefreshHost(x);
-                });
+                // Host names and IP addresses are both refreshed. A host listed both ways gets two
+                // refresh commands.
+                var sum = hostPushConfigurations.SelectMany(x => x.SequenceHostNames).ToList();
+                sum.AddRange(hostPushConfigurations.SelectMany(x => x.IPAddresses.Select(y => y.ToString())));
+                Parallel.ForEach(sum, x =>
+                    {
+                        this.RefreshHost(x).Wait();
+                    });
+            });
         }
     }
 }

@@ -136,7 +136,9 @@ namespace Velvenor.NetCim6.ContentServer.Tests
                     Assert.True(packet.Wait(TimeSpan.FromSeconds(30)), "No wake-on-LAN packet");
                     var magic = Enumerable.Repeat((byte)0xFF, 6).Concat(Enumerable.Repeat(mac.Split(':').Select(x => Convert.ToByte(x, 16)), 16).SelectMany(x => x));
                     Assert.Equal(magic, packet.Result.Buffer.Take(102));
-                    Assert.True(agent.Refreshed.Wait(TimeSpan.FromSeconds(30)), "The agent was not refreshed");
+                    // The agent is refreshed only after the six wake packets, ten seconds apart.
+                    Assert.False(agent.Refreshed.Wait(TimeSpan.FromSeconds(40)), "The agent was refreshed before it was woken");
+                    Assert.True(agent.Refreshed.Wait(TimeSpan.FromSeconds(40)), "The agent was not refreshed");
                 }
                 finally
                 {
