@@ -205,7 +205,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
         {
             int oldDistributedPackageID = -1;
             DistributedPackage distributedPackage = this.distributedPackageManager.NextPendingDistributedPackage(this.contentServerName);
-            while (distributedPackage != null && oldDistributedPackageID != distributedPackage.ID)
+            while (!this.terminated && distributedPackage != null && oldDistributedPackageID != distributedPackage.ID)
             {
                 if (this.distributedPackageManager.SetDistributedPackageStarted(distributedPackage))
                 {
