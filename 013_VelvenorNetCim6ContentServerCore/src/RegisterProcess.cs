@@ -44,7 +44,7 @@ namespace Velvenor.NetCim6.ContentServer.Core
                 DirectoryInfo di = new DirectoryInfo(this.packageRootPath);
                 // The key is the first six characters of the folder name, and it is used as the
                 // package ID. Any failure here returns null, so nothing is registered this round.
-                var directoryItems = di.GetDirectories(searchPattern, SearchOption.TopDirectoryOnly).ToDictionary(x => x.Name.Substring(0, searchPattern.Length), y => y.FullName);
+                var directoryItems = di.GetDirectories(searchPattern, SearchOption.TopDirectoryOnly).Where(x => x.Name.Length >= searchPattern.Length).ToDictionary(x => x.Name.Substring(0, searchPattern.Length), y => y.FullName);
 
                 Log.DebugFormat("List directories successfully done. Count: '{0}'", directoryItems.Count);
                 return directoryItems;
