@@ -95,12 +95,17 @@ namespace Velvenor.NetCim6.Core {
 					HostJobFilter filter = new HostJobFilter {
 						HostID = host.ID,
 						AvailableTimeTo = DateTime.UtcNow,
-						State = HostJobState.Pending
+						State = HostJobState.Running
 					};
 					ListResult<HostJob> list = this.hostJobManager.ListHostJobs(filter, null);
+					if (list.NumItemsFiltered == 0) {
+						filter.State = HostJobState.Pending;
+						list = this.hostJobManager.ListHostJobs(filter, null);
+					}
 					if (list.NumItemsFiltered > 0) {
-						// Only pending jobs that are already available are listed, so the oldest
-						// one by creation time is handed out first.
+						// A running job is listed first. Otherwise only pending jobs that are
+						// already available are listed, so the oldest one by creation time is
+						// handed out first.
 						HostJob firstHostJob = list.Items.OrderBy(x => x.CreationTime).FirstOrDefault();
 						job = this.CreateHostJobData(host, firstHostJob);
 						bool jobRunning = firstHostJob.State == HostJobState.Running;

@@ -252,9 +252,15 @@ namespace Velvenor.NetCim6.Core.Tests
             var job = (DeploymentJob)data.Job;
             Assert.Equal(new object[] { host, false, "Group sequence" }, new object[] { data.HostID, data.JobAlreadyRunning, job.Sequences.Single().Name });
             Assert.Equal(HostJobState.Running, Core.HostRuntimeManager.GetHostJobState(job.JobID));
+            // A host that boots again while its job runs gets that job, marked as already running.
+            var again = Core.HostRuntimeManager.GetHostJobData(guid);
+            Assert.Equal(new object[] { true, job.JobID }, new object[] { again.JobAlreadyRunning, ((DeploymentJob)again.Job).JobID });
 
             Core.HostRuntimeManager.CompleteHostJob(host, HostJobState.Succeeded);
             Assert.Equal(HostJobState.Succeeded, Core.HostRuntimeManager.GetHostJobState(job.JobID));
+            // The succeeded job stays stored, and the host's next due job still boots.
+            Core.HostJobManager.CreateDeploymentJob(new DeploymentJobConfig { HostIDs = new[] { host }, Name = "Update", AvailableTime = DateTime.UtcNow.AddMinutes(-1) });
+            Assert.Equal(JobStatus.Pending, Core.HostRuntimeManager.GetHostBootParams(guid).JobStatus);
         }
 
         [Fact]
