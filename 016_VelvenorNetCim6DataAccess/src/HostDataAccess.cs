@@ -868,8 +868,8 @@ namespace Velvenor.NetCim6.DataAccess
 				{
 					// Mapping to HostNetworkInformation runs in memory after ToList, so it must
 					// finish before the context is disposed. HostSequenceNames, ContentServers and
-					// NetworkInterfaces are lazy Select sequences over the loaded navigation
-					// collections, built when the caller enumerates them. They are not sorted by
+					// NetworkInterfaces are lists built from the loaded navigation collections
+					// before the context is disposed. They are not sorted by
 					// BootOrder, unlike GetHostNames.
 					var hostsWithContentServer =
                         this.permissionReader.GetAccessibleHosts(context)
@@ -883,12 +883,12 @@ namespace Velvenor.NetCim6.DataAccess
 							HostID = x.ID,
 							HostName = x.Name,
 							HostSequenceNames = x.HostGroup.DeploymentSequenceAssignment
-								.Select(y => HostBuilder.CreateHostSequenceName(y.HostNamePrefix, x.Name, y.HostNameSuffix)),
+								.Select(y => HostBuilder.CreateHostSequenceName(y.HostNamePrefix, x.Name, y.HostNameSuffix)).ToList(),
 							ContentServers = x.HostGroup.ContentServerAssignment
-								.Select(y => ContentServerBuilder.CreateContentServer(y.ContentServer, 0)),
+								.Select(y => ContentServerBuilder.CreateContentServer(y.ContentServer, 0)).ToList(),
 							NetworkInterfaces = x.NetworkInterface
-								.Select(y => NetworkInterfaceBuilder.CreateNetworkInterface(y))
-						});
+								.Select(y => NetworkInterfaceBuilder.CreateNetworkInterface(y)).ToList()
+						}).ToList();
 
 					return hostsWithContentServer;
 				}
