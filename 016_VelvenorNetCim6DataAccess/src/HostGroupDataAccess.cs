@@ -44,32 +44,48 @@ namespace Velvenor.NetCim6.DataAccess
                     var accessibleHostGroupEntities = this.permissionReader.GetAccessibleHostGroups(context);
 
                     // With a filter, groups are joined to both assignment tables so the condition
-                    // string can refer to their columns. Because this is an inner join, a group
-                    // lacking either kind of assignment cannot match any filter. Distinct removes
+                    // string can refer to their columns. Because these are left joins, a group
+                    // lacking either kind of assignment can still match a filter. Distinct removes
                     // the duplicate rows the joins produce.
                     if (!string.IsNullOrEmpty(whereClause))
                     {
                         hostGroupEntities =
                             accessibleHostGroupEntities
-                            .Join(
+                            .GroupJoin(
                                 context.DeploymentSequenceAssignment,
                                 hostGroup => hostGroup.ID,
                                 deploymentSequenceAssignment => deploymentSequenceAssignment.HostGroupID,
-                                (hostGroup, deploymentSequenceAssignment) =>
+                                (hostGroup, deploymentSequenceAssignments) =>
                                     new
                                     {
                                         hostGroup = hostGroup,
+                                        deploymentSequenceAssignments = deploymentSequenceAssignments
+                                    })
+                            .SelectMany(
+                                x => x.deploymentSequenceAssignments.DefaultIfEmpty(),
+                                (x, deploymentSequenceAssignment) =>
+                                    new
+                                    {
+                                        hostGroup = x.hostGroup,
                                         deploymentSequenceAssignment = deploymentSequenceAssignment
                                     })
-                            .Join(
+                            .GroupJoin(
                                     context.ContentServerAssignment,
                                     h => h.hostGroup.ID,
                                     contentServerAssignment => contentServerAssignment.HostGroupID,
-                                    (h, contentServerAssignment) =>
+                                    (h, contentServerAssignments) =>
                                         new
                                         {
-                                            HostGroup = h.hostGroup,
-                                            h.deploymentSequenceAssignment,
+                                            h = h,
+                                            contentServerAssignments = contentServerAssignments
+                                        })
+                            .SelectMany(
+                                    x => x.contentServerAssignments.DefaultIfEmpty(),
+                                    (x, contentServerAssignment) =>
+                                        new
+                                        {
+                                            HostGroup = x.h.hostGroup,
+                                            x.h.deploymentSequenceAssignment,
                                             contentServerAssignment
                                         })
                             .Where(whereClause)

@@ -61,6 +61,8 @@ namespace Velvenor.NetCim6.DataAccess.Tests
             var access = HostGroupDataAccessFactory.CreateHostGroupDataAccess(Open);
 
             Page(access.ListHostGroups(new HostGroupFilter { DeploymentSequenceID = world.Sequence }, By(HostGroupPropertyName.Name), 0, 1), 3, 2, x => x.Name, "G2 Lab");
+            // A group without sequence or content server assignments is still found by its name.
+            Assert.Equal("G3 Lab", Assert.Single(access.ListHostGroups(new HostGroupFilter { Name = "G3" }).Items).Name);
             Assert.Equal(1, access.GetHostGroup(world.Group).ReferencedHosts);
             Assert.True(access.UpdateHostGroup(world.Group, GroupAttributes("G1b", world.Sequence, null)));
             Assert.Empty(access.GetHostGroup(world.Group).ContentServerIDs);
