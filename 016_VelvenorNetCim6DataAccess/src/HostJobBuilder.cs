@@ -72,9 +72,9 @@ namespace Velvenor.NetCim6.DataAccess
         /// <returns>The collection of deployment sequence ids which should be recovered.</returns>
         private static ICollection<int> CreateDeploymentSequencesToRecover(string arguments)
         {
-            // Only null yields an empty list. A non-null value is handed to the JSON parser, and a
+            // Only null or an empty string yields an empty list. Any other value is handed to the JSON parser, and a
             // stored "null" literal would come back as null, not an empty list.
-            if (arguments == null)
+            if (string.IsNullOrEmpty(arguments))
             {
                 return new List<int>();
             }
