@@ -91,7 +91,7 @@ namespace Velvenor.NetCim6.DataAccess
                     var result = query
                         .Include(x => x.Host)
                         .Skip(skip)
-                        .Take(take)
+                        .Take(take == 0 ? int.MaxValue : take)
                         .ToList()
                         .Select(x => HostJobBuilder.CreateHostJob(x))
                         .ToList();
