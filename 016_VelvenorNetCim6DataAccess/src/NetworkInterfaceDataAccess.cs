@@ -167,7 +167,7 @@ namespace Velvenor.NetCim6.DataAccess
         /// </summary>
         private static void RemoveIPConfigurations(int networkInterfaceID, int numberOfNewestEntriesToKeep, NetCimEntities context)
         {
-            var ipConfigurations = context.IPConfiguration.Where(x => x.NetworkInterfaceID == networkInterfaceID).OrderBy(x => x.ModificationTime).ToList();
+            var ipConfigurations = context.IPConfiguration.Where(x => x.NetworkInterfaceID == networkInterfaceID).ToList().OrderBy(x => x.ModificationTime).ToList();
             if (ipConfigurations.Count > numberOfNewestEntriesToKeep)
             {
                 // For example, with 12 existing rows and 2 new ones, keep is 10 - 2 = 8, so 4 rows
