@@ -493,8 +493,8 @@ namespace Velvenor.NetCim6.DataAccess
                     PackageResource db =
                         existingResources.First(ex => ex.PackageID.Equals(entryToUpdate.PackageID) && ex.Path.Equals(entryToUpdate.Path));
 
-                    // Only size and modified time are copied; a type-only difference is counted as
-                    // changed but nothing is written for it.
+                    // Type, size and modified time are copied from the wanted entry.
+                    db.Type = entryToUpdate.Type;
                     db.Size = entryToUpdate.Size;
                     db.ModifiedTime = entryToUpdate.ModifiedTime;         
                 }
