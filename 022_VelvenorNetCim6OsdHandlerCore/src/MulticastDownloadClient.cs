@@ -48,6 +48,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
     public IEnumerable<PackageResource> DownloadFiles(IEnumerable<PackageResource> resources)
     {
       var successfullyDownloadedFiles = new List<PackageResource>();
+      var handlerActive = true;
       try
       {
         var toDownload = resources.Select(x => new Tuple<PackageResource, DownloadDefinition>(x, this.GetDownloadDefinition(x)));
@@ -55,6 +56,11 @@ namespace Velvenor.NetCim6.OsdHandler.Core
 
         this.multicastClient.DownloadFileCompleted += delegate(object sender, Multicast.Client.DownloadFileCompletedEventArgs args)
           {
+            if (!handlerActive)
+            {
+              return;
+            }
+
             if (args.Exception == null)
             {
               Log.DebugFormat("Download of file '{0}' succeeded.", args.File.SourceRelativeFilePath);
@@ -91,6 +97,10 @@ namespace Velvenor.NetCim6.OsdHandler.Core
       catch (Exception ex)
       {
         Log.Error("Unexpected exception while downloading file.", ex);
+      }
+      finally
+      {
+        handlerActive = false;
       }
       return successfullyDownloadedFiles;
     }
