@@ -244,6 +244,7 @@ namespace Velvenor.NetCim6.Pxe
             catch (Exception ex)
             {
                 PxeServer.Log.Error(string.Format("Failed to configure PXEBootServer. Make sure the configuration file section \"{0}\" is valid.", "pxeBootServer"), ex);
+                throw;
             }
         }
     }
