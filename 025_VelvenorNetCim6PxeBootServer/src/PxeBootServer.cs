@@ -324,7 +324,7 @@ namespace Velvenor.NetCim6.Pxe.BootServer
                 MessageTypeOption messageTypeOption = (MessageTypeOption)
                     dhcpMessage.Options
                         .Where(x => x.GetType() == typeof(MessageTypeOption))
-                        .SingleOrDefault();
+                        .FirstOrDefault();
 
                 if (messageTypeOption != null)
                     Log.DebugFormat("DHCP message type: '{0}'.", messageTypeOption.MessageType);
@@ -334,7 +334,7 @@ namespace Velvenor.NetCim6.Pxe.BootServer
                 ClientMachineIdentifierGuidOption clientMachineIdentifierGuidOption = (ClientMachineIdentifierGuidOption)
                     dhcpMessage.Options
                         .Where(x => x.GetType() == typeof(ClientMachineIdentifierGuidOption))
-                        .SingleOrDefault();
+                        .FirstOrDefault();
 
                 if (clientMachineIdentifierGuidOption != null)
                     Log.DebugFormat("Client GUID: '{0}'.", clientMachineIdentifierGuidOption.Guid);
@@ -342,7 +342,7 @@ namespace Velvenor.NetCim6.Pxe.BootServer
                 VendorClassOption vendorClassOption = (VendorClassOption)
                     dhcpMessage.Options
                         .Where(x => x.GetType() == typeof(VendorClassOption))
-                        .SingleOrDefault();
+                        .FirstOrDefault();
 
                 if (vendorClassOption != null)
                     Log.DebugFormat("Vendor class: '{0}'.", vendorClassOption.VendorClass);
@@ -350,7 +350,7 @@ namespace Velvenor.NetCim6.Pxe.BootServer
                 UserClassOption userClassOption = (UserClassOption)
                     dhcpMessage.Options
                         .Where(x => x.GetType() == typeof(UserClassOption))
-                        .SingleOrDefault();
+                        .FirstOrDefault();
 
                 if (userClassOption != null)
                     Log.DebugFormat("User class: '{0}'.", userClassOption.UserClass);
@@ -406,8 +406,15 @@ namespace Velvenor.NetCim6.Pxe.BootServer
                             Log.DebugFormat("Sending DHCP offer message for client '{0}' to endpoint '{1}:{2}'.", guidFormat1, sendingEndPoint.Address, sendingEndPoint.Port);
                             // Replies leave through the socket that received the request, so they
                             // come from the same local port (67 or 4011).
-                            socketEndPointState.Socket.SendTo(dhcpOffer.GetBytes(), sendingEndPoint);
-                            Log.DebugFormat("Sent DHCP offer message for client '{0}' to endpoint '{1}:{2}'.", guidFormat1, sendingEndPoint.Address, sendingEndPoint.Port);
+                            try
+                            {
+                                socketEndPointState.Socket.SendTo(dhcpOffer.GetBytes(), sendingEndPoint);
+                                Log.DebugFormat("Sent DHCP offer message for client '{0}' to endpoint '{1}:{2}'.", guidFormat1, sendingEndPoint.Address, sendingEndPoint.Port);
+                            }
+                            catch (Exception e)
+                            {
+                                Log.Error(string.Format("Failed to send DHCP offer message for client '{0}'.", guidFormat1), e);
+                            }
                         }
                         else if (messageTypeOption.MessageType == Dhcp.Option.MessageType.Request ||
                                  messageTypeOption.MessageType == Dhcp.Option.MessageType.Inform)
@@ -419,8 +426,15 @@ namespace Velvenor.NetCim6.Pxe.BootServer
                             DhcpMessage dhcpAcknowledgment = DhcpMessage.CreateBootServerAcknowledgmentMessage(dhcpMessage, this.ipAddress, this.ipAddress, bootFileName);
 
                             Log.DebugFormat("Sending DHCP acknowledgement message for client '{0}' to endpoint '{1}:{2}'.", guidFormat1, sendingEndPoint.Address, sendingEndPoint.Port);
-                            socketEndPointState.Socket.SendTo(dhcpAcknowledgment.GetBytes(), sendingEndPoint);
-                            Log.DebugFormat("Sent DHCP acknowledgement message for client '{0}' to endpoint '{1}:{2}'.", guidFormat1, sendingEndPoint.Address, sendingEndPoint.Port);
+                            try
+                            {
+                                socketEndPointState.Socket.SendTo(dhcpAcknowledgment.GetBytes(), sendingEndPoint);
+                                Log.DebugFormat("Sent DHCP acknowledgement message for client '{0}' to endpoint '{1}:{2}'.", guidFormat1, sendingEndPoint.Address, sendingEndPoint.Port);
+                            }
+                            catch (Exception e)
+                            {
+                                Log.Error(string.Format("Failed to send DHCP acknowledgement message for client '{0}'.", guidFormat1), e);
+                            }
                         }
                         else
                         {

@@ -68,6 +68,10 @@ namespace Velvenor.NetCim6.Pxe.Tests
             Assert.Equal(IPAddress.Loopback.GetAddressBytes(), offer.Options.Single(x => x.Code == 54).Data);
             Assert.Equal(new byte[] { 2, 1, 6 }, offer.GetBytes().Take(3));
             Assert.Equal(IPAddress.Loopback.GetAddressBytes(), offer.GetBytes().Skip(20).Take(4));
+            // A discover that repeats an option is answered too.
+            var repeated = Dhcp(MessageType.Discover, guid, Legacy).ToList();
+            repeated.InsertRange(repeated.Count - 1, Option(60, Legacy));
+            Assert.NotNull(Exchange(DhcpPort, repeated.ToArray()));
         }
 
         [Fact]
