@@ -47,7 +47,7 @@ namespace Velvenor.NetCim6.Setup.Util {
 
         /// <summary>
         /// Builds the package ID to request state map used while planning. A duplicate package ID
-        /// makes Add throw, and an item with no bound package fails when its ID is read.
+        /// makes Add throw, and an item with no bound package is left out of the map.
         /// </summary>
         public Dictionary<string, RequestState> GetPackagesRequestState() {
             var requestStates = new Dictionary<string, RequestState>();
