@@ -102,12 +102,17 @@ namespace Velvenor.PowerShell.Execution
                             // script has already finished.
                             var hasCompletedInTime = cancelTimeout < 0 ? handle.AsyncWaitHandle.WaitOne() : handle.AsyncWaitHandle.WaitOne(cancelTimeout * 1000);
 
-                            // On timeout EndInvoke is skipped and the pipeline is not stopped
-                            // here, so an empty collection is returned while the script may still
-                            // be running until the runspace is disposed.
+                            // On timeout EndInvoke is skipped, the pipeline is stopped and a
+                            // TimeoutException is thrown so the caller can tell the script did not
+                            // finish.
                             if (hasCompletedInTime)
                             {
                                 psObjects = powerShell.EndInvoke(handle);
+                            }
+                            else
+                            {
+                                powerShell.Stop();
+                                throw new TimeoutException(string.Format("PowerShell script did not complete within {0} seconds", cancelTimeout));
                             }
 
                             // A script that fails by throwing is only reported through the

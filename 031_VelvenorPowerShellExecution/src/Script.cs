@@ -67,7 +67,7 @@ namespace Velvenor.PowerShell.Execution
                 Log.Debug("Enter Execute");
                 using (var wrapper = new PowerShellWrapper<EnvironmentType>(environment, environmentVariableName))
                 {
-                    // After a timeout Run returns normally, so this method still logs success.
+                    // After a timeout Run throws a TimeoutException, which is logged and rethrown below.
                     wrapper.Run(script, cancelTimeout, workingDirectory);          
                 }
                 Log.Info("Execute completed successfully");
@@ -161,8 +161,7 @@ namespace Velvenor.PowerShell.Execution
                     }
                     else
                     {
-                        // With a converter, the raw output is handed over unchecked, including an
-                        // empty collection after a timeout.
+                        // With a converter, the raw output is handed over unchecked.
                         return convertFunction(psoOutput);
                     }
                 }

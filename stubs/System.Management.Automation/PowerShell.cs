@@ -104,6 +104,8 @@ namespace System.Management.Automation
             return output;
         }
 
+        public void Stop() => Dispose();
+
         public void Dispose()
         {
             try
