@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -136,9 +137,11 @@ namespace Velvenor.NetCim6.OsdHandler.ViewModel
         private void Confirm(bool bootAfterRecovery)
         {
             StartedConfirm();
-            // Runs off the UI thread and is not awaited, so failures do not come back here and the
-            // buttons stay disabled unless CompletedConfirm is called.
-            Task.Run(() => ServiceLocator.Current.GetInstance<IBootMenuService>().ConfirmRecovery(bootAfterRecovery));
+            // Runs off the UI thread and is not awaited; a failure calls CompletedConfirm on the UI
+            // thread so the buttons are enabled again.
+            Task.Run(() => ServiceLocator.Current.GetInstance<IBootMenuService>().ConfirmRecovery(bootAfterRecovery))
+                .ContinueWith(t => { var error = t.Exception; CompletedConfirm(); }, CancellationToken.None,
+                    TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private void Cancel()
@@ -151,9 +154,9 @@ namespace Velvenor.NetCim6.OsdHandler.ViewModel
 
         private void HostPasswordViewModel_ErrorsChanged(object sender, System.ComponentModel.DataErrorsChangedEventArgs e)
         {
-            // Any validation change recomputes CanConfirm, which can undo a disable made by
-            // StartedConfirm.
-            CanConfirm = IsValid;
+            // Any validation change recomputes CanConfirm, but keeps it off while a confirm started by
+            // StartedConfirm is still running.
+            CanConfirm = IsValid && CanCancel;
         }
     }
 }
