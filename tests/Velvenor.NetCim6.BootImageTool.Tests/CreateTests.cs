@@ -26,7 +26,7 @@ namespace Velvenor.NetCim6.BootImageTool.Tests
         private const string Root = "/tmp/NetCimBootImageToolTests";
         private const string Hive = @"winpe-default\Keyboard Layout\Preload";
         // The OsdHandler folder as 032's build leaves it.
-        private static readonly string OsdHandlerBuild = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "Velvenor.NetCim6.BootImageTool.Tests"), "032_VelvenorNetCim6OsdHandler");
+        private static readonly string OsdHandlerBuild = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "Velvenor.NetCim6.BootImageTool.Tests"), "Velvenor.NetCim6.OsdHandler");
         private static readonly string[] RuntimeFiles = { "msvcp120.dll", "msvcr120.dll" };
         private readonly List<string> messages = new List<string>();
         private readonly string output = Path.Combine(Root, "output");
