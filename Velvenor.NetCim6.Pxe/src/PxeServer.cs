@@ -128,14 +128,14 @@ namespace Velvenor.NetCim6.Pxe
                 if (bootScriptProviderSection.Enabled)
                 {
                     PxeServer.Log.Info("BootScriptProvider is enabled.");
-                    Dictionary<string, string> dictionary = new Dictionary<string, string>();
+                    Dictionary<string, string> bootScriptPaths = new Dictionary<string, string>();
                     // This query is lazy, so it is enumerated again by the debug listing below.
-                    IEnumerable<BootScriptProviderBootScriptElement> enumerable = bootScriptProviderSection.BootScripts.Cast<BootScriptProviderBootScriptElement>().Select((BootScriptProviderBootScriptElement s) => s);
-                    foreach (BootScriptProviderBootScriptElement item in enumerable)
+                    IEnumerable<BootScriptProviderBootScriptElement> bootScripts = bootScriptProviderSection.BootScripts.Cast<BootScriptProviderBootScriptElement>();
+                    foreach (BootScriptProviderBootScriptElement bootScript in bootScripts)
                     {
                         // A duplicate or null script Name makes Add throw, which fails the whole
                         // constructor through the rethrow below.
-                        dictionary.Add(item.Name, item.Path);
+                        bootScriptPaths.Add(bootScript.Name, bootScript.Path);
                     }
                     // The guard skips building the debug lines and the second enumeration when
                     // debug logging is off.
@@ -146,12 +146,12 @@ namespace Velvenor.NetCim6.Pxe
                         PxeServer.Log.DebugFormat("Config.ContentServer.RootPath: \"{0}\"", bootScriptProviderSection.ContentServer.RootPath);
                         PxeServer.Log.DebugFormat("Config.BootScripts.ParamsMethod: \"{0}\"", bootScriptProviderSection.BootScripts.ParamsMethod);
                         PxeServer.Log.Debug("Config.BootScripts:");
-                        foreach (BootScriptProviderBootScriptElement item2 in enumerable)
+                        foreach (BootScriptProviderBootScriptElement bootScript in bootScripts)
                         {
-                            PxeServer.Log.DebugFormat("BootScript Name: \"{0}\", Path: \"{1}\"", item2.Name, item2.Path);
+                            PxeServer.Log.DebugFormat("BootScript Name: \"{0}\", Path: \"{1}\"", bootScript.Name, bootScript.Path);
                         }
                     }
-                    this.bootScriptProvider = new BootScriptProvider(bootScriptProviderSection.Binding.Port, bootScriptProviderSection.ContentServer.RootPath, dictionary, bootScriptProviderSection.BootScripts.ParamsMethod);
+                    this.bootScriptProvider = new BootScriptProvider(bootScriptProviderSection.Binding.Port, bootScriptProviderSection.ContentServer.RootPath, bootScriptPaths, bootScriptProviderSection.BootScripts.ParamsMethod);
                 }
                 else
                 {
