@@ -104,21 +104,10 @@ namespace Velvenor.NetCim6.Agent.Client
                     {
                         // The proxy channel is closed before the factory that created it.
                         if (channel != null)
-                        {
-                            IClientChannel clientChannel = (IClientChannel)channel;
-                            if (clientChannel.State == CommunicationState.Faulted)
-                                clientChannel.Abort();
-                            else
-                                clientChannel.Close();
-                        }
+                            CloseOrAbort((IClientChannel)channel);
 
                         if (channelFactory != null)
-                        {
-                            if (channelFactory.State == CommunicationState.Faulted)
-                                channelFactory.Abort();
-                            else
-                                channelFactory.Close();
-                        }
+                            CloseOrAbort(channelFactory);
                     }
 
                     channel = null;
@@ -127,6 +116,17 @@ namespace Velvenor.NetCim6.Agent.Client
                     disposed = true;
                 }
             }
+        }
+
+        /// <summary>
+        /// A faulted channel or factory throws on Close, so it is aborted instead.
+        /// </summary>
+        internal static void CloseOrAbort(ICommunicationObject communicationObject)
+        {
+            if (communicationObject.State == CommunicationState.Faulted)
+                communicationObject.Abort();
+            else
+                communicationObject.Close();
         }
 
         private static string CreateHttpUri(string serverName, int serverPort)

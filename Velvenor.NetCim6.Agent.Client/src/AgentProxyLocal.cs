@@ -79,13 +79,7 @@ namespace Velvenor.NetCim6.Agent.Client
                     lock (lockObject)
                     {
                         if (channel != null)
-                        {
-                            var clientChannel = (IClientChannel)channel;
-                            if (clientChannel.State == CommunicationState.Faulted)
-                                clientChannel.Abort();
-                            else
-                                clientChannel.Close();
-                        }
+                            AgentProxy.CloseOrAbort((IClientChannel)channel);
 
                         if (channelFactory != null)
                             channelFactory.Close();

@@ -196,7 +196,7 @@ namespace Velvenor.NetCim6.Client
       }
     }
 
-    private static void CloseOrAbort(ICommunicationObject communicationObject)
+    internal static void CloseOrAbort(ICommunicationObject communicationObject)
     {
       if (communicationObject.State == CommunicationState.Faulted)
         communicationObject.Abort();

@@ -92,20 +92,9 @@ namespace Velvenor.NetCim6.Client
                         // The channel is closed before its factory, since closing the factory also
                         // closes the channels it made.
                         if (this.channel != null)
-                        {
-                            var clientChannel = (IClientChannel)this.channel;
-                            if (clientChannel.State == CommunicationState.Faulted)
-                                clientChannel.Abort();
-                            else
-                                clientChannel.Close();
-                        }
+                            NetCimServerProxy.CloseOrAbort((IClientChannel)this.channel);
                         if (this.channelFactory != null)
-                        {
-                            if (this.channelFactory.State == CommunicationState.Faulted)
-                                this.channelFactory.Abort();
-                            else
-                                this.channelFactory.Close();
-                        }
+                            NetCimServerProxy.CloseOrAbort(this.channelFactory);
                     }
 
                     this.channel = null;
