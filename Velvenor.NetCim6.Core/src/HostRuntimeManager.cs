@@ -95,18 +95,13 @@ namespace Velvenor.NetCim6.Core {
 					HostJobFilter filter = new HostJobFilter {
 						HostID = host.ID,
 						AvailableTimeTo = DateTime.UtcNow,
-						State = HostJobState.Running
+						State = HostJobState.Running | HostJobState.Pending
 					};
 					ListResult<HostJob> list = this.hostJobManager.ListHostJobs(filter, null);
-					if (list.NumItemsFiltered == 0) {
-						filter.State = HostJobState.Pending;
-						list = this.hostJobManager.ListHostJobs(filter, null);
-					}
 					if (list.NumItemsFiltered > 0) {
-						// A running job is listed first. Otherwise only pending jobs that are
-						// already available are listed, so the oldest one by creation time is
-						// handed out first.
-						HostJob firstHostJob = list.Items.OrderBy(x => x.CreationTime).FirstOrDefault();
+						// A running job comes first. Otherwise the oldest pending one by creation
+						// time is handed out.
+						HostJob firstHostJob = list.Items.OrderBy(x => x.State != HostJobState.Running).ThenBy(x => x.CreationTime).FirstOrDefault();
 						job = this.CreateHostJobData(host, firstHostJob);
 						bool jobRunning = firstHostJob.State == HostJobState.Running;
 						if (!jobRunning) {
