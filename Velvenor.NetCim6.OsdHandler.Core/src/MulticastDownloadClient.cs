@@ -48,19 +48,14 @@ namespace Velvenor.NetCim6.OsdHandler.Core
     public IEnumerable<PackageResource> DownloadFiles(IEnumerable<PackageResource> resources)
     {
       var successfullyDownloadedFiles = new List<PackageResource>();
-      var handlerActive = true;
+      EventHandler<Multicast.Client.DownloadFileCompletedEventArgs> onDownloadFileCompleted = null;
       try
       {
         var toDownload = resources.Select(x => new Tuple<PackageResource, DownloadDefinition>(x, this.GetDownloadDefinition(x)));
         var files = toDownload.Select(x => GetDownloadFileResourceInfo(x.Item2)).ToList();
 
-        this.multicastClient.DownloadFileCompleted += delegate(object sender, Multicast.Client.DownloadFileCompletedEventArgs args)
+        onDownloadFileCompleted = delegate(object sender, Multicast.Client.DownloadFileCompletedEventArgs args)
           {
-            if (!handlerActive)
-            {
-              return;
-            }
-
             if (args.Exception == null)
             {
               Log.DebugFormat("Download of file '{0}' succeeded.", args.File.SourceRelativeFilePath);
@@ -86,6 +81,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
               Log.Warn(string.Format("Download of file '{0}' failed.", args.File.SourceRelativeFilePath), args.Exception);
             }
           };
+        this.multicastClient.DownloadFileCompleted += onDownloadFileCompleted;
 
         this.isDownloading = true;
         this.multicastClient.DownloadFiles(files);
@@ -100,7 +96,7 @@ namespace Velvenor.NetCim6.OsdHandler.Core
       }
       finally
       {
-        handlerActive = false;
+        this.multicastClient.DownloadFileCompleted -= onDownloadFileCompleted;
       }
       return successfullyDownloadedFiles;
     }
