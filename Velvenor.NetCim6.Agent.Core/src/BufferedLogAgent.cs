@@ -131,10 +131,18 @@ namespace Velvenor.NetCim6.Agent.Core
                         // Kind is set to Unspecified so the agent's wall-clock time is sent
                         // without a UTC offset.
                         DateTime currentUnspecifiedTime = new DateTime(currentLocalTime.Year, currentLocalTime.Month, currentLocalTime.Day, currentLocalTime.Hour, currentLocalTime.Minute, currentLocalTime.Second, currentLocalTime.Millisecond, DateTimeKind.Unspecified);
-                        logManager.AddLogEntriesByGuid(logEntries, currentUnspecifiedTime, biosGuid, userName);
-                        // Deletion uses the same cutoff as the list. RemoteLogManager logs and
-                        // swallows send errors, so this delete runs even when the send failed.
-                        logSource.DeleteOldLogEntries(latestPossibleDate.Value);
+                        try
+                        {
+                            logManager.AddLogEntriesByGuid(logEntries, currentUnspecifiedTime, biosGuid, userName);
+                            // Deletion uses the same cutoff as the list, and runs only after the
+                            // send succeeded.
+                            logSource.DeleteOldLogEntries(latestPossibleDate.Value);
+                        }
+                        catch (Exception)
+                        {
+                            // RemoteLogManager has logged the failure; the entries stay and are
+                            // sent again in the next cycle.
+                        }
                     }
                 }
 

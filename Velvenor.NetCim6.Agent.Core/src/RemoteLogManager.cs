@@ -29,8 +29,8 @@ namespace Velvenor.NetCim6.Agent.Core
         }
 
         /// <summary>
-        /// A new proxy is created per call. All errors are logged and swallowed, so the caller
-        /// cannot tell that a send failed. currentLocalTime is the agent's clock, sent alongside
+        /// A new proxy is created per call. Errors are logged and thrown on, so the caller keeps
+        /// the entries of a failed send. currentLocalTime is the agent's clock, sent alongside
         /// the entries.
         /// </summary>
         public void AddLogEntriesByGuid(IEnumerable<LogEntryAttributes> logEntries, DateTime currentLocalTime, Guid biosGuid, string userName)
@@ -42,6 +42,7 @@ namespace Velvenor.NetCim6.Agent.Core
             catch (Exception ex)
             {
                 Log.Error("Error while sending log entries", ex);
+                throw;
             }
         }
     }

@@ -98,6 +98,19 @@ namespace Velvenor.NetCim6.Agent.Tests
         }
 
         [Fact]
+        public void TheLogAgent_KeepsTheRowsItCouldNotSend_AndForwardsThemOnceTheServerAnswers()
+        {
+            XmlConfigurator.Configure(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agent.exe.config")));
+            log4net.LogManager.GetLogger("Disk").Warn("disk almost full");
+            StartAgent();
+            // No server answers yet: the first cycle's send fails, and the agent logs that.
+            Eventually(() => Convert.ToInt32(Sql("SELECT COUNT(*) FROM LogEntry WHERE Message = 'Error while sending log entries'")) > 0);
+            Serve();
+            Host("PC-A", HostGroup("Lab", new[] { ContentServer() }), HardwareType(), MachineGuid);
+            Eventually(() => Core.LogManager.ListLogEntries().Items.Any(e => e.Message == "disk almost full"));
+        }
+
+        [Fact]
         public void ARecovery_IsRefused_WhileLocalRapidRecoveryIsOff()
         {
             Config(("SequenceID", 42), ("VirtualOSBoot", 1));
