@@ -93,16 +93,6 @@ namespace Velvenor.IO
         /// </summary>
         public void Attach(bool readyOnly = false, bool noDriveLetter = true)
         {
-            // Create and initialize security descriptor with NULL DACL query/set
-            SecurityDescriptor securityDescriptor;
-
-            // Revision 1 is the only security descriptor revision; the descriptor is left with no
-            // DACL set.
-            if (!NativeMethods.InitializeSecurityDescriptor(out securityDescriptor, 1))
-            {
-                throw new SecurityException("Unable to initialize the security descriptor for the virtual disk.");
-            }
-
             // Prepare Flags
             AttachVirtualDiskFlag attachFlags = AttachVirtualDiskFlag.PermanentLifetime;
             if (readyOnly)
@@ -128,8 +118,9 @@ namespace Velvenor.IO
             SafeFileHandle handle = this.Open(this.filePath, accessMask, providerSpecificFlags);
 
             // The handle is closed right after this call whatever the result, so a failure does
-            // not leak it before the exception is thrown.
-            uint result = NativeMethods.AttachVirtualDisk(handle, ref securityDescriptor, attachFlags, 0, ref attachParameters, IntPtr.Zero);
+            // not leak it before the exception is thrown. No security descriptor is passed, so the
+            // mounted disk takes the security descriptor of the image file.
+            uint result = NativeMethods.AttachVirtualDisk(handle, IntPtr.Zero, attachFlags, 0, ref attachParameters, IntPtr.Zero);
 
             // Release resource
             handle.Close();

@@ -84,15 +84,14 @@ namespace Velvenor.IO.VirtualHardDiskWinApi
             [Out] StringBuilder diskPath);
 
         /// <summary>
-        /// The security descriptor and parameters are passed by reference so that they are
-        /// marshalled as pointers.
+        /// The parameters are passed by reference so that they are marshalled as a pointer.
         /// </summary>
         [DllImport(VirtualDiskDllName, CharSet = CharSet.Unicode)]
         public static extern uint AttachVirtualDisk(
             // Purpose: A handle, returned by CreateVirtualDisk or OpenVirtualDisk, providing access to an open instance of a .vhd/.vhdx file.
             SafeFileHandle virtualDiskHandle,
-            // Purpose: A pointer to a SECURITY_DESCRIPTOR structure that describes the security descriptor to associate with the new virtual disk.
-            ref SecurityDescriptor securityDescriptor,
+            // Purpose: An optional pointer to a SECURITY_DESCRIPTOR to apply to the attached virtual disk; if null, the security descriptor of the image file is used.
+            IntPtr securityDescriptor,
             // Purpose: Specifies an operation flag defined as part of the ATTACH_VIRTUAL_DISK_FLAG enumeration.
             AttachVirtualDiskFlag flags,
             // Purpose: Reserved. Set to zero.
