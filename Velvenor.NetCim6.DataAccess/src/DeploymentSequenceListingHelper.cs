@@ -58,7 +58,7 @@ namespace Velvenor.NetCim6.DataAccess
             }
 
             // Each ordering term ends with a comma, so the last one is trimmed; two terms give
-            // "Name Asc,ID Desc" instead of ending in a comma. The default term adds no comma.
+            // "Name Ascending,ID Descending" instead of ending in a comma. The default term adds no comma.
             return orderingString.ToString().TrimEnd(',');
         }
 
